@@ -1,0 +1,24 @@
+using GTA;
+using GTA.Math;
+using LemonUI.Menus;
+using BehavioursFramework;
+using RespectMoneyPower.Character;
+using RespectMoneyPower.Models;
+using RespectMoneyPower.Logic;
+using RespectMoneyPower.Animations;
+
+namespace RespectMoneyPower.Behaviours
+{
+    /// <summary>
+    /// The modes a dealer can be in, from idle standing to aggro or giving the player a lift.
+    /// </summary>
+    public enum DealerState
+    {
+        Standing,
+        Wandering,
+        FollowingRoute,
+        Selling,
+        Aggro,
+        PlayerLift
+    }
+}

@@ -1,0 +1,9 @@
+namespace RespectMoneyPower.Common
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public class Resource
+    {
+    }
+}

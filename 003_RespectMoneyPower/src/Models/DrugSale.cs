@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace RespectMoneyPower.Models
+{
+    /// <summary>
+    /// One randomly generated sale or order: it picks a drug in stock, an amount within that drug's
+    /// purchase range and a price from its quantity table.
+    /// </summary>
+    public class DrugSale
+    {
+        private static float ReputationGainMultiplier = float.Parse(Main.Configuration.GetValue<string>("CONFIG", "ReputationGainMultiplier", "0.0005"), System.Globalization.CultureInfo.InvariantCulture); // Adjust as needed for balance
+        private static readonly float DistanceMultiplier = 0.001f;
+
+        private static Random Random { get { return Main.Random; } }
+
+        public bool Completed = false;
+        public readonly DrugType Drug;
+        public readonly int Units;
+        public readonly int Price;
+        public readonly float Reputation;
+        public readonly string HelpText;
+        public readonly string OrderText;
+        public DrugSale(SaleType saleType, Inventory inventory, float distance = 0f)
+        {
+            // Throws if the inventory holds nothing to sell, since an index is drawn from the
+            // list.
+            List<Drug> drugs = inventory == Main.PlayerInventory ? Main.PlayerInventory.DrugsForSale : inventory.Drugs.Values.Where(val => !val.Empty).ToList();
+
+            
+            Drug drug = drugs[Random.Next(drugs.Count)];
+            var ranges = drug.PurchaseRanges[saleType];
+
+            // Both range ends are capped by stock, so a sale never asks for more than is held.
+            int drugAmountTotal = Math.Min(drug.TotalGrams, ranges.Item1);
+            int drugAmountTotal1 = Math.Min(drug.TotalGrams, ranges.Item2);
+
+            // Squaring the roll for street sales biases them toward the low end of the range;
+            // orders use a linear roll.
+            double weightSell = saleType == SaleType.Order ? 1 : 2;
+            double distanceWeight = Math.Pow(Main.Random.NextDouble(), weightSell);
+
+            if(saleType == SaleType.Order)
+            {
+               
+                float mult = DistanceMultiplier * distance;
+                // Orders grow with distance: the roll is multiplied by 1 + 0.001 per unit, so 500
+                // units away scales it by 1.5 and can pass the range maximum.
+                distanceWeight += distanceWeight = distanceWeight* mult;
+            }
+            // The amount is interpolated between the capped range ends; a roll of 0.5 over 5 to 28
+            // gives 16.
+            int amount = (int)(distanceWeight * (drugAmountTotal1 - drugAmountTotal) + drugAmountTotal);
+            var currentQuantity = drug.Quantities[0];
+            string key = currentQuantity.Item1; 
+            int value = currentQuantity.Item2;
+            int quantityValue = currentQuantity.Item3;
+            int totalQuantityValue = amount * quantityValue;
+
+ 
+           
+
+            // Find the largest available unit that fits the amount
+            foreach (var quantity in drug.Quantities.OrderByDescending(q => q.Item2))
+            {
+                if (amount >= quantity.Item2)
+                {
+                    key = quantity.Item1;
+                    value = amount / quantity.Item2;
+                    amount = value * quantity.Item2;
+                    quantityValue = quantity.Item3;
+                    break;
+                }
+                else if(totalQuantityValue >= quantity.Item3)
+                {
+                    key = quantity.Item1;
+                    value = 1;
+                    amount = quantity.Item2;
+                    quantityValue = quantity.Item3;
+                    break;
+                }
+            }
+
+
+            // Assign the values to the object's properties
+            Units = amount;
+            Price = value * quantityValue;
+
+            // Calculate reputation based on price and a multiplier
+            Drug = drug.Type;
+            // Reputation grows with price; at the default 0.0005 a 500 sale gives 0.25.
+            Reputation = Price * ReputationGainMultiplier;
+
+            // Set key to default value if it's an empty string
+            if (key == string.Empty)
+            {
+                key = drug.Quantities[0].Item1;
+                value = amount;
+            }
+            // Add an "s" if the value is greater than 1
+            string plural = value > 1 ? "s" : "";
+            HelpText = $"Press ~INPUT_CONTEXT~ to sell {value} {key.ToLower()}{plural} of {drug.Name.ToLower()} to this person for ${Price}.";
+            OrderText = $"{value} {key.ToLower()}{plural} of {drug.Name.ToLower()} for ${Price}";
+        }
+    }
+}

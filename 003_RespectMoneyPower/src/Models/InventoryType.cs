@@ -1,0 +1,11 @@
+namespace RespectMoneyPower.Models
+{
+    /// <summary>
+    /// Street dealer stock versus wholesale stock.
+    /// </summary>
+    public enum InventoryType
+    {
+        StreetDealer,
+        Wholesale
+    }
+}

@@ -1,0 +1,10 @@
+namespace RespectMoneyPower.View.Components
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    internal class LowerPanel
+    {
+
+    }
+}
