@@ -50,7 +50,7 @@ namespace RespectMoneyPower
             Vendors = VendorHandler.Vendors;
 
             // save to file
-            const string saveDir = @"scripts\RespectMoneyPower\saves";
+            const string saveDir = @"scripts/RespectMoneyPower/saves";
             var saveFilePath = Path.Combine(saveDir, "savegame.dat");
             Directory.CreateDirectory(saveDir);
             var binaryFormatter = new BinaryFormatter();
@@ -69,7 +69,7 @@ namespace RespectMoneyPower
 
         public static Data Load()
         {
-            const string saveFilePath = @"scripts\RespectMoneyPower\saves\savegame.dat";
+            const string saveFilePath = @"scripts/RespectMoneyPower/saves/savegame.dat";
             if (File.Exists(saveFilePath))
             {
                 var binaryFormatter = new BinaryFormatter();
@@ -146,7 +146,7 @@ namespace RespectMoneyPower
             List<string> allGangs = new List<string>();
 
             XmlDocument gangsXml = new XmlDocument();
-            gangsXml.Load(@"scripts\RespectMoneyPower\gangs.xml");
+            gangsXml.Load(@"scripts/RespectMoneyPower/gangs.xml");
 
             var gangNodes = gangsXml.SelectNodes("//Gang");
 
@@ -164,8 +164,8 @@ namespace RespectMoneyPower
                 Gangs[i] = new Gang(allGangs[i]);
             }
 
-            Zones = LoadZonesFromXml(@"scripts\RespectMoneyPower\zones.xml", Gangs);
-            Turves = LoadTurvesFromXml(@"scripts\RespectMoneyPower\turves.xml", Gangs);
+            Zones = LoadZonesFromXml(@"scripts/RespectMoneyPower/zones.xml", Gangs);
+            Turves = LoadTurvesFromXml(@"scripts/RespectMoneyPower/turves.xml", Gangs);
 
             // Initializing the player's stuff
             Inventory = new Inventory(Game.Player.Character);

@@ -17,6 +17,7 @@ using RespectMoneyPower.Events;
 using RespectMoneyPower.Logic;
 using RespectMoneyPower.Triggers;
 using Control = GTA.Control;
+using Screen = GTA.UI.Screen;
 using RespectMoneyPower.Helpers;
 using System.IO;
 using Newtonsoft.Json;
@@ -62,9 +63,9 @@ namespace RespectMoneyPower
         };
         public static readonly Dictionary<DrugType, CustomSprite> DrugIcons = new Dictionary<DrugType, CustomSprite>();
 
-        private static readonly Dictionary<string, (int, int)> Demographics = LoadDemographicsFromXml(@"scripts\RespectMoneyPower\demographics.xml");
+        private static readonly Dictionary<string, (int, int)> Demographics = LoadDemographicsFromXml(@"scripts/RespectMoneyPower/demographics.xml");
         public static PositionCache PositionCache = PositionCache.Load();
-        public static ScriptSettings Configuration = ScriptSettings.Load(@"scripts\RespectMoneyPower.ini");
+        public static ScriptSettings Configuration = ScriptSettings.Load(@"scripts/RespectMoneyPower.ini");
         public static readonly Data Data = Data.Load();
         /// <summary>
         /// Static fields are initialised in textual order, so this must stay below the Data field.
@@ -75,7 +76,7 @@ namespace RespectMoneyPower
         public static AudioPlayer AudioPlayer = new AudioPlayer();
         public static HeadshotHandler Headshots = new HeadshotHandler();
         public static readonly PoliceCallProbability PoliceCallProbability =
-            PoliceCallProbability.LoadFromJson(@"scripts\RespectMoneyPower\police_call_chance.json");
+            PoliceCallProbability.LoadFromJson(@"scripts/RespectMoneyPower/police_call_chance.json");
         public static MissionHandler MissionHandler = new MissionHandler();
         public static PickupHandler PickupHandler = new PickupHandler();
         public static readonly EventSpawner EventSpawner = new EventSpawner();
@@ -212,7 +213,7 @@ namespace RespectMoneyPower
 
         public static bool IsFirstPersonView => Function.Call<int>(Hash.GET_FOLLOW_PED_CAM_VIEW_MODE) == 4;
 
-        public static Vector3 GetNextPositionOnStreet(Vector3 desiredPos, Nodetype roadtype, bool sidewalk)
+        public static Vector3 GetNextPositionOnStreet(Vector3 desiredPos, Nodetype roadtype = Nodetype.Road, bool sidewalk = false)
         {
             Vector3 position = Vector3.Zero;
             bool offroad = false;
@@ -244,7 +245,7 @@ namespace RespectMoneyPower
             return position;
         }
 
-        public static (Vector3 position, float heading) GetNextPositionOnStreetWithHeading(Vector3 desiredPos, Nodetype roadtype, bool sidewalk)
+        public static (Vector3 position, float heading) GetNextPositionOnStreetWithHeading(Vector3 desiredPos, Nodetype roadtype, bool sidewalk = false)
         {
             Vector3 position = Vector3.Zero;
             float heading = 0f;
@@ -369,7 +370,7 @@ namespace RespectMoneyPower
 
         public static string GenerateDialogue(string scenario, Ethnicity ethnicity, params object[] formatArgs)
         {
-            var filePath = @"scripts\RespectMoneyPower\dialogues.json";
+            var filePath = @"scripts/RespectMoneyPower/dialogues.json";
             // The file is read and parsed again on every call.
             string jsonContent = File.ReadAllText(filePath);
             JObject data = JObject.Parse(jsonContent);
@@ -661,7 +662,7 @@ namespace RespectMoneyPower
             GangPedModelSet.UnionWith(Gangs.SelectMany(gang => gang.PedModels));
             GangPedModelArray = GangPedModelSet.ToArray();
             LastPlayerPed = Game.Player.Character;
-            VendorHandler = new VendorHandler(@"scripts\RespectMoneyPower\dealers.xml");
+            VendorHandler = new VendorHandler(@"scripts/RespectMoneyPower/dealers.xml");
             RecruitmentPool = new RecruitHandler();
             SizeF imageSize = new SizeF(48.285f,48.285f);
             // Loads one icon for each DrugType value from 0 to 7, from a file named after the
@@ -669,7 +670,7 @@ namespace RespectMoneyPower
             for (int i = 0; i < 8; i++)
             {
                 DrugType type = (DrugType)i;
-                CustomSprite icon = new CustomSprite(@"scripts\RespectMoneyPower\sprites\" 
+                CustomSprite icon = new CustomSprite(@"scripts/RespectMoneyPower/sprites/" 
                                                      + type.ToString().ToLowerInvariant() + ".png", imageSize, PointF.Empty);
                 DrugIcons.Add(type, icon);
             }
@@ -758,12 +759,17 @@ namespace RespectMoneyPower
             // gang group is set again for it.
             if (PlayerGang != null && Game.Player.Character != LastPlayerPed)
             {
-                Player.RelationshipGroup.SetRelationshipBetweenGroups(PlayerGang.RelationshipGroup, Relationship.Companion, true);
+                Player.RelationshipGroup.SetRelationshipBetweenGroups(PlayerGang.RelationshipGroup, GTA.Relationship.Companion, true);
                 LastPlayerPed = Game.Player.Character;
             }
 
 
             ObjectPool.Process();
+            if (Tutorials.Active)
+            {
+                Tutorials.Show();
+            }
+            UI.Process();
         }
 
         private void OnKeyUp(object sender, KeyEventArgs e)
@@ -832,7 +838,7 @@ namespace RespectMoneyPower
             Notification.PostTickerForced(message, false, true);
             if (PlayerGang != null)
             {
-                Player.RelationshipGroup.SetRelationshipBetweenGroups(PlayerGang.RelationshipGroup, Relationship.Companion, true);
+                Player.RelationshipGroup.SetRelationshipBetweenGroups(PlayerGang.RelationshipGroup, GTA.Relationship.Companion, true);
                 UI.SetMenuColor(PlayerGang);
             }
             ObjectPool.Add(new PedHandler());
@@ -848,7 +854,7 @@ namespace RespectMoneyPower
             // then loads its own members.
             Data.Crew = new Crew(gang);
             Data.Crew.Load();
-            Player.RelationshipGroup.SetRelationshipBetweenGroups(gang.RelationshipGroup, Relationship.Companion, true);
+            Player.RelationshipGroup.SetRelationshipBetweenGroups(gang.RelationshipGroup, GTA.Relationship.Companion, true);
         }
     }
 }

@@ -13,7 +13,6 @@ using RespectMoneyPower.Behaviours.Functions;
 using RespectMoneyPower.Common;
 using RespectMoneyPower.Logic;
 using RespectMoneyPower.Models;
-using static RespectMoneyPower.BehavioursFramework.PedBehaviour;
 
 namespace RespectMoneyPower.Behaviours
 {
@@ -111,7 +110,7 @@ namespace RespectMoneyPower.Behaviours
 
             // The ped handle makes the group name unique for each buyer.
             relationshipGroup = World.AddRelationshipGroup($"BUYER{Ped.Handle}");
-            relationshipGroup.SetRelationshipBetweenGroups(dealer.RelationshipGroup, Relationship.Companion, true);
+            relationshipGroup.SetRelationshipBetweenGroups(dealer.RelationshipGroup, GTA.Relationship.Companion, true);
             Ped.RelationshipGroup = relationshipGroup;
         }
 
@@ -372,7 +371,7 @@ namespace RespectMoneyPower.Behaviours
                     }
                     break;
                 case 5:
-                    UI.Screen.ShowHelpTextThisFrame(HelpText);
+                    Screen.ShowHelpTextThisFrame(HelpText);
                     // The Context control confirms the sale and PhoneCancel backs out. Until one
                     // of them is pressed, the help text is redrawn every frame.
                     if (Game.IsControlJustPressed(GTA.Control.Context))

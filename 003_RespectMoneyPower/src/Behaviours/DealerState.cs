@@ -2,10 +2,8 @@ using GTA;
 using GTA.Math;
 using LemonUI.Menus;
 using BehavioursFramework;
-using RespectMoneyPower.Character;
 using RespectMoneyPower.Models;
 using RespectMoneyPower.Logic;
-using RespectMoneyPower.Animations;
 
 namespace RespectMoneyPower.Behaviours
 {

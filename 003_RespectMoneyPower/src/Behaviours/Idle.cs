@@ -23,7 +23,7 @@ namespace RespectMoneyPower.Behaviours
         /// <summary>
         /// Ends once the member gets any task other than None.
         /// </summary>
-        public override bool Terminate => (Ped == null || Ped.IsDead || Member.CurrentTask != CrewMember.Task.None) || IsComplete;
+        public override bool Terminate => (Ped == null || Ped.IsDead || Member.CurrentTask != MemberTask.Idle) || IsComplete;
 
         private readonly string MemberPrompt;
 

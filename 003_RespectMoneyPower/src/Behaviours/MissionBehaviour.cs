@@ -3,7 +3,7 @@ using GTA.Math;
 using GTA.Native;
 using GTA.UI;
 using RespectMoneyPower.Missions;
-using RespectMoneyPower.UI;
+using static RespectMoneyPower.UI;
 using System;
 using System.Drawing;
 using System.Globalization;

@@ -144,7 +144,7 @@ namespace RespectMoneyPower.Behaviours
             {
                 // The hint only starts when the player faces a member within 90 degrees and that
                 // member sees the camera within 50 degrees.
-                if (!Behaviour.Members.Any(m => player.IsPedFacingPed(m.Ped, 90) && m.IsCameraLookingAtPed(50)))
+                if (!Behaviour.Members.Any(m => PedBehaviours.IsPedFacingPed(player, m.Ped, 90) && m.IsCameraLookingAtPed(50)))
                     return;
 
                 GameplayCamera.SetEntityHint(Behaviour.Members.First().Ped, new Vector3(RobberyChance, 0, 0.5f), true, -1, 1500, 2000);
@@ -158,7 +158,7 @@ namespace RespectMoneyPower.Behaviours
 
                 // Holding any weapon counts as an answer as much as pressing the prompt button
                 // does.
-                bool handled = Game.IsControlJustPressed(Control.Context) || player.IsArmed(true);
+                bool handled = Game.IsControlJustPressed(Control.Context) || PedBehaviours.IsArmed(player, true);
 
                 if (handled)
                 {
@@ -167,7 +167,7 @@ namespace RespectMoneyPower.Behaviours
 
                 // The close check uses a wider 60 degree camera angle than the start check, so the
                 // hint is not dropped as soon as the view drifts slightly.
-                if (handled || !Behaviour.Members.Any(m => Game.Player.Character.IsPedFacingPed(m.Ped, 90) && m.IsCameraLookingAtPed(60)))
+                if (handled || !Behaviour.Members.Any(m => PedBehaviours.IsPedFacingPed(Game.Player.Character, m.Ped, 90) && m.IsCameraLookingAtPed(60)))
                 {
                     GameplayCamera.StopGameplayHint();
                     // The pause lets the camera hint blend out before another hint can begin.
@@ -179,7 +179,7 @@ namespace RespectMoneyPower.Behaviours
 
         private void HandlePlayerAntagonize(Ped player)
         {
-            if (!player.IsArmed(true))
+            if (!PedBehaviours.IsArmed(player, true))
             {
                 player.PlayAmbientSpeech("GENERIC_FUCK_YOU", SpeechModifier.ForceShouted);
 

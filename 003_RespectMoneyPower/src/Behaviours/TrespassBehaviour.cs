@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using RespectMoneyPower.Behaviours.Functions;
 using RespectMoneyPower.Logic;
 using RespectMoneyPower.Models;
-using RespectMoneyPower.UI;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -9,7 +9,7 @@ using RespectMoneyPower.Behaviours.Functions;
 using RespectMoneyPower.Logic;
 using RespectMoneyPower.Models;
 using RespectMoneyPower.Triggers;
-using RespectMoneyPower.UI;
+using static RespectMoneyPower.UI;
 using static RespectMoneyPower.Main;
 
 namespace RespectMoneyPower.Behaviours

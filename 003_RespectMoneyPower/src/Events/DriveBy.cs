@@ -47,7 +47,7 @@ namespace RespectMoneyPower.Events
             // relates to others.
             driveby.relationshipGroup = World.AddRelationshipGroup($"{turf.Gang.Name.ToUpper()}_DRIVEBY");
             // Mutual respect with the turf owner's group is set up before the squad spawns.
-            driveby.relationshipGroup.SetRelationshipBetweenGroups(turf.Gang.RelationshipGroup, Relationship.Respect, true);
+            driveby.relationshipGroup.SetRelationshipBetweenGroups(turf.Gang.RelationshipGroup, GTA.Relationship.Respect, true);
 
             if (driveby.Start())
             {
@@ -173,7 +173,7 @@ namespace RespectMoneyPower.Events
             else
             {
                 // When a ped is targeted, the player's group is hated from both sides.
-                relationshipGroup.SetRelationshipBetweenGroups(Player.RelationshipGroup, Relationship.Hate, true);
+                relationshipGroup.SetRelationshipBetweenGroups(Player.RelationshipGroup, GTA.Relationship.Hate, true);
             }
             
             foreach (var ped in squad.Peds)

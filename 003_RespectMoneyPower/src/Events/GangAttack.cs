@@ -42,7 +42,7 @@ namespace RespectMoneyPower.Events
             ganga.targetGang = turf.Gang;
 
             ganga.relationshipGroup = World.AddRelationshipGroup($"{turf.Gang.Name.ToUpper()}_ATTACK");
-            ganga.relationshipGroup.SetRelationshipBetweenGroups(turf.Gang.RelationshipGroup, Relationship.Respect, true);
+            ganga.relationshipGroup.SetRelationshipBetweenGroups(turf.Gang.RelationshipGroup, GTA.Relationship.Respect, true);
 
             if (ganga.Start())
             {

@@ -175,6 +175,8 @@ namespace RespectMoneyPower.Events
             Main.ScriptEntities.Add(ped);
         }
 
+        protected override bool Start() { return true; }
+
         public override void Update()
         {
             List<Ped> deadPeds = new List<Ped>();
@@ -424,10 +426,10 @@ namespace RespectMoneyPower.Events
         {
             // The Hate relationship is set both ways for the rival gang, but only one way toward
             // the player.
-            relationshipGroup.SetRelationshipBetweenGroups(targetGang.RelationshipGroup, Relationship.Hate, true);
+            relationshipGroup.SetRelationshipBetweenGroups(targetGang.RelationshipGroup, GTA.Relationship.Hate, true);
             if (targetGang == Main.PlayerGang)
             {
-                relationshipGroup.SetRelationshipBetweenGroups(Player.RelationshipGroup, Relationship.Hate, false);
+                relationshipGroup.SetRelationshipBetweenGroups(Player.RelationshipGroup, GTA.Relationship.Hate, false);
             }
         }
 

@@ -3,7 +3,6 @@ using GTA;
 using RespectMoneyPower.Models;
 using System.Collections.Generic;
 using System.Linq;
-using RespectMoneyPower.Includes;
 
 namespace RespectMoneyPower.Logic
 {

@@ -1,6 +1,5 @@
 using GTA;
 using LemonUI.Menus;
-using RespectMoneyPower.Menus;
 using RespectMoneyPower.Models;
 using System;
 using System.Collections.Generic;

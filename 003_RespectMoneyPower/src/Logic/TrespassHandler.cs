@@ -4,7 +4,6 @@ using GTA.Math;
 using GTA.Native;
 using RespectMoneyPower.Behaviours;
 using RespectMoneyPower.Models;
-using RespectMoneyPower.UI;
 using System.Collections.Generic;
 using System.Linq;
 using System;

@@ -255,7 +255,7 @@ namespace RespectMoneyPower.Missions
         {
             if (DeliveryZones == null)
             {
-                string path = "scripts\\RespectMoneyPower\\data\\delivery_zones.json";
+                string path = "scripts/RespectMoneyPower/data/delivery_zones.json";
                 string json = File.ReadAllText(path);
                 DeliveryZones = JsonConvert.DeserializeObject<string[]>(json).ToHashSet();
             }

@@ -1,11 +1,11 @@
 using System.Windows.Forms;
 using RespectMoneyPower.Logic;
-using RespectMoneyPower.Serialization;
 using RespectMoneyPower.Models;
 using GTA;
 using GTA.Math;
 using GTA.Native;
 using GTA.UI;
+using Screen = GTA.UI.Screen;
 
 namespace RespectMoneyPower.Missions
 {

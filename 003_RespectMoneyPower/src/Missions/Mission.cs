@@ -114,7 +114,7 @@ namespace RespectMoneyPower.Missions
         /// </summary>
         public static Vector3 GetRandomStreetLocation()
         {
-            string resourcePath = @"scripts\RespectMoneyPower\data\delivery_zones.json";
+            string resourcePath = @"scripts/RespectMoneyPower/data/delivery_zones.json";
             string jsonData = File.ReadAllText(resourcePath);
             // The file is read on every call, and a missing file throws.
             var driveZones = JsonConvert.DeserializeObject<string[]>(jsonData).ToHashSet();
@@ -167,7 +167,7 @@ namespace RespectMoneyPower.Missions
         /// </summary>
         public static Vector3 GetRandomMissionLocation(Models.Gang gang)
         {
-            string resourcePath = @"scripts\RespectMoneyPower\data\delivery_zones.json";
+            string resourcePath = @"scripts/RespectMoneyPower/data/delivery_zones.json";
             string jsonData = File.ReadAllText(resourcePath);
             var driveZones = JsonConvert.DeserializeObject<string[]>(jsonData).ToHashSet();
 

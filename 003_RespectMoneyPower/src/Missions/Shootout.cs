@@ -138,9 +138,9 @@ namespace RespectMoneyPower.Missions
             // Reset player member
             Main.PlayerCrew.RemoveFromGroup(initiator.Ped);
             initiator.Ped.RelationshipGroup = Main.PlayerGang.RelationshipGroup;
-            // Removes the Member entry, while Robbery never removes its initiator behaviour.
+            // Removes the initiator behaviour, which Robbery never does for its own.
             // Completed is set before cleanup, but the cleanup that follows still runs.
-            Main.ObjectPool.Remove(initiator.Member);
+            Main.ObjectPool.Remove(initiator);
             Completed = true;
 
             // Reset bodyguards

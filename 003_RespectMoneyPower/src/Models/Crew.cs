@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using RespectMoneyPower.UI;
+using static RespectMoneyPower.UI;
 using GTA;
 using RespectMoneyPower.Missions;
-using RespectMoneyPower.MissionObjects;
 using RespectMoneyPower.Models;
 using GTA.Math;
 using GTA.Native;
@@ -262,7 +261,7 @@ namespace RespectMoneyPower.Models
 
             // Makes the player's gang respect its own group so crew members do not turn on the
             // player.
-            Game.Player.Character.RelationshipGroup.SetRelationshipBetweenGroups(Main.PlayerGang.RelationshipGroup, Relationship.Respect, true);
+            Game.Player.Character.RelationshipGroup.SetRelationshipBetweenGroups(Main.PlayerGang.RelationshipGroup, GTA.Relationship.Respect, true);
             // Restarting the clock here keeps the first Update from passing the time spent before
             // loading as elapsed hours.
             lastUpdateTime = Main.CurrentTime; // Initialize the last update time

@@ -1,3 +1,4 @@
+using BehavioursFramework;
 using GTA;
 using RespectMoneyPower.Events;
 using RespectMoneyPower.Helpers;

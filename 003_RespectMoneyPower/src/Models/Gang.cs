@@ -7,7 +7,6 @@ using GTA.Math;
 using GTA.Native;
 using System.Drawing;
 using RespectMoneyPower.Logic;
-using RespectMoneyPower.UI;
 using BehavioursFramework;
 
 namespace RespectMoneyPower.Models
@@ -124,7 +123,7 @@ namespace RespectMoneyPower.Models
             XmlDocument doc = new XmlDocument();
             // Relative path, so it resolves against the process working directory, which must be
             // the game folder.
-            doc.Load("scripts\\RespectMoneyPower\\gangs.xml");
+            doc.Load("scripts/RespectMoneyPower/gangs.xml");
             var gangNodes = doc.SelectNodes("//Gang");
             foreach (XmlNode gangNode in gangNodes)
             {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RespectMoneyPower.Menus;
 using GTA;
 using GTA.Math;
 using GTA.Native;

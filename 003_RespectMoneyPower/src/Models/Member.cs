@@ -173,7 +173,7 @@ namespace RespectMoneyPower.Models
         {
             if (MaleNames == null || FemaleNames == null)
             {
-                LoadMemberNamesFromJson("scripts\\RespectMoneyPower\\names.json");
+                LoadMemberNamesFromJson("scripts/RespectMoneyPower/names.json");
             }
 
             string[] names = model.IsMalePed ? MaleNames[Gang.Ethnicity] : FemaleNames[Gang.Ethnicity];

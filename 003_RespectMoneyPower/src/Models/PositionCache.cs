@@ -17,8 +17,8 @@ namespace RespectMoneyPower.Models
     [Serializable]
     public class PositionCache
     {
-        private const string cacheFilePath = "scripts\\RespectMoneyPower\\data\\positions.dat";
-        private const string textFilePath = "scripts\\RespectMoneyPower\\data\\positions.txt";
+        private const string cacheFilePath = "scripts/RespectMoneyPower/data/positions.dat";
+        private const string textFilePath = "scripts/RespectMoneyPower/data/positions.txt";
 
         public Dictionary<string, List<PositionData>> Positions { get; set; }
 

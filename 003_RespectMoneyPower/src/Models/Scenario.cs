@@ -29,7 +29,7 @@ namespace RespectMoneyPower.Models
 
         public bool IsSetup { get; private set; } = false;
 
-        private static readonly string xmlPath = @"scripts\RespectMoneyPower\scenarios.xml";
+        private static readonly string xmlPath = @"scripts/RespectMoneyPower/scenarios.xml";
 
         public Scenario(string name, Vector3 position, Gang gang)
         {

@@ -196,7 +196,7 @@ namespace RespectMoneyPower.Models
                 // Checking if previously opened stash is not opened anymore.
                 if (!UI.AreStashSubmenusVisible)
                 {
-                    Main.AudioPlayer.PlayAudio(@"scripts\RespectMoneyPower\audio\bag_close.mp3");
+                    Main.AudioPlayer.PlayAudio(@"scripts/RespectMoneyPower/audio/bag_close.mp3");
                     opened = false;
                 }
             }
@@ -235,7 +235,7 @@ namespace RespectMoneyPower.Models
             }
             // Next has an exclusive upper bound, so this picks clip 01 or 02.
             int pickUpIndex = rand.Next(1, 3);
-            Main.AudioPlayer.PlayAudio($@"scripts\RespectMoneyPower\audio\bag_pick_up_0{pickUpIndex}.wav");
+            Main.AudioPlayer.PlayAudio($@"scripts/RespectMoneyPower/audio/bag_pick_up_0{pickUpIndex}.wav");
             GameplayCamera.Shake(CameraShake.Jolt, 0.2f);
             State = StashState.Carrying;
         }
@@ -283,7 +283,7 @@ namespace RespectMoneyPower.Models
             // fires repeatedly.
             if (!opened)
             {
-                Main.AudioPlayer.PlayAudio(@"scripts\RespectMoneyPower\audio\bag_open.mp3");
+                Main.AudioPlayer.PlayAudio(@"scripts/RespectMoneyPower/audio/bag_open.mp3");
                 opened = true;
             }
         }
@@ -312,7 +312,7 @@ namespace RespectMoneyPower.Models
 
             AddBlip();
             int dropIndex = rand.Next(1, 3);
-            Main.AudioPlayer.PlayAudio($@"scripts\RespectMoneyPower\audio\bag_drop_0{dropIndex}.mp3");
+            Main.AudioPlayer.PlayAudio($@"scripts/RespectMoneyPower/audio/bag_drop_0{dropIndex}.mp3");
             GameplayCamera.Shake(CameraShake.SmallExplosion, 0.025f);
         }
         /// <summary>

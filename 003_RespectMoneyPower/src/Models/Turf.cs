@@ -157,7 +157,7 @@ namespace RespectMoneyPower.Models
         public void Load()
         {
             XmlDocument configuration = new XmlDocument();
-            configuration.Load(@"scripts\RespectMoneyPower\turves.xml");
+            configuration.Load(@"scripts/RespectMoneyPower/turves.xml");
 
             XmlNodeList turvesNodes = configuration.SelectNodes("//Turf");
             foreach (XmlNode turfNode in turvesNodes)

@@ -10,6 +10,7 @@ using GTA.UI;
 using LemonUI;
 using LemonUI.TimerBars;
 using LemonUI.Menus;
+using Screen = GTA.UI.Screen;
 
 namespace RespectMoneyPower.Models
 {

@@ -194,14 +194,14 @@ namespace RespectMoneyPower.Models
 
             if (Playable)
             {
-                string icon = @"scripts\RespectMoneyPower\sprites\" + Name.ToLowerInvariant() + ".png";
+                string icon = @"scripts/RespectMoneyPower/sprites/" + Name.ToLowerInvariant() + ".png";
                 Sprite = new CustomSprite(icon, IconSize, PointF.Empty);
             }
 
             // Load polygons
             CultureInfo culture = CultureInfo.InvariantCulture;
             var doc = new XmlDocument();
-            doc.Load(@"scripts\RespectMoneyPower\zones.xml");
+            doc.Load(@"scripts/RespectMoneyPower/zones.xml");
             foreach (XmlNode node in doc.SelectNodes("//Zone"))
             {
                 string name = node.Attributes["Name"].Value;

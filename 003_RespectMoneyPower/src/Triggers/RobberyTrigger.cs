@@ -66,7 +66,7 @@ namespace RespectMoneyPower.Triggers
         {
             List<Ped> accomplices = new List<Ped> {Game.Player.Character};
             List<Ped> victims = new List<Ped> {target};
-            Robbery robbery = new Robbery(accomplices, victims, null);
+            Behaviours.Robbery robbery = new Behaviours.Robbery(accomplices, victims, null);
             RobbedPeds.Add(target);
             // Pruning runs only when a robbery starts, so the set grows with living peds in
             // between.

@@ -62,7 +62,7 @@ namespace RespectMoneyPower.Behaviours.States
             // take over a nearby car.
             if (vehicleGroup?.Vehicle != null && vehicleGroup.Vehicle.IsDriveable)
             {
-                vehicleGroup.AddTask(vehicleGroup.EnterVehicle());
+                vehicleGroup.AddTask(vehicleGroup.EnterVehicle(2f));
                 vehicleGroup.AddTask(vehicleGroup.FleeFrom(threatPosition));
             }
             else

@@ -1,6 +1,5 @@
 using GTA;
 using GTA.Math;
-using RespectMoneyPower.ActivityManagement;
 using RespectMoneyPower.Logic;
 using System.Linq;
 

@@ -94,7 +94,7 @@ namespace RespectMoneyPower.Common.Events
                 {
                     // The final true argument makes the hatred apply in both directions.
                     group.RelationshipGroup.SetRelationshipBetweenGroups(
-                        opposing.RelationshipGroup, Relationship.Hate, true);
+                        opposing.RelationshipGroup, GTA.Relationship.Hate, true);
                 }
             }
         }

@@ -6,7 +6,6 @@ using GTA.Math;
 using GTA;
 using GTA.Native;
 using GTA.NaturalMotion;
-using RespectMoneyPower.Common.Util;
 using Rectangle = RespectMoneyPower.Common.Spatial.Rectangle;
 
 namespace RespectMoneyPower.Common.Spatial

@@ -4,7 +4,6 @@ using System.Linq;
 using GTA.Math;
 using GTA;
 using GTA.Native;
-using RespectMoneyPower.Common.Util;
 using RespectMoneyPower.Models;
 
 namespace RespectMoneyPower.Common.Spatial

@@ -84,7 +84,7 @@ namespace RespectMoneyPower.View.Components
             else if (Mission.Type == MissionType.Shootout)
             {
                 Sprite = null!;
-                CustomSprite = new("scripts\\RespectMoneyPower\\sprites\\shootout.png", SizeF.Empty, PointF.Empty);
+                CustomSprite = new("scripts/RespectMoneyPower/sprites/shootout.png", SizeF.Empty, PointF.Empty);
                 CustomSprite.Size = new((Height - 1) * 0.666f, (Height - 1) * 0.666f);
                 CustomSprite.Position = new((PosNew.X + 1) * 0.666f, (PosNew.Y + 1) * 0.666f);
                 Objective.AltTitle.Color = Color.Red;
@@ -92,7 +92,7 @@ namespace RespectMoneyPower.View.Components
             else if (Mission.Type == MissionType.Robbery)
             {
                 Sprite = null!;
-                CustomSprite = new("scripts\\RespectMoneyPower\\sprites\\robbery.png", SizeF.Empty, PointF.Empty);
+                CustomSprite = new("scripts/RespectMoneyPower/sprites/robbery.png", SizeF.Empty, PointF.Empty);
                 CustomSprite.Size = new((Height - 1) * 0.666f, (Height - 1) * 0.666f);
                 CustomSprite.Position = new((PosNew.X + 1) * 0.666f, (PosNew.Y + 1) * 0.666f);
                 Objective.AltTitle.Color = Color.Red;

@@ -43,8 +43,8 @@ namespace RespectMoneyPower.View.Components
                 Reposition(new(0, 0));
                 // Set color of power bar.
                 PowerItem.MonochromeColor = (Main.PlayerGang.Color, turf.Gang.Color);
-                // Lerping is only ever true here, since this branch requires an enemy turf.
-                PowerItem.Set(balance, isLerping: enemy);
+                // The marker sprite is only ever drawn here, since this branch requires an enemy turf.
+                PowerItem.Set(balance, drawSprite: enemy);
                 PowerItem.CenterFill.Color = Color.Ivory;
             }
             // Owned by the player, show member count instead.

@@ -40,7 +40,7 @@ namespace RespectMoneyPower.View.Menus
 
             Menu.Opening += OnOpening;
             // Main's stash opening handler also runs on open, after this menu's own handler.
-            Menu.Opening += Logic.Main.PlayerStash.OnOpening;
+            Menu.Opening += Main.PlayerStash.OnOpening;
         }
 
         private void OnOpening(object sender, EventArgs e)
@@ -76,7 +76,7 @@ namespace RespectMoneyPower.View.Menus
                 }
                 // Recheck at display time; balances may have changed since the amount was built.
                 confirmItem.Enabled = (netAmount > 0 && netAmount <= Game.Player.Money) ||
-                                      (netAmount < 0 && Math.Abs(netAmount) <= Logic.Main.PlayerStash.Inventory.Money);
+                                      (netAmount < 0 && Math.Abs(netAmount) <= Main.PlayerStash.Inventory.Money);
             }
             else
             {
@@ -111,9 +111,9 @@ namespace RespectMoneyPower.View.Menus
                 // The negative total is clamped to the stash balance. Switching action keeps the
                 // current total, so a store total can be reduced by take presses.
                 netAmount -= multiplier;
-                if (netAmount < 0 && Math.Abs(netAmount) > Logic.Main.PlayerStash.Inventory.Money)
+                if (netAmount < 0 && Math.Abs(netAmount) > Main.PlayerStash.Inventory.Money)
                 {
-                    netAmount = -Logic.Main.PlayerStash.Inventory.Money;
+                    netAmount = -Main.PlayerStash.Inventory.Money;
                 }
             }
 
@@ -132,13 +132,13 @@ namespace RespectMoneyPower.View.Menus
                 // The pending amount is applied without rechecking it here; the confirm row's
                 // Enabled state gates it.
                 Game.Player.Money -= netAmount;
-                Logic.Main.PlayerStash.Inventory.Money += netAmount;
+                Main.PlayerStash.Inventory.Money += netAmount;
                 Audio.PlaySoundFrontend("ROBBERY_MONEY_TOTAL", "HUD_FRONTEND_CUSTOM_SOUNDSET");
             }
             else if (netAmount < 0)
             {
                 Game.Player.Money += Math.Abs(netAmount);
-                Logic.Main.PlayerStash.Inventory.Money -= Math.Abs(netAmount);
+                Main.PlayerStash.Inventory.Money -= Math.Abs(netAmount);
                 Audio.PlaySoundFrontend("ROBBERY_MONEY_TOTAL", "HUD_FRONTEND_CUSTOM_SOUNDSET");
             }
 

@@ -1,8 +1,6 @@
 using LemonUI.Menus;
 using RespectMoneyPower.Common;
 using RespectMoneyPower.Models;
-using RespectMoneyPower.View.Panels;
-using RespectMoneyPower.Services;
 
 namespace RespectMoneyPower.View.Menus
 {

@@ -8,7 +8,6 @@ using RespectMoneyPower.View.Components;
 using System;
 using System.Linq;
 using Control = GTA.Control;
-using GlobalSettings = RespectMoneyPower.Models.GlobalSettings;
 
 namespace RespectMoneyPower.View.Menus
 {

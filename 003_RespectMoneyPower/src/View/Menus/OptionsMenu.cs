@@ -30,7 +30,7 @@ namespace RespectMoneyPower.View.Menus
             // closed.
             TurfBlipsItem.Checked = Models.Turf.ShowBlips;
             MinimapBlipsItem.Checked = Models.TurfBlip.ShowBlipsOnMinimap;
-            DealerBlipsItem.Checked = Logic.Main.VendorHandler.ShowBlips;
+            DealerBlipsItem.Checked = Main.VendorHandler.ShowBlips;
         }
 
         private void OnActivated(object sender, ItemActivatedArgs e)
@@ -45,16 +45,16 @@ namespace RespectMoneyPower.View.Menus
             {
                 Models.TurfBlip.ShowBlipsOnMinimap = !Models.TurfBlip.ShowBlipsOnMinimap;
                 // Mirrored into the saved data so the minimap preference is kept across saves.
-                Logic.Main.Data.ShowBlipsOnMinimap = Models.TurfBlip.ShowBlipsOnMinimap;
+                Main.Data.ShowBlipsOnMinimap = Models.TurfBlip.ShowBlipsOnMinimap;
                 if (Models.Turf.ShowBlips == true) Models.Turf.ShowBlips = true; // force legacy blip recreate, display on minimap is set on creation
             }
             else if(e.Item == DealerBlipsItem)
             {
-                Logic.Main.VendorHandler.ShowBlips = !Logic.Main.VendorHandler.ShowBlips;
+                Main.VendorHandler.ShowBlips = !Main.VendorHandler.ShowBlips;
             }
             else if(e.Item == SaveItem)
             {
-                Logic.Main.Data.Save(true);
+                Main.Data.Save(true);
             }
         }
     }

@@ -33,7 +33,7 @@ namespace RespectMoneyPower.View.Menus
 
             // Region names come from the playable zones' localized names; lookups later match on
             // these same strings.
-            RegionItem.Items = Logic.Main.PlayableZones.Select(val => val.LocalizedName).ToList();
+            RegionItem.Items = Main.PlayableZones.Select(val => val.LocalizedName).ToList();
             RegionItem.ItemChanged += OnItemChanged;
 
             Description = new Description(Menu, DescriptionType.Zone);
@@ -59,7 +59,7 @@ namespace RespectMoneyPower.View.Menus
 
         private void OnConfirm(object sender, EventArgs e)
         {
-            var zone = Logic.Main.PlayableZones.FirstOrDefault(val => val.LocalizedName == RegionItem.SelectedItem);
+            var zone = Main.PlayableZones.FirstOrDefault(val => val.LocalizedName == RegionItem.SelectedItem);
             // Entries must end in '$' with only digits before it, e.g. "25$" gives 25; any other
             // format makes int.Parse throw.
             var cut = int.Parse(CutItem.SelectedItem.TrimEnd('$'));
@@ -72,7 +72,7 @@ namespace RespectMoneyPower.View.Menus
 
         private void SetZone()
         {
-            var zone = Logic.Main.FindZoneByName(RegionItem.SelectedItem);
+            var zone = Main.FindZoneByName(RegionItem.SelectedItem);
             Description.Set(zone);
         }
 

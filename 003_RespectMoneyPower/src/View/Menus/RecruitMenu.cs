@@ -1,5 +1,4 @@
 using RespectMoneyPower.Logic;
-using RespectMoneyPower.Logic.Utils;
 using RespectMoneyPower.Models;
 using RespectMoneyPower.View.Components;
 using GTA;

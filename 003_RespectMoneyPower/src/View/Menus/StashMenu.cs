@@ -47,14 +47,14 @@ namespace RespectMoneyPower.View.Menus
 
         private void OnPlace(object sender, System.EventArgs e)
         {
-            Logic.Main.PlayerStash.StartPlacement();
+            Main.PlayerStash.StartPlacement();
             // Hide the menu so the player can position the stash in the world.
             Menu.Visible = false;
         }
 
         private void OnPick(object sender, System.EventArgs e)
         {
-            Logic.Main.PlayerStash.PickUp();
+            Main.PlayerStash.PickUp();
             Items.Remove(pickItem);
             Items.Add(placeItem);
             // Index 2 is the action row after Cash and Drugs, which puts the cursor back on the
@@ -70,9 +70,9 @@ namespace RespectMoneyPower.View.Menus
             Items.Add(cashItem);
             Items.Add(inventoryActionsItem);
 
-            cashItem.AltTitle = $"${Logic.Main.PlayerStash.Cash}";
+            cashItem.AltTitle = $"${Main.PlayerStash.Cash}";
 
-            var actionItem = Logic.Main.PlayerStash.State == model.StashState.Carrying ? placeItem : pickItem;
+            var actionItem = Main.PlayerStash.State == model.StashState.Carrying ? placeItem : pickItem;
             Items.Add(actionItem);
 
             Refresh();

@@ -1,12 +1,10 @@
 using LemonUI.Menus;
 using Models = RespectMoneyPower.Models;
 using GTA.Native;
-using RespectMoneyPower.Logic.Enums;
 using RespectMoneyPower.View.Components;
 using RespectMoneyPower.Logic;
 using System.Linq;
 using GTA;
-using RespectMoneyPower.Logic.Utils;
 
 namespace RespectMoneyPower.View.Menus
 {
@@ -98,7 +96,7 @@ namespace RespectMoneyPower.View.Menus
                 ClearItem.Enabled = false; // Hides behind menu transition
                 Member.Idle();
                 // The member menu is refreshed so it shows the new idle state.
-                Logic.UI.CustomMemberMenu.Refresh(Member);
+                UI.CustomMemberMenu.Refresh(Member);
                 DealItem.Enabled = true;
                 FollowItem.Enabled = true;
             }

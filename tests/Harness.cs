@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using System.Linq;
+using GTA;
+using RespectMoneyPower;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RespectMoneyPower.Tests
+{
+    /// <summary>
+    /// Runs each test in a fresh application domain, so the script's static state starts anew as
+    /// in a new game session, with the current directory at the test binaries (the game folder).
+    /// </summary>
+    public static class Harness
+    {
+        [Serializable]
+        private class Callback
+        {
+            public Action Body;
+
+            public void Invoke()
+            {
+                try
+                {
+                    Body();
+                    string error = StandIn.Lines.FirstOrDefault(l => l.StartsWith("error:"));
+                    if (error != null)
+                    {
+                        throw new Exception("a script stopped: " + error);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    AppDomain.CurrentDomain.SetData("failure", ex.ToString());
+                }
+            }
+        }
+
+        /// <summary>The body must capture nothing (it crosses into the new domain).</summary>
+        public static void Fresh(Action body)
+        {
+            AppDomain domain = AppDomain.CreateDomain("test", null, AppDomain.CurrentDomain.SetupInformation);
+            domain.DoCallBack(new Callback { Body = body }.Invoke);
+            string failure = (string)domain.GetData("failure");
+            Assert.True(failure == null, failure);
+        }
+
+        /// <summary>
+        /// Starts the script as the host does and runs its first frame; without a kept save the
+        /// game is new.
+        /// </summary>
+        public static Main Start(bool keepSave = false)
+        {
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            if (!keepSave && File.Exists("scripts/RespectMoneyPower/saves/savegame.dat"))
+            {
+                File.Delete("scripts/RespectMoneyPower/saves/savegame.dat");
+            }
+            StandIn.Reset();
+            // The zones of the shipped data, as the host's zone command names them.
+            StandIn.Zone("STRAW", -100, -100, 100, 100);
+            StandIn.Zone("CHAMH", -300, -100, -100, 100);
+            StandIn.Zone("DAVIS", -100, -300, 100, -100);
+            StandIn.Zone("RANCHO", 100, -100, 300, 100);
+            StandIn.Zone("KOREAT", -3100, -300, -300, 300);
+            StandIn.Zone("EBURO", 300, -300, 3100, 300);
+            StandIn.Zone("LMESA", -3100, 300, 3100, 3100);
+            StandIn.Zone("MIRR", -3100, -3100, 3100, -300);
+            Main main = new Main();
+            StandIn.Frames(1);
+            return main;
+        }
+
+        /// <summary>Presses a control and runs the frame that reads it.</summary>
+        public static void Press(Control control)
+        {
+            StandIn.Press(control);
+            StandIn.Frames(1);
+        }
+
+        /// <summary>The lines printed since the given count.</summary>
+        public static string Since(int count) => string.Join("\n", StandIn.Lines.Skip(count));
+    }
+}
