@@ -38,26 +38,31 @@ namespace RespectMoneyPower.Tests
             }
         }
 
-        /// <summary>The body must capture nothing (it crosses into the new domain).</summary>
-        public static void Fresh(Action body)
+        /// <summary>
+        /// The body must capture nothing (it crosses into the new domain). Without a kept save the
+        /// game is new: the save goes before the domain starts, as the script may load it as soon
+        /// as the body is compiled.
+        /// </summary>
+        public static void Fresh(Action body, bool keepSave = false)
         {
-            AppDomain domain = AppDomain.CreateDomain("test", null, AppDomain.CurrentDomain.SetupInformation);
+            string save = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "scripts/RespectMoneyPower/saves/savegame.dat");
+            if (!keepSave && File.Exists(save))
+            {
+                File.Delete(save);
+            }
+            AppDomainSetup setup = AppDomain.CurrentDomain.SetupInformation;
+            // Loaded from the test folder itself, so the sound stand-in lies beside NAudio.dll.
+            setup.ShadowCopyFiles = "false";
+            AppDomain domain = AppDomain.CreateDomain("test", null, setup);
             domain.DoCallBack(new Callback { Body = body }.Invoke);
             string failure = (string)domain.GetData("failure");
             Assert.True(failure == null, failure);
         }
 
-        /// <summary>
-        /// Starts the script as the host does and runs its first frame; without a kept save the
-        /// game is new.
-        /// </summary>
-        public static Main Start(bool keepSave = false)
+        /// <summary>Starts the script as the host does and runs its first frame.</summary>
+        public static Main Start()
         {
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
-            if (!keepSave && File.Exists("scripts/RespectMoneyPower/saves/savegame.dat"))
-            {
-                File.Delete("scripts/RespectMoneyPower/saves/savegame.dat");
-            }
             StandIn.Reset();
             // The zones of the shipped data, as the host's zone command names them.
             StandIn.Zone("STRAW", -100, -100, 100, 100);
@@ -71,6 +76,22 @@ namespace RespectMoneyPower.Tests
             Main main = new Main();
             StandIn.Frames(1);
             return main;
+        }
+
+        /// <summary>
+        /// Opens the gang choice with the menu key and joins the gang that many rows down (0: The
+        /// Families, 1: Ballas, 2: Vagos).
+        /// </summary>
+        public static void ChooseGang(int row = 0)
+        {
+            StandIn.Key(System.Windows.Forms.Keys.I);
+            StandIn.Frames(1);
+            for (int i = 0; i < row; i++)
+            {
+                Press(Control.FrontendDown);
+            }
+            Press(Control.FrontendAccept);
+            StandIn.Frames(1);
         }
 
         /// <summary>Presses a control and runs the frame that reads it.</summary>

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using GTA;
 using RespectMoneyPower;
@@ -20,6 +21,47 @@ namespace RespectMoneyPower.Tests
                 {
                     Assert.Contains(StandIn.Entities.OfType<Ped>(), p => p.Position.DistanceTo(spot) < 1f);
                 }
+            });
+        }
+
+        [Fact]
+        public void AutosaveWritesTheSaveAndANewStartLoadsWhatWasSaved()
+        {
+            Harness.Fresh(() =>
+            {
+                Harness.Start();
+                Harness.ChooseGang(1);
+                Main.PlayerInventory.AddDrug(Models.DrugType.Meth, 5, 2);
+                Main.PlayerStash.Cash = 1234;
+                Main.PlayerCrew.Recruit(new Models.Recruit(StandIn.Spawn(PedHash.BallaSout01GMY, new GTA.Math.Vector3(2, 2, 0))));
+                StandIn.Wait(Data.AutosaveInterval - 1000);
+                Assert.False(File.Exists("scripts/RespectMoneyPower/saves/savegame.dat"));
+                StandIn.Wait(1000);
+                Assert.True(File.Exists("scripts/RespectMoneyPower/saves/savegame.dat"));
+            });
+            Harness.Fresh(() =>
+            {
+                Harness.Start();
+                Assert.Contains("Save data successfully loaded.", Harness.Since(0));
+                Assert.Same(Main.FindGangByName("Ballas"), Main.PlayerGang);
+                Assert.Equal(new[] { 5, 2 }, Main.PlayerInventory.Drugs[Models.DrugType.Meth].Units);
+                Assert.Equal(1234, Main.PlayerStash.Cash);
+                Assert.Single(Main.PlayerCrew.Members, m => m.IsSpawned && m.Ped.Position == new GTA.Math.Vector3(2, 2, 0));
+            }, keepSave: true);
+        }
+
+        [Fact]
+        public void QuitRemovesTheScriptsEntitiesAndBlips()
+        {
+            Harness.Fresh(() =>
+            {
+                Harness.Start();
+                Harness.ChooseGang(0);
+                StandIn.Frames(100);
+                Assert.True(StandIn.Entities.Count() > 1);
+                StandIn.Abort();
+                Assert.Equal(new Entity[] { Game.Player.Character }, StandIn.Entities);
+                Assert.DoesNotContain(Main.Blips, b => b.Exists());
             });
         }
     }

@@ -64,7 +64,7 @@ namespace BehavioursFramework
         /// </summary>
         public bool IsCameraLookingAtPed(float maxAngleDegrees)
         {
-            if (!Function.Call<bool>(Hash.HAS_ENTITY_CLEAR_LOS_TO_ENTITY_IN_FRONT, Ped))
+            if (!Function.Call<bool>(Hash.HAS_ENTITY_CLEAR_LOS_TO_ENTITY_IN_FRONT, Ped, Game.Player.Character))
             {
                 return false;
             }

@@ -807,6 +807,7 @@ namespace RespectMoneyPower
             {
                 entity?.Delete();
             }
+            PlayerStash.Prop?.Delete();
             foreach (Gang gang in Gangs)
             {
                 gang.RelationshipGroup.Remove();

@@ -184,7 +184,8 @@ namespace GTA
         public bool IsRunning => false;
         public bool IsSprinting => false;
         public bool IsStopped => !IsMoving;
-        public bool IsIdle => !IsWalking && TaskName == null;
+        // Turning is done at once (TaskInvoker.TurnTo), so a ped left facing its target stands idle.
+        public bool IsIdle => !IsWalking && (TaskName == null || TaskName == "TurnTo");
         public bool IsInCombat => IsAlive && TaskName != null && (TaskName.StartsWith("Fight") || TaskName.StartsWith("Combat"));
         public bool IsInMeleeCombat => false;
         public bool IsFleeing => IsAlive && TaskName != null && (TaskName == "FleeFrom" || TaskName == "ReactAndFlee");
@@ -375,6 +376,10 @@ namespace GTA
         internal Prop(Model model, Vector3 position) : base(model, position, 1000)
         {
         }
+
+        // An ambient pickup, and the cash it gives when the player collects it.
+        internal bool IsPickup;
+        internal int Cash;
     }
 
     [Serializable]
@@ -830,7 +835,16 @@ namespace GTA
         public void PlayAnimation(string animDict, string animName, float blendInSpeed, float blendOutSpeed, int duration, AnimationFlags flags, float playbackRate) => Animate(animDict, animName, duration, flags);
 
         public void EnterVehicle(Vehicle vehicle, VehicleSeat seat = VehicleSeat.Any, int timeout = -1, float speed = 1f, EnterVehicleFlags flag = EnterVehicleFlags.None) => Set("EnterVehicle", vehicle);
-        public void LeaveVehicle(LeaveVehicleFlags flags = LeaveVehicleFlags.None) => Set("LeaveVehicle");
+        // Leaving is done at once, as turning is: the ped is out of its vehicle.
+        public void LeaveVehicle(LeaveVehicleFlags flags = LeaveVehicleFlags.None)
+        {
+            if (ped != null)
+            {
+                ped.CurrentVehicle = null;
+                ped.SeatIndex = VehicleSeat.None;
+            }
+            Set("LeaveVehicle");
+        }
         public void DriveTo(Vehicle vehicle, Vector3 target, float speed, VehicleDrivingFlags flags, float radius) => Set("DriveTo");
         public void DriveTo(Vehicle vehicle, Vector3 target, float radius, float speed, DrivingStyle style) => Set("DriveTo");
         public void CruiseWithVehicle(Vehicle vehicle, float speed, VehicleDrivingFlags flags) => Set("CruiseWithVehicle");

@@ -26,6 +26,8 @@ namespace GTA
         MexGoon02GMY,
         MexGoon03GMY,
         Vagos01GFY,
+        Hipster01AMY,
+        Business01AFY,
     }
 
     public enum VehicleHash

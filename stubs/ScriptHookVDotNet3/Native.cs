@@ -71,6 +71,13 @@ namespace GTA.Native
                 case Hash.IS_PED_FACING_PED:
                     var ped = (Ped)a[0];
                     return Vector3.Angle(ped.ForwardVector, ((Ped)a[1]).Position - ped.Position) <= args[2].Float;
+                case Hash.TASK_HANDS_UP: // hands up, facing the ped given
+                    ((Ped)a[0]).Perform(new List<TaskStep> { new TaskStep { Name = hash.ToString() } });
+                    ((Ped)a[0]).Face(((Entity)a[2]).Position);
+                    return null;
+                case Hash.RENDER_SCRIPT_CAMS: // the active script camera renders, or the gameplay camera again
+                    World.RenderingCamera = (bool)a[0] ? Camera.Active : null;
+                    return null;
                 case Hash.GET_HEADING_FROM_VECTOR_2D:
                     return Entity.HeadingOf(args[0].Float, args[1].Float);
                 case Hash.TASK_TURN_PED_TO_FACE_ENTITY:
@@ -100,6 +107,7 @@ namespace GTA.Native
                     var played = (Ped)a[0];
                     TaskStep step = played.CurrentStepAt(out int elapsed);
                     return played.IsPlaying((string)a[1], (string)a[2]) && step.Duration > 0 ? (float)elapsed / step.Duration : 0f;
+                case (Hash)0x5407B7288D0478B7: // the peds in combat with a target (Main.PlayerIsInCombat)
                 case Hash.COUNT_PEDS_IN_COMBAT_WITH_TARGET:
                     return StandIn.World.OfType<Ped>().Count(p => p.IsInCombat && p.CurrentStep.Target == (Entity)a[0]);
                 case Hash.REGISTER_PEDHEADSHOT:

@@ -66,7 +66,7 @@ namespace GTA
             PedGroup.Groups.Clear();
             PedGroup.Leaders.Clear();
             RelationshipGroup.Relations.Clear();
-            Player = new Player(new Ped(new Model(PedHash.Franklin), Vector3.Zero) { IsPersistent = true });
+            Player = new Player(new Ped(new Model(PedHash.Franklin), Vector3.Zero) { IsPersistent = true, RelationshipGroup = "PLAYER" }); // the player's own group
             UI.Screen.LastHelp = null;
         }
 
@@ -96,7 +96,19 @@ namespace GTA
                 JustPressed.UnionWith(pending);
                 pending.Clear();
                 Disabled.Clear();
+                CollectPickups();
                 Raise(s => s.RaiseTick());
+            }
+        }
+
+        // The player alive and on foot collects the ambient pickups within 1.5 m, with their cash.
+        private static void CollectPickups()
+        {
+            Ped player = Player.Character;
+            foreach (Prop pickup in World.OfType<Prop>().Where(p => p.IsPickup && player.IsAlive && !player.IsInVehicle() && p.Position.DistanceTo(player.Position) < 1.5f).ToList())
+            {
+                Player.Money += pickup.Cash;
+                pickup.Delete();
             }
         }
 

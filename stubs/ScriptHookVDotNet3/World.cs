@@ -35,9 +35,11 @@ namespace GTA
 
         public static Prop CreateProp(Model model, Vector3 position, bool dynamic, bool placeOnGround) => new Prop(model, position);
 
-        public static Prop CreateAmbientPickup(PickupType type, Vector3 position, Model model, int value) => new Prop(model, position);
+        public static Prop CreateAmbientPickup(PickupType type, Vector3 position, Model model, int value) => new Prop(model, position) { IsPickup = true, Cash = IsCash(type) ? value : 0 };
 
-        public static Prop CreateAmbientPickup(PickupType type, Vector3 position, int flags, int value, Model model) => new Prop(model, position);
+        public static Prop CreateAmbientPickup(PickupType type, Vector3 position, int flags, int value, Model model) => CreateAmbientPickup(type, position, model, value);
+
+        private static bool IsCash(PickupType type) => type == PickupType.MoneyVariable || type == PickupType.MoneyMedBag || type == PickupType.PortableCashDropMoneyBagWithRandomValue;
 
         public static Pickup CreatePickup(PickupType type, Vector3 position, Vector3 rotation, Model model) => new Pickup(position);
 
@@ -132,7 +134,10 @@ namespace GTA
     {
         public Vector3 Position { get; set; }
         public Vector3 Rotation { get; set; }
-        public bool IsActive { get; set; }
+        // The last camera made active is the one RENDER_SCRIPT_CAMS renders.
+        internal static Camera Active;
+        private bool active;
+        public bool IsActive { get => active; set { active = value; Active = value ? this : Active == this ? null : Active; } }
         public void Delete() => IsActive = false;
         public void Destroy() => Delete();
         public void PointAt(Vector3 target) { }

@@ -185,8 +185,8 @@ namespace RespectMoneyPower.Behaviours
             Ped.PlayAmbientSpeech("GENERIC_FRIGHTENED_HIGH", SpeechModifier.Force);
             Ped.Task.ReactAndFlee(Player);
             Player.Task.ClearAll();
-            DeleteCameras();
             Finish();
+            DeleteCameras();
         }
 
         private void CreateCameras()

@@ -40,6 +40,7 @@ namespace RespectMoneyPower.Logic
 
         public void SpawnDealers(bool restock = false)
         {
+            ToggleBlips(false);
             // New vendors are created on restock or when the list is null or empty, and old ones
             // are deleted first. Otherwise each existing vendor is reloaded and given a new blip.
             if ((restock || Vendors == null) || !Vendors.Any())
@@ -58,7 +59,6 @@ namespace RespectMoneyPower.Logic
                     var gang = loc.gang;
                     var pos = new PositionData(loc.Position, loc.Heading);
                     DrugVendor dealer = new DrugVendor(gang, pos);
-                    AddDealerBlip(dealer);
 
                     Vendors.Add(dealer);
                 }
@@ -68,11 +68,11 @@ namespace RespectMoneyPower.Logic
                 foreach (DrugVendor d in Vendors)
                 {
                     d.Load();
-                    AddDealerBlip(d);
                 }
 
             }
 
+            ToggleBlips(BlipsEnabled);
             // Both paths store the current day, so the restock check below fires at most once per
             // day.
             LastRestockDay = World.CurrentDate.DayOfYear;

@@ -166,11 +166,11 @@ namespace RespectMoneyPower.Missions
         {
             if (Started)
             {
-                // Finish runs here but the frame does not return, so scenario processing below
+                // Fail finishes here but the frame does not return, so scenario processing below
                 // still happens once more.
                 if (failCondition)
                 {
-                    Finish();
+                    Fail();
                 }
 
                 if (!scenario.IsSetup)

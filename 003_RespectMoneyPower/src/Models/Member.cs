@@ -36,7 +36,7 @@ namespace RespectMoneyPower.Models
 
         public bool IsDead => IsSpawned && Ped.IsDead;
 
-        public bool IsFleeing => IsSpawned && Ped.IsDead;
+        public bool IsFleeing => IsSpawned && Ped.IsFleeing;
 
         /// <summary>
         /// When the player has no gang, every member counts as a rival.

@@ -29,7 +29,7 @@ namespace RespectMoneyPower.Models
 
         private const int CooldownInterval = 30000;
 
-        private BehavioursFramework.GameTimer cooldownTimer = new BehavioursFramework.GameTimer();
+        private static BehavioursFramework.GameTimer cooldownTimer = new BehavioursFramework.GameTimer();
 
         private Turf turf;
 
@@ -92,10 +92,7 @@ namespace RespectMoneyPower.Models
             // Enqueue tutorials
             var killsTutorial = "You're in a ~r~Turf War~w~! Inflict casualties on rival gang members to weaken the enemy's hold on the territory.";
             var integrityTutorial = "Each enemy you take down reduces the territory's integrity. Drop it to zero to capture the turf for your gang.";
-            // These tutorial lines are queued every time a war starts. The block below adds them a
-            // second time only on the first war.
-            Main.Tutorials.Add(0, (killsTutorial, 6000), (integrityTutorial, 8000));
-
+            // Queued only on the first war.
             if (!Main.Tutorials.IsTutorialCompleted(TutorialType.TurfWar))
             {
                 var firstKillsTutorial = "You're in a ~r~Turf War~w~! Inflict casualties on rival gang members to weaken the enemy's hold on the territory.";

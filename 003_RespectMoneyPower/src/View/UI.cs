@@ -43,11 +43,12 @@ namespace RespectMoneyPower
 
         public static StashMenu StashMenu => MainMenu.StashMenu;
         public static bool MenuVisible => Menus.Any(m => m.Visible);
-        public static bool IsStashMenuVisible => StashMenu.Visible;
         /// <summary>
-        /// True while the stash menu or any menu under it is open.
+        /// Both are true while the stash menu or any menu under it is open: the stash keeps its
+        /// trunk open and plays its close sound only once all of them are closed.
         /// </summary>
-        public static bool AreStashSubmenusVisible => IsStashMenuVisible || StashMenu.Children.Any(m => m.Visible);
+        public static bool IsStashMenuVisible => StashMenu.Visible || StashMenu.Children.Any(m => m.Visible);
+        public static bool AreStashSubmenusVisible => IsStashMenuVisible;
 
         /// <summary>
         /// Closes every open menu, or opens the gang choice while the player has no gang and the

@@ -18,7 +18,7 @@ namespace RespectMoneyPower.Behaviours.States
 
         public override void Update()
         {
-
+            HandleTransitions();
         }
 
         protected override void HandleTransitions()

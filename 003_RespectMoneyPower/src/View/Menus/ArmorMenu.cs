@@ -56,7 +56,7 @@ namespace RespectMoneyPower.View.Menus
                 }
                 else
                 {
-                    item.Description = $"Buy this armor for this member.";
+                    item.Description = "Buy this armor for this member.";
                     item.Enabled = Game.Player.Money >= armor.Price;
                 }
                 Menu.Add(item);

@@ -330,6 +330,7 @@ namespace RespectMoneyPower.View.Menus
                     else
                     {
                         Main.PlayerInventory.TakeDrug(drug.Type, Transfer[drug]);
+                        Inventory.AddDrug(drug.Type, Transfer[drug]);
                     }
 				}
 

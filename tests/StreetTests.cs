@@ -1,0 +1,140 @@
+using System.Linq;
+using GTA;
+using GTA.Math;
+using RespectMoneyPower;
+using RespectMoneyPower.Behaviours;
+using RespectMoneyPower.Behaviours.States;
+using RespectMoneyPower.Common;
+using RespectMoneyPower.Logic;
+using RespectMoneyPower.Models;
+using Xunit;
+
+namespace RespectMoneyPower.Tests
+{
+    public class StreetTests
+    {
+        // Runs frames until the condition holds, at most n.
+        private static bool Until(System.Func<bool> condition, int n = 2000)
+        {
+            for (int i = 0; i < n && !condition(); i++)
+            {
+                StandIn.Frames(1);
+            }
+            return condition();
+        }
+
+        [Fact]
+        public void GangGroupSpawnsTauntsAndConfrontationEndsByDefuseOrRobbery()
+        {
+            Harness.Fresh(() =>
+            {
+                Harness.Start();
+                // The spawner allows gang members in proportion to the civilians about.
+                for (int i = 0; i < 20; i++)
+                {
+                    StandIn.Spawn(PedHash.Hipster01AMY, new Vector3(i, 500, 0));
+                }
+                StandIn.Frames(20);
+                GangGroup group = GangSpawner.ActiveGangGroups.Single();
+                Assert.IsType<WanderState>(group.CurrentState);
+                Assert.Contains(World.GetZoneDisplayName(group.GetLeaderPed().Position), new[] { "STRAW", "CHAMH", "DAVIS", "RANCHO" });
+                // One member sees the player from behind, one stands where the player looks.
+                StandIn.Move(group.Peds[0], new Vector3(0, -5, 0));
+                StandIn.Move(group.Peds[1], new Vector3(0, 5, 0));
+                Assert.True(Until(() => group.CurrentState is TauntState && GameplayCamera.IsHintActive));
+                Harness.Press(Control.Context);
+                Assert.True(Until(() => group.CurrentState is ConfrontationState || group.CurrentState is RobberyState));
+                if (group.CurrentState is ConfrontationState)
+                {
+                    Assert.True(Until(() => GameplayCamera.IsHintActive));
+                    Harness.Press(Control.Enter);
+                    Assert.True(Until(() => group.CurrentState is WanderState));
+                    return;
+                }
+                // Robbed: the player complies and loses money; the group flees.
+                Game.Player.Money = 300;
+                Assert.True(Until(() => StandIn.Lines.Any(l => l.Contains("You are being ~r~robbed"))));
+                Harness.Press(Control.Context);
+                Assert.True(Until(() => group.CurrentState is FlightState));
+                Assert.Equal(0, Game.Player.Money);
+                Assert.All(group.Peds, p => Assert.Equal("FleeFrom", p.TaskName));
+            });
+        }
+
+        [Fact]
+        public void HoldUpMakesTheVictimHandOverCashThatThePlayerPicksUp()
+        {
+            Harness.Fresh(() =>
+            {
+                Harness.Start();
+                Ped victim = StandIn.Spawn(PedHash.Hipster01AMY, new Vector3(0, 3, 0));
+                StandIn.Give(WeaponHash.Pistol);
+                StandIn.Aim(victim);
+                Harness.Press(Control.Context);
+                Assert.True(Until(() => victim.TaskName == "FleeFrom"));
+                Prop cash = StandIn.Entities.OfType<Prop>().Single(p => p.Position.DistanceTo(victim.Position) < 2f);
+                StandIn.MovePlayer(cash.Position);
+                StandIn.Frames(2);
+                Assert.False(cash.Exists());
+                Assert.InRange(Game.Player.Money, 50, 99);
+            });
+        }
+
+        [Fact]
+        public void DeathTakesDrugsAndMoneyAndTellsThePlayer()
+        {
+            Harness.Fresh(() =>
+            {
+                Harness.Start();
+                Game.Player.Money = 1000;
+                Main.PlayerInventory.Drugs[DrugType.Weed].Add(10);
+                Game.Player.CanControlCharacter = false;
+                StandIn.Kill(Game.Player.Character);
+                StandIn.Frames(2);
+                Assert.Equal(0, Game.Player.Money);
+                Assert.True(Main.PlayerInventory.IsEmpty);
+                Assert.DoesNotContain("All your money and drugs are gone", Harness.Since(0));
+                // Back in control, the notice shows once.
+                Game.Player.CanControlCharacter = true;
+                StandIn.Frames(2);
+                Assert.Single(StandIn.Lines, l => l.Contains("All your money and drugs are gone"));
+            });
+        }
+
+        [Fact]
+        public void GangPedOnARivalTurfIsReplacedByAMemberOfTheTurfsGang()
+        {
+            Harness.Fresh(() =>
+            {
+                Harness.Start();
+                // A Ballas ped walks on the Families' turf of Chamberlain Hills.
+                Ped stray = StandIn.Spawn(PedHash.BallaEast01GMY, new Vector3(-200, 0, 0));
+                Assert.True(Until(() => !stray.Exists()));
+                Gang families = Main.FindGangByName("The Families");
+                Assert.True(Until(() => StandIn.Entities.OfType<Ped>().Any(p => p.Position.DistanceTo(new Vector3(-200, 0, -1)) < 0.1f && p.Opacity == 255)));
+                Ped member = StandIn.Entities.OfType<Ped>().Single(p => p.Position.DistanceTo(new Vector3(-200, 0, -1)) < 0.1f);
+                Assert.Contains(member.Model, families.PedModels);
+                Assert.Equal(families.RelationshipGroup, member.RelationshipGroup);
+                Assert.Same(families.Turves.Single(), Main.GetPedTurf(member));
+            });
+        }
+
+        [Fact]
+        public void DroppedLootOfAKilledDealerGoesIntoTheInventory()
+        {
+            Harness.Fresh(() =>
+            {
+                Harness.Start();
+                Assert.True(Until(() => Main.Turves.SelectMany(t => t.Dealers).Any(d => d.Ped != null && d.Ped.Exists() && !d.Inventory.IsEmpty), 400));
+                DrugDealer dealer = Main.Turves.SelectMany(t => t.Dealers).First(d => d.Ped != null && d.Ped.Exists() && !d.Inventory.IsEmpty);
+                int grams = dealer.Inventory.Drugs.Values.Sum(d => d.TotalGrams);
+                StandIn.Kill(dealer.Ped);
+                StandIn.Frames(2);
+                Assert.True(Main.PlayerInventory.IsEmpty);
+                StandIn.MovePlayer(dealer.Ped.Position);
+                StandIn.Frames(2);
+                Assert.Equal(grams, Main.PlayerInventory.Drugs.Values.Sum(d => d.TotalGrams));
+            });
+        }
+    }
+}

@@ -1,0 +1,144 @@
+using System.Linq;
+using GTA;
+using GTA.Math;
+using RespectMoneyPower;
+using RespectMoneyPower.Models;
+using Xunit;
+
+namespace RespectMoneyPower.Tests
+{
+    public class TurfTests
+    {
+        /// <summary>Joins The Families, arms the player in Davis (Ballas) and lets the script take in that many Ballas.</summary>
+        private static Ped[] EnterDavis(int ballas)
+        {
+            Harness.Start();
+            Harness.ChooseGang(0);
+            StandIn.Give(WeaponHash.Pistol);
+            StandIn.MovePlayer(new Vector3(0, -200, 0));
+            var peds = Enumerable.Range(1, ballas).Select(i => StandIn.Spawn(PedHash.BallaOrig01GMY, new Vector3(i * 3, -190, 0))).ToArray();
+            StandIn.Frames(25);
+            return peds;
+        }
+
+        private static void Shoot(Ped ped)
+        {
+            StandIn.Aim(ped);
+            StandIn.Kill(ped);
+            StandIn.Frames(25);
+        }
+
+        [Fact]
+        public void TurfWar_KillsStartTheWarWithItsBarsAndWinningTakesTheTurfOver()
+        {
+            Harness.Fresh(() =>
+            {
+                var ballas = EnterDavis(5);
+                var davis = Main.Turves.First(t => t.Name == "Davis");
+                foreach (var ped in ballas.Take(3)) Shoot(ped);
+                Assert.True(TurfWar.Active);
+                Assert.True(UI.Pool.AreAnyVisible);
+                Shoot(ballas[3]);
+                Shoot(ballas[4]);
+                Assert.Same(Main.PlayerGang, davis.Gang);
+                Assert.True(davis.PlayerTerritory);
+                Assert.Equal(Main.PlayerGang.BlipColor, davis.Blip.Color);
+                Assert.False(TurfWar.Active);
+                Assert.Contains("message: ~y~TERRITORY CAPTURED~w~ / Davis is now under your gang's control.", Harness.Since(0));
+            });
+        }
+
+        [Fact]
+        public void TurfWar_CountsOnlyKillsNearTheTurfLastsWhileThePlayerFightsThenEnds()
+        {
+            Harness.Fresh(() =>
+            {
+                var ballas = EnterDavis(5);
+                StandIn.MovePlayer(new Vector3(0, 200, 0));
+                Shoot(ballas[0]);
+                Assert.Equal(0, TurfWar.CurrentKills);
+                StandIn.MovePlayer(new Vector3(0, -200, 0));
+                foreach (var ped in ballas.Skip(1).Take(3)) Shoot(ped);
+                Assert.True(TurfWar.Active);
+                ballas[4].Task.FightAgainst(Game.Player.Character);
+                StandIn.Wait(100000);
+                Assert.True(TurfWar.Active);
+                ballas[4].Task.ClearAll();
+                StandIn.Frames(2);
+                Assert.False(TurfWar.Active);
+                Assert.False(UI.Pool.AreAnyVisible);
+                Assert.Equal("Ballas", Main.Turves.First(t => t.Name == "Davis").Gang.Name);
+            });
+        }
+
+        [Fact]
+        public void TurfEconomy_AnOwnedTurfEarnsRestocksAndPaysOutInTerritoriesOnlyInside()
+        {
+            Harness.Fresh(() =>
+            {
+                foreach (var ped in EnterDavis(5)) Shoot(ped);
+                var davis = Main.Turves.First(t => t.Name == "Davis");
+                Assert.Empty(davis.Dealers);
+                StandIn.Wait(620000);
+                Assert.NotEmpty(davis.Dealers);
+                StandIn.MovePlayer(Vector3.Zero);
+                StandIn.Key(System.Windows.Forms.Keys.I);
+                StandIn.Frames(1);
+                for (int i = 0; i < 6; i++) Harness.Press(Control.FrontendDown);
+                Harness.Press(Control.FrontendAccept);
+                Harness.Press(Control.FrontendDown);
+                Harness.Press(Control.FrontendAccept);
+                Assert.Equal(0, Game.Player.Money);
+                Harness.Press(Control.FrontendCancel);
+                StandIn.MovePlayer(new Vector3(0, -200, 0));
+                int income = (int)davis.GeneratedIncome, seen = StandIn.Lines.Count;
+                Harness.Press(Control.FrontendAccept);
+                Assert.Contains($"menu: > Davis  ${income}", Harness.Since(seen));
+                Assert.True(income > 0);
+                Harness.Press(Control.FrontendAccept);
+                Assert.Equal(income, Game.Player.Money);
+                Assert.Equal(0, davis.GeneratedIncome);
+            });
+        }
+
+        [Fact]
+        public void Trespass_ARivalTurfSendsItsMembersAtThePlayerButNotOwnTurf()
+        {
+            Harness.Fresh(() =>
+            {
+                Harness.Start();
+                Harness.ChooseGang(0);
+                StandIn.MovePlayer(new Vector3(-200, 0, 0));
+                var own = StandIn.Spawn(PedHash.Famca01GMY, new Vector3(-200, -15, 0));
+                StandIn.Wait(15000);
+                StandIn.MovePlayer(new Vector3(0, -200, 0));
+                var rival = StandIn.Spawn(PedHash.BallaOrig01GMY, new Vector3(0, -215, 0));
+                StandIn.Wait(15000);
+                Assert.Contains("TASK_GOTO_ENTITY_AIMING", StandIn.Describe(rival));
+                Assert.DoesNotContain("AIMING", StandIn.Describe(own));
+            });
+        }
+
+        [Fact]
+        public void Tutorials_TheFirstTurfWarShowsItsHelpLinesOnce()
+        {
+            Harness.Fresh(() =>
+            {
+                var ballas = EnterDavis(3);
+                foreach (var ped in ballas) Shoot(ped);
+                StandIn.Wait(100000);
+                Assert.False(TurfWar.Active);
+                StandIn.MovePlayer(new Vector3(200, 0, 0));
+                var vagos = Enumerable.Range(1, 3).Select(i => StandIn.Spawn(PedHash.MexGoon01GMY, new Vector3(200 + i * 3, 10, 0))).ToArray();
+                StandIn.Frames(25);
+                foreach (var ped in vagos) Shoot(ped);
+                Assert.True(TurfWar.Active);
+                StandIn.Wait(20000);
+                var help = StandIn.Lines.Where(l => l.StartsWith("help:")).ToList();
+                Assert.Equal(2, help.Count);
+                Assert.StartsWith("help: You're in a ~r~Turf War~w~!", help[0]);
+                Assert.StartsWith("help: Each enemy you take down", help[1]);
+            });
+        }
+    }
+}
