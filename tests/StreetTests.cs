@@ -136,5 +136,20 @@ namespace RespectMoneyPower.Tests
                 Assert.Equal(grams, Main.PlayerInventory.Drugs.Values.Sum(d => d.TotalGrams));
             });
         }
+        [Fact]
+        public void HostileGangPedThatSeesThePlayerSendsAThreat()
+        {
+            Harness.Fresh(() =>
+            {
+                Harness.Start();
+                Gang ballas = Main.FindGangByName("Ballas");
+                ballas.PlayerRelationship.RecordEvent(AttitudeEventType.MemberKilled, 20f);
+                Assert.True(ballas.PlayerRelationship.Attitude < -10f);
+                // A Ballas ped behind the player looks at it.
+                StandIn.Spawn(PedHash.BallaEast01GMY, new Vector3(0, -5, 0));
+                int count = StandIn.Lines.Count;
+                Assert.True(Until(() => Harness.Since(count).Contains("notify:"), 200));
+            });
+        }
     }
 }

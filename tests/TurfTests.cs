@@ -72,7 +72,7 @@ namespace RespectMoneyPower.Tests
         }
 
         [Fact]
-        public void TurfEconomy_AnOwnedTurfEarnsRestocksAndPaysOutInTerritoriesOnlyInside()
+        public void TurfEconomy_AnOwnedTurfEarnsPaysOutInTerritoriesOnlyInsideAndItsRestockedDealerSells()
         {
             Harness.Fresh(() =>
             {
@@ -98,6 +98,14 @@ namespace RespectMoneyPower.Tests
                 Harness.Press(Control.FrontendAccept);
                 Assert.Equal(income, Game.Player.Money);
                 Assert.Equal(0, davis.GeneratedIncome);
+                // The restocked dealer, stocked, sells to one of the passers-by around it.
+                var dealer = davis.Dealers[0];
+                dealer.Inventory.AddDrug(DrugType.Weed, 20);
+                StandIn.MovePlayer(dealer.Position + new Vector3(20, 0, 0));
+                StandIn.Frames(40);
+                var around = Enumerable.Range(0, 12).Select(i => StandIn.Spawn(PedHash.Hipster01AMY, dealer.Ped.Position + new Vector3((float)System.Math.Cos(i * 0.5) * 1.2f, (float)System.Math.Sin(i * 0.5) * 1.2f, 0))).ToArray();
+                StandIn.Wait(60000);
+                Assert.Contains(around, p => StandIn.Describe(p).Contains("WanderAround"));
             });
         }
 

@@ -105,7 +105,7 @@ namespace BehavioursFramework
             else
             {
                 WeaponGroup activeWeaponGroup = ped.Weapons.BestWeapon.Group;
-                return activeWeaponGroup != WeaponGroup.Melee && activeWeaponGroup != WeaponGroup.Thrown;
+                return activeWeaponGroup != WeaponGroup.Unarmed && activeWeaponGroup != WeaponGroup.Melee && activeWeaponGroup != WeaponGroup.Thrown;
             }
         }
 

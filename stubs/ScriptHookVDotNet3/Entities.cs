@@ -751,6 +751,8 @@ namespace GTA
         internal string Dict;
         internal string Clip;
         internal int Duration = -1;
+        internal Vector3? To;
+        internal VehicleSeat Seat;
     }
 
     // Records what a ped is told to do; nobody moves.
@@ -834,7 +836,7 @@ namespace GTA
         public void PlayAnimation(string animDict, string animName, float speed, int duration, AnimationFlags flags) => Animate(animDict, animName, duration, flags);
         public void PlayAnimation(string animDict, string animName, float blendInSpeed, float blendOutSpeed, int duration, AnimationFlags flags, float playbackRate) => Animate(animDict, animName, duration, flags);
 
-        public void EnterVehicle(Vehicle vehicle, VehicleSeat seat = VehicleSeat.Any, int timeout = -1, float speed = 1f, EnterVehicleFlags flag = EnterVehicleFlags.None) => Set("EnterVehicle", vehicle);
+        public void EnterVehicle(Vehicle vehicle, VehicleSeat seat = VehicleSeat.Any, int timeout = -1, float speed = 1f, EnterVehicleFlags flag = EnterVehicleFlags.None) => Add(new TaskStep { Name = "EnterVehicle", Target = vehicle, Seat = seat });
         // Leaving is done at once, as turning is: the ped is out of its vehicle.
         public void LeaveVehicle(LeaveVehicleFlags flags = LeaveVehicleFlags.None)
         {
@@ -843,10 +845,10 @@ namespace GTA
                 ped.CurrentVehicle = null;
                 ped.SeatIndex = VehicleSeat.None;
             }
-            Set("LeaveVehicle");
+            Set("LeaveVehicle", null, ped == null ? 0 : -1);
         }
-        public void DriveTo(Vehicle vehicle, Vector3 target, float speed, VehicleDrivingFlags flags, float radius) => Set("DriveTo");
-        public void DriveTo(Vehicle vehicle, Vector3 target, float radius, float speed, DrivingStyle style) => Set("DriveTo");
+        public void DriveTo(Vehicle vehicle, Vector3 target, float speed, VehicleDrivingFlags flags, float radius) => Add(new TaskStep { Name = "DriveTo", To = target });
+        public void DriveTo(Vehicle vehicle, Vector3 target, float radius, float speed, DrivingStyle style) => Add(new TaskStep { Name = "DriveTo", To = target });
         public void CruiseWithVehicle(Vehicle vehicle, float speed, VehicleDrivingFlags flags) => Set("CruiseWithVehicle");
         public void CruiseWithVehicle(Vehicle vehicle, float speed, DrivingStyle style) => Set("CruiseWithVehicle");
         public void ParkVehicle(Vehicle vehicle, Vector3 position, float heading, ParkType type, float radius = 20f, bool keepEngineOn = false) => Set("ParkVehicle");
@@ -854,6 +856,11 @@ namespace GTA
 
         public void PerformSequence(TaskSequence sequence)
         {
+            // A sequence that leaves the vehicle leaves it at once and goes on with its next step.
+            if (sequence.Steps.Any(s => s.Name == "LeaveVehicle"))
+            {
+                LeaveVehicle();
+            }
             ped.Perform(new List<TaskStep>(sequence.Steps));
         }
     }

@@ -165,6 +165,11 @@ namespace GTA
                 moved.Position = p;
                 moved.MovedAt = Time;
             }
+            // A ped moved onto the vehicle its task sends it into gets in (any seat: the driver's first).
+            if (e is Ped ped && ped.CurrentStep is TaskStep step && step.Name == "EnterVehicle" && step.Target is Vehicle v && p.DistanceTo(v.Position) < 2f)
+            {
+                ped.SetIntoVehicle(v, step.Seat == VehicleSeat.Any && v.IsSeatFree(VehicleSeat.Driver) ? VehicleSeat.Driver : step.Seat);
+            }
         }
 
         // What the player aims at, the player kills with its current weapon.
@@ -207,7 +212,7 @@ namespace GTA
         public static string Describe(Entity e)
         {
             string kind = e is Ped ? "ped" : e is Vehicle ? "vehicle" : "prop";
-            string task = (e as Ped)?.TaskName ?? "-";
+            string task = ((e as Ped)?.TaskName ?? "-") + ((e as Ped)?.CurrentStep?.To is Vector3 to ? ">" + F(to.X) + "," + F(to.Y) + "," + F(to.Z) : "");
             string blip = e.AttachedBlip is Blip b ? "blip:" + b.Sprite + "/" + b.Color : "-";
             return string.Join(" ", e.Handle, kind, e.Model, F(e.Position.X), F(e.Position.Y), F(e.Position.Z), e.Health, task, blip);
         }

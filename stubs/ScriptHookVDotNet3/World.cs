@@ -90,8 +90,9 @@ namespace GTA
 
         public static string GetZoneLocalizedName(Vector3 position) => Game.GetLocalizedString(StandIn.ZoneAt(position));
 
-        // Nothing stands in the way of a ray.
-        public static RaycastResult Raycast(Vector3 source, Vector3 target, IntersectFlags options, Entity ignoreEntity = null) => new RaycastResult();
+        // A plain city: a ray that tests the map is blocked by buildings 50 m along it; entities block nothing.
+        public static RaycastResult Raycast(Vector3 source, Vector3 target, IntersectFlags options, Entity ignoreEntity = null)
+            => (options & IntersectFlags.Map) != 0 && source.DistanceTo(target) > 50f ? new RaycastResult(source + (target - source).Normalized * 50f) : new RaycastResult();
 
         public static void DrawMarker(MarkerType type, Vector3 pos, Vector3 dir, Vector3 rot, Vector3 scale, Color color)
         {
@@ -125,8 +126,14 @@ namespace GTA
 
     public struct RaycastResult
     {
-        public bool DidHit => false;
-        public Vector3 HitPosition => Vector3.Zero;
+        internal RaycastResult(Vector3 hit)
+        {
+            DidHit = true;
+            HitPosition = hit;
+        }
+
+        public bool DidHit { get; }
+        public Vector3 HitPosition { get; }
         public Entity HitEntity => null;
     }
 

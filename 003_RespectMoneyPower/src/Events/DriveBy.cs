@@ -58,14 +58,14 @@ namespace RespectMoneyPower.Events
         }
 
         /// <summary>
-        /// Ped-targeted form: turf stays null and no relationship group is made here, so Start and
-        /// DriveByShoot rely on one being set elsewhere.
+        /// Ped-targeted form: turf stays null and the group is named after the sending gang.
         /// </summary>
         public static bool Start(Ped targetPed, Gang targetGang, Gang gang)
         {
             var driveby = new DriveBy(gang);
             driveby.targetPed = targetPed;
             driveby.targetGang = targetGang;
+            driveby.relationshipGroup = World.AddRelationshipGroup($"{gang.Name.ToUpper()}_DISPATCH");
 
             if (driveby.Start())
             {
