@@ -63,8 +63,6 @@ namespace RespectMoneyPower.Tests
             StandIn.Wait(2500);
             Harness.Press(Control.Context);
             StandIn.Frames(5);
-            // A pass writes the save; the next test starts new.
-            System.IO.File.Delete("scripts/RespectMoneyPower/saves/savegame.dat");
         }
 
         [Fact]
