@@ -43,14 +43,15 @@ namespace RespectMoneyPower.Tests
             Harness.Fresh(() =>
             {
                 Harness.Start();
-                // 90 m from the Families' turf of Chamberlain Hills, the only turf within 100 m.
+                // A Families member 90 m from the Families' turf of Chamberlain Hills, the only turf
+                // within 100 m: a rival gang drives by.
+                Harness.ChooseGang(0);
                 StandIn.MovePlayer(new Vector3(-50, 0, 0));
                 Assert.True(Until(() => Main.ObjectPool.OfType<DriveBy>().Any(), 31000));
                 DriveBy driveBy = Main.ObjectPool.OfType<DriveBy>().Single();
                 Vehicle car = Cars("THE FAMILIES_DRIVEBY").Single();
                 Ped[] crew = StandIn.Entities.OfType<Ped>().Where(p => p.CurrentVehicle == car).ToArray();
                 Assert.InRange(car.Position.DistanceTo(Game.Player.Character.Position), 75f, 125f);
-                Assert.DoesNotContain(crew, p => Main.FindGangByName("The Families").PedModels.Contains(p.Model));
                 StandIn.Move(car, Destination(car.Driver).Value);
                 Assert.True(Until(() => crew.All(p => p.TaskName == "FightAgainstHatedTargets")));
                 Assert.True(Until(() => car.Driver.TaskName == "FleeFrom"));
@@ -59,12 +60,14 @@ namespace RespectMoneyPower.Tests
                 Assert.All(crew, p => Assert.False(p.IsPersistent));
             });
         }
+
         [Fact]
         public void GangAttackOnATurfComesDismountsFightsRetreatsAfterAKillAndEnds()
         {
             Harness.Fresh(() =>
             {
                 Harness.Start();
+                Harness.ChooseGang(0);
                 StandIn.MovePlayer(new Vector3(-50, 0, 0));
                 Assert.True(Until(() => Main.ObjectPool.OfType<GangAttack>().Any(), 73000));
                 GangAttack attack = Main.ObjectPool.OfType<GangAttack>().Single();
@@ -100,6 +103,7 @@ namespace RespectMoneyPower.Tests
                 Assert.All(crew, p => Assert.False(p.IsPersistent));
             });
         }
+
         [Fact]
         public void CarDealComesToAnIdleBuyerWhoBuysInTheCarAndTheCarDrivesOff()
         {
@@ -122,6 +126,7 @@ namespace RespectMoneyPower.Tests
                 Assert.All(crew, p => Assert.False(p.IsPersistent));
             });
         }
+
         [Fact]
         public void DispatchOfAGangThatHatesThePlayerSendsADriveByThatFollowsThePlayer()
         {

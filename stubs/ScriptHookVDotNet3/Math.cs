@@ -52,7 +52,8 @@ namespace GTA.Math
     [Serializable]
     public struct Vector3 : IEquatable<Vector3>
     {
-        internal static readonly Random Random = new Random();
+        // Seeded apart from the clock, so its draws never run in step with a script's Random made in the same tick.
+        internal static readonly Random Random = new Random(Guid.NewGuid().GetHashCode());
 
         public float X;
         public float Y;

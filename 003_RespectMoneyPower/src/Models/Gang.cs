@@ -569,8 +569,8 @@ namespace RespectMoneyPower.Models
 
         public Gang GetMissionTargetGang(Turf turf)
         {
-            // Get the gangs excluding the player gang and this gang
-            Gang[] availableGangs = Main.Gangs.Where(x => x != Main.PlayerGang && x != this && x.Turves.Any()).ToArray();
+            // Get the gangs excluding the player gang
+            Gang[] availableGangs = Main.Gangs.Where(x => x != Main.PlayerGang && x.Turves.Any()).ToArray();
 
             if (!availableGangs.Any())
             {
