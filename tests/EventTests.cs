@@ -11,16 +11,6 @@ namespace RespectMoneyPower.Tests
 {
     public class EventTests
     {
-        // Runs frames until the condition holds, at most n.
-        private static bool Until(System.Func<bool> condition, int n = 2000)
-        {
-            for (int i = 0; i < n && !condition(); i++)
-            {
-                StandIn.Frames(1);
-            }
-            return condition();
-        }
-
         // Where a ped's DriveTo task sends it (null without one), read from the stand-in's listing.
         private static Vector3? Destination(Ped ped)
         {
@@ -47,16 +37,16 @@ namespace RespectMoneyPower.Tests
                 // within 100 m: a rival gang drives by.
                 Harness.ChooseGang(0);
                 StandIn.MovePlayer(new Vector3(-50, 0, 0));
-                Assert.True(Until(() => Main.ObjectPool.OfType<DriveBy>().Any(), 31000));
+                Assert.True(Harness.Until(() => Main.ObjectPool.OfType<DriveBy>().Any(), 31000));
                 DriveBy driveBy = Main.ObjectPool.OfType<DriveBy>().Single();
                 Vehicle car = Cars("THE FAMILIES_DRIVEBY").Single();
                 Ped[] crew = StandIn.Entities.OfType<Ped>().Where(p => p.CurrentVehicle == car).ToArray();
                 Assert.InRange(car.Position.DistanceTo(Game.Player.Character.Position), 75f, 125f);
                 StandIn.Move(car, Destination(car.Driver).Value);
-                Assert.True(Until(() => crew.All(p => p.TaskName == "FightAgainstHatedTargets")));
-                Assert.True(Until(() => car.Driver.TaskName == "FleeFrom"));
+                Assert.True(Harness.Until(() => crew.All(p => p.TaskName == "FightAgainstHatedTargets")));
+                Assert.True(Harness.Until(() => car.Driver.TaskName == "FleeFrom"));
                 StandIn.Move(car, car.Position + new Vector3(0, 250, 0));
-                Assert.True(Until(() => !Main.ObjectPool.Contains(driveBy)));
+                Assert.True(Harness.Until(() => !Main.ObjectPool.Contains(driveBy)));
                 Assert.All(crew, p => Assert.False(p.IsPersistent));
             });
         }
@@ -69,7 +59,7 @@ namespace RespectMoneyPower.Tests
                 Harness.Start();
                 Harness.ChooseGang(0);
                 StandIn.MovePlayer(new Vector3(-50, 0, 0));
-                Assert.True(Until(() => Main.ObjectPool.OfType<GangAttack>().Any(), 73000));
+                Assert.True(Harness.Until(() => Main.ObjectPool.OfType<GangAttack>().Any(), 73000));
                 GangAttack attack = Main.ObjectPool.OfType<GangAttack>().Single();
                 Vehicle[] cars = Cars("THE FAMILIES_ATTACK");
                 Assert.InRange(cars.Length, 2, 3);
@@ -82,24 +72,24 @@ namespace RespectMoneyPower.Tests
                 {
                     StandIn.Move(car, target);
                 }
-                Assert.True(Until(() => crew.All(p => !p.IsInVehicle() && p.TaskName == "FightAgainstHatedTargets")));
+                Assert.True(Harness.Until(() => crew.All(p => !p.IsInVehicle() && p.TaskName == "FightAgainstHatedTargets")));
                 // The Families about fall (the squads retreat after more kills than a random half of them).
                 foreach (Ped p in World.GetNearbyPeds(target, 125f, families.PedModels))
                 {
                     StandIn.Kill(p);
                 }
                 // The squads retreat: each member goes back to its car, which drives off.
-                Assert.True(Until(() => crew.All(p => p.TaskName == "EnterVehicle"), 40));
+                Assert.True(Harness.Until(() => crew.All(p => p.TaskName == "EnterVehicle"), 40));
                 foreach (Ped p in crew)
                 {
                     StandIn.Move(p, target);
                 }
-                Assert.True(Until(() => cars.All(c => c.Driver.TaskName == "FleeFrom")));
+                Assert.True(Harness.Until(() => cars.All(c => c.Driver.TaskName == "FleeFrom")));
                 foreach (Vehicle car in cars)
                 {
                     StandIn.Move(car, target + new Vector3(0, 250, 0));
                 }
-                Assert.True(Until(() => !Main.ObjectPool.Contains(attack)));
+                Assert.True(Harness.Until(() => !Main.ObjectPool.Contains(attack)));
                 Assert.All(crew, p => Assert.False(p.IsPersistent));
             });
         }
@@ -111,18 +101,18 @@ namespace RespectMoneyPower.Tests
             {
                 Harness.Start();
                 Ped buyer = StandIn.Spawn(PedHash.Hipster01AMY, new Vector3(0, 10, 0));
-                Assert.True(Until(() => Main.ObjectPool.OfType<CarDeal>().Any(), 19000));
+                Assert.True(Harness.Until(() => Main.ObjectPool.OfType<CarDeal>().Any(), 19000));
                 CarDeal deal = Main.ObjectPool.OfType<CarDeal>().Single();
                 Vehicle car = StandIn.Entities.OfType<Vehicle>().Single();
                 Ped[] crew = StandIn.Entities.OfType<Ped>().Where(p => p.CurrentVehicle == car).ToArray();
                 Assert.Equal(2, crew.Length);
                 Assert.Equal(buyer.Position, Destination(car.Driver).Value);
                 StandIn.Move(car, buyer.Position);
-                Assert.True(Until(() => buyer.TaskName == "EnterVehicle"));
+                Assert.True(Harness.Until(() => buyer.TaskName == "EnterVehicle"));
                 StandIn.Move(buyer, car.Position);
                 Assert.True(buyer.IsInVehicle(car));
-                Assert.True(Until(() => !buyer.IsInVehicle() && crew.All(p => p.TaskName == "CruiseWithVehicle")));
-                Assert.True(Until(() => !Main.ObjectPool.Contains(deal)));
+                Assert.True(Harness.Until(() => !buyer.IsInVehicle() && crew.All(p => p.TaskName == "CruiseWithVehicle")));
+                Assert.True(Harness.Until(() => !Main.ObjectPool.Contains(deal)));
                 Assert.All(crew, p => Assert.False(p.IsPersistent));
             });
         }
@@ -136,16 +126,16 @@ namespace RespectMoneyPower.Tests
                 // At -100 the drive-by is certain (the attitude is the percent chance).
                 Main.FindGangByName("Ballas").PlayerRelationship.AddEventValue(AttitudeEventType.MemberKilled, -100f);
                 StandIn.Spawn(PedHash.BallaEast01GMY, new Vector3(0, -5, 0));
-                Assert.True(Until(() => Main.ObjectPool.OfType<DriveBy>().Any(), 200));
+                Assert.True(Harness.Until(() => Main.ObjectPool.OfType<DriveBy>().Any(), 200));
                 Vehicle car = Cars("BALLAS_DISPATCH").Single();
                 Ped[] crew = StandIn.Entities.OfType<Ped>().Where(p => p.CurrentVehicle == car).ToArray();
                 Assert.Equal(Vector3.Zero, Destination(car.Driver).Value);
                 // The player walks off before the car comes: it follows.
                 StandIn.Move(car, Vector3.Zero);
                 StandIn.MovePlayer(new Vector3(40, 0, 0));
-                Assert.True(Until(() => Destination(car.Driver) == new Vector3(40, 0, 0), 40));
+                Assert.True(Harness.Until(() => Destination(car.Driver) == new Vector3(40, 0, 0), 40));
                 StandIn.Move(car, new Vector3(40, 0, 0));
-                Assert.True(Until(() => crew.All(p => p.TaskName == "FightAgainstHatedTargets"), 40));
+                Assert.True(Harness.Until(() => crew.All(p => p.TaskName == "FightAgainstHatedTargets"), 40));
             });
         }
 
@@ -160,7 +150,7 @@ namespace RespectMoneyPower.Tests
                 ballas.PlayerRelationship.AddEventValue(AttitudeEventType.MemberKilled, -11f);
                 StandIn.Spawn(PedHash.BallaEast01GMY, new Vector3(0, -5, 0));
                 // Each frame starts from a seed whose first 50 rolls all miss the 11% drive-by chance.
-                Assert.True(Until(() => (Main.Random = new System.Random(22)) != null && Main.ObjectPool.OfType<Robbery>().Any(), 200));
+                Assert.True(Harness.Until(() => (Main.Random = new System.Random(22)) != null && Main.ObjectPool.OfType<Robbery>().Any(), 200));
                 Assert.False(Main.ObjectPool.OfType<DriveBy>().Any());
                 Robbery robbery = Main.ObjectPool.OfType<Robbery>().Single();
                 Vehicle car = Cars(ballas.RelationshipGroup).Single();
@@ -168,28 +158,28 @@ namespace RespectMoneyPower.Tests
                 // The car stops by the player; the passengers get out and come up to the player.
                 StandIn.Move(car, Destination(car.Driver).Value + new Vector3(0, 10, 0));
                 Ped[] robbers = crew.Where(p => p != car.Driver).ToArray();
-                Assert.True(Until(() => robbers.All(p => !p.IsInVehicle() && p.TaskName == "FollowToOffsetFromEntity")));
+                Assert.True(Harness.Until(() => robbers.All(p => !p.IsInVehicle() && p.TaskName == "FollowToOffsetFromEntity")));
                 foreach (Ped p in robbers)
                 {
                     StandIn.Move(p, new Vector3(0, 2, 0));
                 }
-                Assert.True(Until(() => StandIn.Lines.Any(l => l.Contains("You are being ~r~robbed"))));
+                Assert.True(Harness.Until(() => StandIn.Lines.Any(l => l.Contains("You are being ~r~robbed"))));
                 Harness.Press(Control.Context);
-                Assert.True(Until(() => Game.Player.Money == 0));
+                Assert.True(Harness.Until(() => Game.Player.Money == 0));
                 // The robbers go back to the car, get in, and it drives off.
-                Assert.True(Until(() => robbers.All(p => p.TaskName == "TASK_GO_TO_ENTITY_WHILE_AIMING_AT_ENTITY")));
+                Assert.True(Harness.Until(() => robbers.All(p => p.TaskName == "TASK_GO_TO_ENTITY_WHILE_AIMING_AT_ENTITY")));
                 foreach (Ped p in robbers)
                 {
                     StandIn.Move(p, car.Position + new Vector3(0, 3, 0));
                 }
-                Assert.True(Until(() => robbers.All(p => p.TaskName == "EnterVehicle")));
+                Assert.True(Harness.Until(() => robbers.All(p => p.TaskName == "EnterVehicle")));
                 foreach (Ped p in robbers)
                 {
                     StandIn.Move(p, car.Position);
                 }
-                Assert.True(Until(() => car.Driver.TaskName == "FleeFrom"));
+                Assert.True(Harness.Until(() => car.Driver.TaskName == "FleeFrom"));
                 StandIn.Move(car, new Vector3(0, 250, 0));
-                Assert.True(Until(() => !Main.ObjectPool.Contains(robbery)));
+                Assert.True(Harness.Until(() => !Main.ObjectPool.Contains(robbery)));
             });
         }
     }

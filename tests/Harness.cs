@@ -94,6 +94,16 @@ namespace RespectMoneyPower.Tests
             StandIn.Frames(1);
         }
 
+        /// <summary>Runs frames until the condition holds, at most n.</summary>
+        public static bool Until(Func<bool> condition, int n = 2000)
+        {
+            for (int i = 0; i < n && !condition(); i++)
+            {
+                StandIn.Frames(1);
+            }
+            return condition();
+        }
+
         /// <summary>Presses a control and runs the frame that reads it.</summary>
         public static void Press(Control control)
         {

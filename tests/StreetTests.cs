@@ -13,16 +13,6 @@ namespace RespectMoneyPower.Tests
 {
     public class StreetTests
     {
-        // Runs frames until the condition holds, at most n.
-        private static bool Until(System.Func<bool> condition, int n = 2000)
-        {
-            for (int i = 0; i < n && !condition(); i++)
-            {
-                StandIn.Frames(1);
-            }
-            return condition();
-        }
-
         [Fact]
         public void GangGroupSpawnsTauntsAndConfrontationEndsByDefuseOrRobbery()
         {
@@ -41,21 +31,21 @@ namespace RespectMoneyPower.Tests
                 // One member sees the player from behind, one stands where the player looks.
                 StandIn.Move(group.Peds[0], new Vector3(0, -5, 0));
                 StandIn.Move(group.Peds[1], new Vector3(0, 5, 0));
-                Assert.True(Until(() => group.CurrentState is TauntState && GameplayCamera.IsHintActive));
+                Assert.True(Harness.Until(() => group.CurrentState is TauntState && GameplayCamera.IsHintActive));
                 Harness.Press(Control.Context);
-                Assert.True(Until(() => group.CurrentState is ConfrontationState || group.CurrentState is RobberyState));
+                Assert.True(Harness.Until(() => group.CurrentState is ConfrontationState || group.CurrentState is RobberyState));
                 if (group.CurrentState is ConfrontationState)
                 {
-                    Assert.True(Until(() => GameplayCamera.IsHintActive));
+                    Assert.True(Harness.Until(() => GameplayCamera.IsHintActive));
                     Harness.Press(Control.Enter);
-                    Assert.True(Until(() => group.CurrentState is WanderState));
+                    Assert.True(Harness.Until(() => group.CurrentState is WanderState));
                     return;
                 }
                 // Robbed: the player complies and loses money; the group flees.
                 Game.Player.Money = 300;
-                Assert.True(Until(() => StandIn.Lines.Any(l => l.Contains("You are being ~r~robbed"))));
+                Assert.True(Harness.Until(() => StandIn.Lines.Any(l => l.Contains("You are being ~r~robbed"))));
                 Harness.Press(Control.Context);
-                Assert.True(Until(() => group.CurrentState is FlightState));
+                Assert.True(Harness.Until(() => group.CurrentState is FlightState));
                 Assert.Equal(0, Game.Player.Money);
                 Assert.All(group.Peds, p => Assert.Equal("FleeFrom", p.TaskName));
             });
@@ -71,7 +61,7 @@ namespace RespectMoneyPower.Tests
                 StandIn.Give(WeaponHash.Pistol);
                 StandIn.Aim(victim);
                 Harness.Press(Control.Context);
-                Assert.True(Until(() => victim.TaskName == "FleeFrom"));
+                Assert.True(Harness.Until(() => victim.TaskName == "FleeFrom"));
                 Prop cash = StandIn.Entities.OfType<Prop>().Single(p => p.Position.DistanceTo(victim.Position) < 2f);
                 StandIn.MovePlayer(cash.Position);
                 StandIn.Frames(2);
@@ -109,9 +99,9 @@ namespace RespectMoneyPower.Tests
                 Harness.Start();
                 // A Ballas ped walks on the Families' turf of Chamberlain Hills.
                 Ped stray = StandIn.Spawn(PedHash.BallaEast01GMY, new Vector3(-200, 0, 0));
-                Assert.True(Until(() => !stray.Exists()));
+                Assert.True(Harness.Until(() => !stray.Exists()));
                 Gang families = Main.FindGangByName("The Families");
-                Assert.True(Until(() => StandIn.Entities.OfType<Ped>().Any(p => p.Position.DistanceTo(new Vector3(-200, 0, -1)) < 0.1f && p.Opacity == 255)));
+                Assert.True(Harness.Until(() => StandIn.Entities.OfType<Ped>().Any(p => p.Position.DistanceTo(new Vector3(-200, 0, -1)) < 0.1f && p.Opacity == 255)));
                 Ped member = StandIn.Entities.OfType<Ped>().Single(p => p.Position.DistanceTo(new Vector3(-200, 0, -1)) < 0.1f);
                 Assert.Contains(member.Model, families.PedModels);
                 Assert.Equal(families.RelationshipGroup, member.RelationshipGroup);
@@ -125,7 +115,7 @@ namespace RespectMoneyPower.Tests
             Harness.Fresh(() =>
             {
                 Harness.Start();
-                Assert.True(Until(() => Main.Turves.SelectMany(t => t.Dealers).Any(d => d.Ped != null && d.Ped.Exists() && !d.Inventory.IsEmpty), 400));
+                Assert.True(Harness.Until(() => Main.Turves.SelectMany(t => t.Dealers).Any(d => d.Ped != null && d.Ped.Exists() && !d.Inventory.IsEmpty), 400));
                 DrugDealer dealer = Main.Turves.SelectMany(t => t.Dealers).First(d => d.Ped != null && d.Ped.Exists() && !d.Inventory.IsEmpty);
                 int grams = dealer.Inventory.Drugs.Values.Sum(d => d.TotalGrams);
                 StandIn.Kill(dealer.Ped);
@@ -148,7 +138,7 @@ namespace RespectMoneyPower.Tests
                 // A Ballas ped behind the player looks at it.
                 StandIn.Spawn(PedHash.BallaEast01GMY, new Vector3(0, -5, 0));
                 int count = StandIn.Lines.Count;
-                Assert.True(Until(() => Harness.Since(count).Contains("notify:"), 200));
+                Assert.True(Harness.Until(() => Harness.Since(count).Contains("notify:"), 200));
             });
         }
     }
