@@ -127,8 +127,7 @@ namespace GTA.Native
                 case Hash.ADD_TEXT_COMPONENT_SUBSTRING_PLAYER_NAME:
                     feedText += (string)a[0];
                     return null;
-                case Hash.END_TEXT_COMMAND_THEFEED_POST_MESSAGETEXT:
-                case Hash.END_TEXT_COMMAND_THEFEED_POST_TICKER:
+                case Hash.END_TEXT_COMMAND_THEFEED_POST_TICKER: // posts the text begun, with any message-text decoration
                     StandIn.Print("notify: " + feedText);
                     feedText = "";
                     return 0;
