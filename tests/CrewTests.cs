@@ -110,6 +110,31 @@ namespace RespectMoneyPower.Tests
         }
 
         [Fact]
+        public void AnIdleMemberSavedAndLoadedAnswersContextWithItsMenu()
+        {
+            Harness.Fresh(() =>
+            {
+                OpenMember();
+                StandIn.Key(System.Windows.Forms.Keys.I);
+                StandIn.Wait(Data.AutosaveInterval);
+            });
+            Harness.Fresh(() =>
+            {
+                Harness.Start();
+                CrewMember member = Main.PlayerCrew.Members.Single();
+                // The member greets a player who comes from over 7.5 m away.
+                StandIn.MovePlayer(new Vector3(30, 30, 0));
+                StandIn.Frames(20);
+                StandIn.MovePlayer(member.Ped.Position + new Vector3(2, 0, 0));
+                StandIn.Frames(20);
+                Assert.Contains("help: Press ~INPUT_CONTEXT~ to talk to " + member.Name + ".", Harness.Since(0));
+                Harness.Press(Control.Context);
+                StandIn.Frames(1);
+                Assert.True(UI.CustomMemberMenu.Visible);
+            }, keepSave: true);
+        }
+
+        [Fact]
         public void TasksFollowClearAndDealChangeTheMembersTaskAndBehaviour()
         {
             Harness.Fresh(() =>

@@ -217,6 +217,21 @@ namespace RespectMoneyPower.Tests
         }
 
         [Fact]
+        public void DeliveryOrders_TheBuyerKilledFailsTheOrderAtOnce()
+        {
+            Harness.Fresh(() =>
+            {
+                StartSellingWeed();
+                Ped buyer = AcceptOrder();
+                StandIn.Frames(5);
+                StandIn.Kill(buyer);
+                // The buyer waits for the player in one-second steps.
+                StandIn.Wait(1000);
+                Assert.False(buyer.IsPersistent);
+            });
+        }
+
+        [Fact]
         public void Buy_VendorMenuMovesTheDrugsAndTakesTheMoney()
         {
             Harness.Fresh(() =>

@@ -572,6 +572,7 @@ namespace RespectMoneyPower.Behaviours
             Ped.BlockPermanentEvents = false;
             Main.ObjectPool.Remove(this);
             IsComplete = true;
+            Finished = true;
         }
     }
 }

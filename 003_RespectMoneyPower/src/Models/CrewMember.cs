@@ -551,6 +551,11 @@ namespace RespectMoneyPower.Models
                     // Reset behaviour phase
                     behaviour.Phase = 0;
                 }
+                else if (behaviour == null)
+                {
+                    // An idle member loaded before its ped existed gets its behaviour now.
+                    LoadTask();
+                }
 
                 // Disable collection ("can't reach" prompt)
                 ped.SetConfigFlag(117, false);
