@@ -13,8 +13,14 @@ namespace RespectMoneyPower.Tests
 {
     public class StreetTests
     {
+        /// <summary>Rolls that all come out lowest, so every chance passes.</summary>
+        private class LowRoll : System.Random
+        {
+            protected override double Sample() => 0;
+        }
+
         [Fact]
-        public void GangGroupSpawnsTauntsAndConfrontationEndsByDefuseOrRobbery()
+        public void GangGroupSpawnsTauntsIsDefusedByWalkingAwayAndAHostileGangRobs()
         {
             Harness.Fresh(() =>
             {
@@ -28,19 +34,27 @@ namespace RespectMoneyPower.Tests
                 GangGroup group = GangSpawner.ActiveGangGroups.Single();
                 Assert.IsType<WanderState>(group.CurrentState);
                 Assert.Contains(World.GetZoneDisplayName(group.GetLeaderPed().Position), new[] { "STRAW", "CHAMH", "DAVIS", "RANCHO" });
-                // One member sees the player from behind, one stands where the player looks.
-                StandIn.Move(group.Peds[0], new Vector3(0, -5, 0));
-                StandIn.Move(group.Peds[1], new Vector3(0, 5, 0));
-                Assert.True(Harness.Until(() => group.CurrentState is TauntState && GameplayCamera.IsHintActive));
-                Harness.Press(Control.Context);
-                Assert.True(Harness.Until(() => group.CurrentState is ConfrontationState || group.CurrentState is RobberyState));
-                if (group.CurrentState is ConfrontationState)
+                // One member stands where the player looks, the others see the player from behind.
+                foreach (Ped ped in group.Peds.Skip(1))
                 {
-                    Assert.True(Harness.Until(() => GameplayCamera.IsHintActive));
-                    Harness.Press(Control.Enter);
-                    Assert.True(Harness.Until(() => group.CurrentState is WanderState));
-                    return;
+                    StandIn.Move(ped, new Vector3(0, -5, 0));
                 }
+                StandIn.Move(group.Peds[0], new Vector3(0, 5, 0));
+                Assert.True(Harness.Until(() => group.CurrentState is TauntState && GameplayCamera.IsHintActive));
+                // The player walks away without answering: the taunt ends and the group wanders on.
+                StandIn.MovePlayer(new Vector3(0, 60, 0));
+                Assert.True(Harness.Until(() => group.CurrentState is WanderState));
+                Assert.False(GameplayCamera.IsHintActive);
+                // Among the civilians far off, the group is left behind and another one spawns.
+                StandIn.MovePlayer(new Vector3(10, 500, 0));
+                Assert.True(Harness.Until(() => GangSpawner.ActiveGangGroups.Count == 1 && GangSpawner.ActiveGangGroups[0] != group));
+                group = GangSpawner.ActiveGangGroups[0];
+                // Its gang is hostile and the roll is for a robbery.
+                group.Gang.PlayerRelationship.RecordEvent(AttitudeEventType.MemberKilled, 20f);
+                Main.Random = new LowRoll();
+                StandIn.Move(group.Peds[0], new Vector3(10, 505, 0));
+                Assert.True(Harness.Until(() => group.CurrentState is RobberyState));
+                Main.Random = new System.Random(1);
                 // Robbed: the player complies and loses money; the group flees.
                 Game.Player.Money = 300;
                 Assert.True(Harness.Until(() => StandIn.Lines.Any(l => l.Contains("You are being ~r~robbed"))));

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using GTA;
 using GTA.Math;
 using RespectMoneyPower;
@@ -21,6 +22,9 @@ namespace RespectMoneyPower.Tests
             return peds;
         }
 
+        /// <summary>Whether the turf war shows its objective bars (kills and integrity).</summary>
+        private static bool BarsVisible => ((LemonUI.TimerBars.TimerBarCollection)typeof(TurfWar).GetField("Objectives", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Visible;
+
         private static void Shoot(Ped ped)
         {
             StandIn.Aim(ped);
@@ -37,7 +41,7 @@ namespace RespectMoneyPower.Tests
                 var davis = Main.Turves.First(t => t.Name == "Davis");
                 foreach (var ped in ballas.Take(3)) Shoot(ped);
                 Assert.True(TurfWar.Active);
-                Assert.True(UI.Pool.AreAnyVisible);
+                Assert.True(BarsVisible);
                 Shoot(ballas[3]);
                 Shoot(ballas[4]);
                 Assert.Same(Main.PlayerGang, davis.Gang);
@@ -66,7 +70,7 @@ namespace RespectMoneyPower.Tests
                 ballas[4].Task.ClearAll();
                 StandIn.Frames(2);
                 Assert.False(TurfWar.Active);
-                Assert.False(UI.Pool.AreAnyVisible);
+                Assert.False(BarsVisible);
                 Assert.Equal("Ballas", Main.Turves.First(t => t.Name == "Davis").Gang.Name);
             });
         }

@@ -13,13 +13,8 @@ namespace LemonUI
 
     public class Sound
     {
-        public string Set { get; set; }
-        public string File { get; set; }
-
         public Sound(string set, string file)
         {
-            Set = set;
-            File = file;
         }
     }
 }
@@ -30,7 +25,6 @@ namespace LemonUI.Elements
     {
         PointF Position { get; set; }
         SizeF Size { get; set; }
-        void Recalculate();
     }
 
     public class ScaledRectangle : I2Dimensional
@@ -45,7 +39,6 @@ namespace LemonUI.Elements
             Size = size;
         }
 
-        public void Recalculate() { }
         public void Draw() { }
     }
 
@@ -55,8 +48,6 @@ namespace LemonUI.Elements
         public SizeF Size { get; set; }
         public Color Color { get; set; } = Color.White;
         public float Heading { get; set; }
-        public string Dictionary { get; set; }
-        public string Texture { get; set; }
 
         public ScaledTexture(string dictionary, string texture) : this(PointF.Empty, SizeF.Empty, dictionary, texture)
         {
@@ -66,11 +57,8 @@ namespace LemonUI.Elements
         {
             Position = position;
             Size = size;
-            Dictionary = dictionary;
-            Texture = texture;
         }
 
-        public void Recalculate() { }
         public void Draw() { }
     }
 

@@ -33,12 +33,10 @@ namespace LemonUI.Menus
     public class ItemChangedEventArgs<T> : EventArgs
     {
         public T Object { get; }
-        public int Index { get; }
 
-        public ItemChangedEventArgs(T obj, int index)
+        public ItemChangedEventArgs(T obj)
         {
             Object = obj;
-            Index = index;
         }
     }
 
@@ -46,14 +44,11 @@ namespace LemonUI.Menus
     {
         public string NormalDictionary { get; set; }
         public string NormalTexture { get; set; }
-        public string HoveredDictionary { get; set; }
-        public string HoveredTexture { get; set; }
 
         public BadgeSet(string dictionary, string normal, string hovered)
         {
-            NormalDictionary = HoveredDictionary = dictionary;
+            NormalDictionary = dictionary;
             NormalTexture = normal;
-            HoveredTexture = hovered;
         }
     }
 
@@ -142,11 +137,8 @@ namespace LemonUI.Menus
                     return;
                 }
                 isChecked = value;
-                CheckboxChanged?.Invoke(this, EventArgs.Empty);
             }
         }
-
-        public event EventHandler CheckboxChanged;
 
         public NativeCheckboxItem(string title, string description = "") : base(title, description)
         {
@@ -176,7 +168,7 @@ namespace LemonUI.Menus
                 index = value;
                 if (SelectedIndex != old && SelectedIndex != -1)
                 {
-                    ItemChanged?.Invoke(this, new ItemChangedEventArgs<T>(SelectedItem, SelectedIndex));
+                    ItemChanged?.Invoke(this, new ItemChangedEventArgs<T>(SelectedItem));
                 }
             }
         }

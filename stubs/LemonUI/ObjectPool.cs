@@ -16,8 +16,6 @@ namespace LemonUI
     {
         private readonly List<IPoolObject> objects = new List<IPoolObject>();
 
-        public bool AreAnyVisible => objects.Any(o => o.Visible);
-
         public void Add(NativeMenu menu) => objects.Add(menu);
         public void Add(TimerBarCollection bars) => objects.Add(bars);
         public void Add(BigMessage message) => objects.Add(message);
@@ -33,14 +31,6 @@ namespace LemonUI
             foreach (IPoolObject o in snapshot.Where(o => o.Visible))
             {
                 o.Draw();
-            }
-        }
-
-        public void HideAll()
-        {
-            foreach (IPoolObject o in objects)
-            {
-                o.Visible = false;
             }
         }
     }

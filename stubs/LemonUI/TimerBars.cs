@@ -1,19 +1,15 @@
 // Replacement of the LemonUI menu library (plain stand-in): timer bars keep their values and draw nothing.
-using System.Collections.Generic;
 using System.Drawing;
-using System.Linq;
 
 namespace LemonUI.TimerBars
 {
     public class TimerBar
     {
-        public string Title { get; set; }
         public string Info { get; set; }
         public Color Color { get; set; } = Color.White;
 
         public TimerBar(string title, string info)
         {
-            Title = title;
             Info = info;
         }
     }
@@ -29,12 +25,10 @@ namespace LemonUI.TimerBars
 
     public class TimerBarCollection : IPoolObject
     {
-        public List<TimerBar> TimerBars { get; }
         public bool Visible { get; set; } = true;
 
         public TimerBarCollection(params TimerBar[] bars)
         {
-            TimerBars = bars.ToList();
         }
 
         public void Draw() { }

@@ -112,9 +112,6 @@ namespace GTA
         {
         }
 
-        public float DistanceTo(Vector3 position) => Position.DistanceTo(position);
-
-
         public bool Equals(Entity other) => other is object && Handle == other.Handle;
         public override bool Equals(object obj) => obj is Entity e && Equals(e);
         public override int GetHashCode() => Handle;
@@ -307,10 +304,8 @@ namespace GTA
     {
         public ClipSet(string name)
         {
-            Name = name;
         }
 
-        public string Name { get; }
         public bool IsLoaded => true;
 
         public void Request()
@@ -409,18 +404,6 @@ namespace GTA
         // The last three letters of a ped model name read class, gender and age (e.g. SMY, AFY).
         public bool IsMalePed => IsPed && !IsFemaleName(((PedHash)Hash).ToString());
         public bool IsVehicle => Enum.IsDefined(typeof(VehicleHash), Hash);
-        public bool IsValid => Hash != 0;
-        public bool IsLoaded => IsValid;
-
-        public void Request()
-        {
-        }
-
-        public bool Request(int timeout) => IsValid;
-
-        public void MarkAsNoLongerNeeded()
-        {
-        }
 
         private static bool IsFemaleName(string name) => name.Length >= 3 && name[name.Length - 2] == 'F' && char.IsUpper(name[name.Length - 3]);
 
@@ -470,12 +453,10 @@ namespace GTA
 
         internal Blip(Vector3 position)
         {
-            Handle = StandIn.NextHandle++;
             Position = position;
             StandIn.Blips.Add(this);
         }
 
-        public int Handle { get; }
         public Entity Entity { get; internal set; }
         public Vector3 Position { get; set; }
         public BlipSprite Sprite { get; set; } = BlipSprite.Standard;
@@ -725,10 +706,7 @@ namespace GTA
     {
         public AnimationBlendDelta(float value)
         {
-            Value = value;
         }
-
-        public float Value { get; }
     }
 
     public sealed class CrClipAsset
@@ -799,7 +777,6 @@ namespace GTA
         public void ClearAll() => Set(null);
         public void ClearLookAt() { }
         public void LookAt(Entity target, int duration = -1) { }
-        public void LookAt(Vector3 target, int duration = -1) { }
         public void StandStill(int duration) => Set("StandStill", null, duration);
         public void Wander() => Set("Wander");
         public void Wander(float radius, bool unknown) => Set("Wander");
@@ -820,7 +797,6 @@ namespace GTA
             Set("TurnTo", entity);
         }
         public void FightAgainst(Ped target) => Set("FightAgainst", target);
-        public void FightAgainst(Ped target, int duration) => Set("FightAgainst", target);
         public void FightAgainstHatedTargets(float radius) => Set("FightAgainstHatedTargets");
         public void Combat(Ped target) => Set("Combat", target);
         public void CombatHatedTargetsAroundPed(float radius, TaskCombatFlags flags = TaskCombatFlags.None) => Set("CombatHatedTargetsAroundPed");

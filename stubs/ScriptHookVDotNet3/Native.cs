@@ -26,7 +26,7 @@ namespace GTA.Native
         internal float Float => Convert.ToSingle(Value);
     }
 
-    public sealed class OutputArgument : InputArgument, IDisposable
+    public sealed class OutputArgument : InputArgument
     {
         public OutputArgument() : base(null)
         {
@@ -35,10 +35,6 @@ namespace GTA.Native
         internal object Result { get; set; }
 
         public T GetResult<T>() => Result is T value ? value : default(T);
-
-        public void Dispose()
-        {
-        }
     }
 
     public static class Function

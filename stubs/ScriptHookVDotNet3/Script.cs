@@ -4,27 +4,20 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using System.Windows.Forms;
 
 namespace GTA
 {
     public abstract class Script
     {
-        private int nextTick;
-
         protected Script()
         {
             StandIn.Register(this);
         }
 
         public event EventHandler Tick;
-        public event KeyEventHandler KeyDown;
         public event KeyEventHandler KeyUp;
         public event EventHandler Aborted;
-
-        // Milliseconds of game time between two ticks; 0 ticks every frame.
-        public int Interval { get; set; }
 
         // The script waits for the next frame: a frame's time passes while it waits.
         public static void Yield()
@@ -32,17 +25,7 @@ namespace GTA
             StandIn.Step();
         }
 
-        internal void RaiseTick()
-        {
-            if (StandIn.Time < nextTick)
-            {
-                return;
-            }
-            nextTick = StandIn.Time + Interval;
-            Tick?.Invoke(this, EventArgs.Empty);
-        }
-
-        internal void RaiseKeyDown(KeyEventArgs e) => KeyDown?.Invoke(this, e);
+        internal void RaiseTick() => Tick?.Invoke(this, EventArgs.Empty);
 
         internal void RaiseKeyUp(KeyEventArgs e) => KeyUp?.Invoke(this, e);
 
@@ -51,17 +34,15 @@ namespace GTA
 
     public sealed class ScriptSettings
     {
-        private readonly string path;
         private readonly Dictionary<string, Dictionary<string, string>> sections = new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
 
-        private ScriptSettings(string path)
+        private ScriptSettings()
         {
-            this.path = path;
         }
 
         public static ScriptSettings Load(string filename)
         {
-            var settings = new ScriptSettings(filename);
+            var settings = new ScriptSettings();
             if (!File.Exists(filename))
             {
                 return settings;
@@ -117,31 +98,6 @@ namespace GTA
             {
                 return defaultvalue;
             }
-        }
-
-        public void SetValue<T>(string section, string name, T value)
-        {
-            Section(section)[name] = Convert.ToString(value, CultureInfo.InvariantCulture);
-        }
-
-        public bool Save()
-        {
-            using (var writer = new StreamWriter(path))
-            {
-                foreach (var section in sections.Where(s => s.Value.Count > 0))
-                {
-                    if (section.Key.Length > 0)
-                    {
-                        writer.WriteLine("[" + section.Key + "]");
-                    }
-                    foreach (var pair in section.Value)
-                    {
-                        writer.WriteLine(pair.Key + "=" + pair.Value);
-                    }
-                    writer.WriteLine();
-                }
-            }
-            return true;
         }
     }
 }

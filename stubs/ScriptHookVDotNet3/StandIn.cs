@@ -124,7 +124,6 @@ namespace GTA
         public static void Key(Keys key)
         {
             var args = new KeyEventArgs(key);
-            Raise(s => s.RaiseKeyDown(args));
             Raise(s => s.RaiseKeyUp(args));
         }
 

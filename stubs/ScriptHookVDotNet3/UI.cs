@@ -94,14 +94,10 @@ namespace GTA.UI
     {
         public Sprite(string textureDict, string textureName, SizeF size, PointF position)
         {
-            TextureDict = textureDict;
-            TextureName = textureName;
             Size = size;
             Position = position;
         }
 
-        public string TextureDict { get; }
-        public string TextureName { get; }
         public SizeF Size { get; set; }
     }
 
@@ -114,12 +110,10 @@ namespace GTA.UI
             {
                 throw new FileNotFoundException(Path.GetFullPath(filename));
             }
-            Filename = filename;
             Size = size;
             Position = position;
         }
 
-        public string Filename { get; }
         public SizeF Size { get; set; }
     }
 }

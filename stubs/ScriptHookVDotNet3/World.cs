@@ -41,13 +41,13 @@ namespace GTA
 
         private static bool IsCash(PickupType type) => type == PickupType.MoneyVariable || type == PickupType.MoneyMedBag || type == PickupType.PortableCashDropMoneyBagWithRandomValue;
 
-        public static Pickup CreatePickup(PickupType type, Vector3 position, Vector3 rotation, Model model) => new Pickup(position);
+        public static Pickup CreatePickup(PickupType type, Vector3 position, Vector3 rotation, Model model) => new Pickup();
 
         public static Blip CreateBlip(Vector3 position) => new Blip(position);
 
         public static Blip CreateBlip(Vector3 position, float radius) => new Blip(position) { Scale = radius };
 
-        public static Camera CreateCamera(Vector3 position, Vector3 rotation, float fieldOfView) => new Camera { Position = position, Rotation = rotation };
+        public static Camera CreateCamera(Vector3 position, Vector3 rotation, float fieldOfView) => new Camera();
 
         public static RelationshipGroup AddRelationshipGroup(string name) => new RelationshipGroup(Model.Joaat(name));
 
@@ -82,7 +82,7 @@ namespace GTA
 
         public static Vector3 GetNextPositionOnSidewalk(Vector3 position) => position;
 
-        public static Building GetClosestBuilding(Vector3 position, float radius) => new Building(position);
+        public static Building GetClosestBuilding(Vector3 position, float radius) => new Building();
 
         public static string GetStreetName(Vector3 position) => "";
 
@@ -101,27 +101,18 @@ namespace GTA
 
     public sealed class Building
     {
-        internal Building(Vector3 position)
+        internal Building()
         {
-            Position = position;
         }
-
-        public Vector3 Position { get; }
     }
 
     public sealed class Pickup
     {
-        private bool deleted;
-
-        internal Pickup(Vector3 position)
+        internal Pickup()
         {
-            Position = position;
         }
 
-        public Vector3 Position { get; }
-        public bool Exists() => !deleted;
-        public bool ObjectExists() => !deleted;
-        public void Delete() => deleted = true;
+        public bool ObjectExists() => true;
     }
 
     public struct RaycastResult
@@ -139,8 +130,6 @@ namespace GTA
 
     public sealed class Camera
     {
-        public Vector3 Position { get; set; }
-        public Vector3 Rotation { get; set; }
         // The last camera made active is the one RENDER_SCRIPT_CAMS renders.
         internal static Camera Active;
         private bool active;
@@ -148,7 +137,6 @@ namespace GTA
         public void Delete() => IsActive = false;
         public void Destroy() => Delete();
         public void PointAt(Vector3 target) { }
-        public void PointAt(Entity target, Vector3 offset = default) { }
         public void Shake(CameraShake type, float amplitude) { }
         public void InterpTo(Camera to, int duration, int easePosition, int easeRotation) { }
     }

@@ -1,5 +1,4 @@
 using LemonUI.Menus;
-using RespectMoneyPower.Logic;
 using RespectMoneyPower.Models;
 using System;
 using System.Collections.Generic;
@@ -46,14 +45,6 @@ namespace RespectMoneyPower.View.Menus
             else if (DrugItems.TryGetValue(e.Item, out Drug drug))
             {
                 Inventory.Selling[drug] = !Inventory.Selling[drug];
-            }
-
-            if (!Main.Tutorials.IsTutorialCompleted(TutorialType.Dealing))
-            {
-                var t1 = "Press ~INPUT_CONTEXT~ near people to offer the drugs you sell. Those interested come to you; press ~INPUT_CONTEXT~ again beside them to make the sale.";
-                var t2 = "With deliveries on, buyers text you orders from time to time. Drive to them and sell before the time runs out.";
-                Main.Tutorials.Add(1000, (t1, 8000), (t2, 8000));
-                Main.Tutorials.MarkTutorialCompleted(TutorialType.Dealing);
             }
         }
     }

@@ -181,7 +181,12 @@ namespace RespectMoneyPower.View.Menus
             {
                 CleanupCameraAndGangMembers();
                 Main.AssignPlayerGang(gang);
-                UI.SetMenuColor(gang);
+                UI.MainMenu.SetMenuGangColor(gang);
+                // Every registered menu takes on the new gang's color.
+                foreach(CustomMenu menu in UI.Menus)
+                {
+                    menu.Color = gang.Color;
+                }
                 BigMessage message = new BigMessage("GANG INITIATED", $"You are now a member of the {gang.AbbreviatedName}.");
                 Audio.PlaySoundFrontendAndForget("CHECKPOINT_NORMAL", "HUD_MINI_GAME_SOUNDSET");
                 UI.ShowBigMessage(message);
