@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using GTA;
 using GTA.Math;
 using RespectMoneyPower;
@@ -111,6 +112,31 @@ namespace RespectMoneyPower.Tests
                 StandIn.Wait(60000);
                 Assert.Contains(around, p => StandIn.Describe(p).Contains("WanderAround"));
             });
+        }
+
+        [Fact]
+        public void TurfMembers_RivalsKilledOffTheirTurfPastItsMembersLeaveTheGameRunningAndItsSaveLoading()
+        {
+            Harness.Fresh(() =>
+            {
+                Harness.Start();
+                Harness.ChooseGang(0);
+                StandIn.Give(WeaponHash.Pistol);
+                StandIn.MovePlayer(new Vector3(-1000, 0, 0));
+                // Fifteen, so that the turf stays below zero however its members regrow at full integrity.
+                var vagos = Enumerable.Range(1, 15).Select(i => StandIn.Spawn(PedHash.MexGoon01GMY, new Vector3(-1000 + i * 3, 10, 0))).ToArray();
+                StandIn.Frames(25);
+                foreach (var ped in vagos) Shoot(ped);
+                Assert.True(Main.Turves.First(t => t.Name == "Rancho").Members < 0);
+                // Past the next restock and an autosave, on a task so that an endless restock fails the test.
+                Assert.True(Task.Run(() => StandIn.Wait(1200000)).Wait(60000), "the game froze");
+            });
+            Harness.Fresh(() =>
+            {
+                Assert.True(Task.Run(() => Harness.Start()).Wait(60000), "the save froze the start");
+                Assert.Contains("Save data successfully loaded.", Harness.Since(0));
+                Assert.True(Main.Turves.First(t => t.Name == "Rancho").Members < 0);
+            }, keepSave: true);
         }
 
         [Fact]

@@ -284,9 +284,9 @@ namespace RespectMoneyPower.Models
         }
         private void RestockDealers()
         {
-            // Each new dealer has to raise CurrentRawHustle, or this loop never ends; it also
-            // needs at least one playable zone.
-            while (CurrentRawHustle < TotalHustle)
+            // A turf with no members left gets no dealers; otherwise each new dealer raises
+            // CurrentRawHustle. It also needs at least one playable zone.
+            while (Members > 0 && CurrentRawHustle < TotalHustle)
             {
                 Zone zone = WeightedRandomSelection();
                 DrugDealer newDealer = new DrugDealer(Gang, zone);
