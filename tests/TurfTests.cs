@@ -11,17 +11,20 @@ namespace RespectMoneyPower.Tests
 {
     public class TurfTests
     {
-        /// <summary>Joins The Families, arms the player in Davis (Ballas) and lets the script take in that many Ballas.</summary>
-        private static Ped[] EnterDavis(int ballas)
+        /// <summary>Joins The Families, arms the player at a spot and lets the script take in that many rivals spawned 10 m ahead.</summary>
+        private static Ped[] EnterAmong(PedHash rival, Vector3 spot, int count)
         {
             Harness.Start();
             Harness.ChooseGang(0);
             StandIn.Give(WeaponHash.Pistol);
-            StandIn.MovePlayer(new Vector3(0, -200, 0));
-            var peds = Enumerable.Range(1, ballas).Select(i => StandIn.Spawn(PedHash.BallaOrig01GMY, new Vector3(i * 3, -190, 0))).ToArray();
+            StandIn.MovePlayer(spot);
+            var peds = Enumerable.Range(1, count).Select(i => StandIn.Spawn(rival, spot + new Vector3(i * 3, 10, 0))).ToArray();
             StandIn.Frames(25);
             return peds;
         }
+
+        /// <summary>Enters Davis (Ballas) among that many Ballas.</summary>
+        private static Ped[] EnterDavis(int ballas) => EnterAmong(PedHash.BallaOrig01GMY, new Vector3(0, -200, 0), ballas);
 
         /// <summary>Whether the turf war shows its objective bars (kills and integrity).</summary>
         private static bool BarsVisible => ((LemonUI.TimerBars.TimerBarCollection)typeof(TurfWar).GetField("Objectives", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Visible;
@@ -119,14 +122,8 @@ namespace RespectMoneyPower.Tests
         {
             Harness.Fresh(() =>
             {
-                Harness.Start();
-                Harness.ChooseGang(0);
-                StandIn.Give(WeaponHash.Pistol);
-                StandIn.MovePlayer(new Vector3(-1000, 0, 0));
                 // Fifteen, so that the turf stays below zero however its members regrow at full integrity.
-                var vagos = Enumerable.Range(1, 15).Select(i => StandIn.Spawn(PedHash.MexGoon01GMY, new Vector3(-1000 + i * 3, 10, 0))).ToArray();
-                StandIn.Frames(25);
-                foreach (var ped in vagos) Shoot(ped);
+                foreach (var ped in EnterAmong(PedHash.MexGoon01GMY, new Vector3(-1000, 0, 0), 15)) Shoot(ped);
                 Assert.True(Main.Turves.First(t => t.Name == "Rancho").Members < 0);
                 // Past the next restock and an autosave, on a task so that an endless restock fails the test.
                 Assert.True(Task.Run(() => StandIn.Wait(1200000)).Wait(60000), "the game froze");
