@@ -42,6 +42,16 @@ namespace RespectMoneyPower.Tests
             Main.Random = new Random(1);
         }
 
+        /// <summary>Calls a willing buyer and brings it beside the player.</summary>
+        private static Ped CallBuyer()
+        {
+            Ped buyer = StandIn.Spawn(PedHash.Hipster01AMY, new Vector3(0, 4, 0));
+            OfferDrugs(willBuy: true);
+            StandIn.Frames(20);
+            StandIn.Move(buyer, new Vector3(0, 1.5f, 0));
+            return buyer;
+        }
+
         /// <summary>Runs frames until the buyer beside the player offers the sale; returns its price.</summary>
         private static int WaitForSaleOffer()
         {
@@ -164,6 +174,30 @@ namespace RespectMoneyPower.Tests
         }
 
         [Fact]
+        public void StreetBuyers_AHandOverEndedWithoutASaleFreesTheCameraForTheNextBuyer()
+        {
+            Harness.Fresh(() =>
+            {
+                StartSellingWeed();
+                // The player stops dealing as the buyer turns to the hand-over: it backs out.
+                CallBuyer();
+                Assert.True(Harness.Until(() => World.RenderingCamera != null));
+                Main.PlayerInventory.Selling[Weed] = false;
+                StandIn.Frames(100);
+                Assert.Null(World.RenderingCamera);
+                Main.PlayerInventory.Selling[Weed] = true;
+                // A buyer killed while offering the sale.
+                Ped killed = CallBuyer();
+                WaitForSaleOffer();
+                StandIn.Kill(killed);
+                StandIn.Frames(2);
+                Assert.Null(World.RenderingCamera);
+                CallBuyer();
+                WaitForSaleOffer();
+            });
+        }
+
+        [Fact]
         public void StreetBuyers_ARefusingPedSnitchesOnceThePlayerLeaves()
         {
             Harness.Fresh(() =>
@@ -248,6 +282,15 @@ namespace RespectMoneyPower.Tests
                 Assert.Equal(100000 - stock.Price, Game.Player.Money);
                 Assert.Equal(1, Main.PlayerInventory.Drugs[stock.Type].Ounces);
                 Assert.Equal(ounces - 1, stock.Ounces);
+                // Sprint takes up to five at once, but no more than the money covers. Down wraps
+                // to the first row.
+                Game.Player.Money = stock.Price;
+                Harness.Press(Control.FrontendDown);
+                StandIn.Hold(Control.Sprint);
+                TakeOneAndConfirm(bust: false);
+                StandIn.Release(Control.Sprint);
+                Assert.Equal(0, Game.Player.Money);
+                Assert.Equal(2, Main.PlayerInventory.Drugs[stock.Type].Ounces);
             });
         }
 
@@ -294,6 +337,19 @@ namespace RespectMoneyPower.Tests
                 Assert.False(UI.MenuVisible);
                 Assert.Null(World.RenderingCamera);
                 Assert.DoesNotContain(vendor, VendorHandler.Vendors);
+                // Gone while the player is away, then a bust at the Ballas' vendor leaves it be.
+                StandIn.MovePlayer(new Vector3(-40, 200, 0));
+                StandIn.Wait(10000);
+                var ballas = VendorHandler.Vendors.First(v => v.Position.DistanceTo(new Vector3(20, -40, 0)) < 1f);
+                StandIn.MovePlayer(new Vector3(22, -40, 0));
+                StandIn.Frames(25);
+                Harness.Press(Control.Context);
+                StandIn.Frames(30);
+                Harness.Press(Control.FrontendDown);
+                TakeOneAndConfirm(bust: true);
+                StandIn.Frames(25);
+                Assert.Contains("ReactAndFlee", StandIn.Describe(ballas.Ped));
+                Assert.DoesNotContain(StandIn.Entities.OfType<Ped>(), p => p.Position.DistanceTo(new Vector3(-40, 20, 0)) < 1f && p.IsFleeing);
             });
         }
 
@@ -323,6 +379,13 @@ namespace RespectMoneyPower.Tests
                 Assert.Equal(0, DealerBlips());
                 Harness.Press(Control.FrontendAccept);
                 Assert.Equal(3, DealerBlips());
+                // The turn of the year restocks too.
+                World.CurrentDate = new DateTime(World.CurrentDate.Year, 12, 31);
+                StandIn.Frames(25);
+                n = StandIn.Lines.Count;
+                World.CurrentDate = World.CurrentDate.AddDays(1);
+                StandIn.Frames(25);
+                Assert.Contains("All drug dealers have been restocked.", Harness.Since(n));
             });
         }
     }

@@ -361,8 +361,12 @@ namespace RespectMoneyPower.Behaviours
                                 sale = new DrugSale(SaleType.StreetSale, PlayerInventory, 0);
                             else
                             {
+                                // No sale: the hand-over is released and the ped backs out.
+                                IsBuying = false;
+                                camera.Clear();
                                 Ped.PlayAmbientSpeech("GENERIC_WHATEVER", SpeechModifier.Force);
-                                Phase = 7;
+                                Phase = 8;
+                                break;
                             }
                         }
 
@@ -427,7 +431,7 @@ namespace RespectMoneyPower.Behaviours
                             var dict = Ped.Gender == Gender.Male ? "anim@am_hold_up@male" : "anim@am_hold_up@female";
                             if(Function.Call<bool>(Hash.IS_ENTITY_PLAYING_ANIM, Ped, dict, "shoplift_mid", 3))
                             {
-                                Function.Call(Hash.SET_ENTITY_ANIM_SPEED, Player, dict, "shoplift_mid", 0.75f);
+                                Function.Call(Hash.SET_ENTITY_ANIM_SPEED, Ped, dict, "shoplift_mid", 0.75f);
                                 AnimationPhase = 0;
                                 Wait(1000);
                                 Phase ++;
@@ -556,11 +560,17 @@ namespace RespectMoneyPower.Behaviours
         }
 
         /// <summary>
-        /// Removes the blip from the shared list before deleting it, restores the ped's flags, and
-        /// takes this behaviour out of the pool. IsComplete then makes Terminate true.
+        /// Removes the blip from the shared list before deleting it, releases the hand-over if the
+        /// buyer ends inside it, restores the ped's flags, and takes this behaviour out of the
+        /// pool. IsComplete then makes Terminate true.
         /// </summary>
         public override void Finish()
         {
+            if (Phase >= 4 && Phase <= 6)
+            {
+                IsBuying = false;
+                camera.Clear();
+            }
             if (Blip != null)
             {
                 Main.Blips.Remove(Blip);

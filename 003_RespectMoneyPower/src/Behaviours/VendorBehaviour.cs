@@ -181,6 +181,7 @@ namespace RespectMoneyPower.Behaviours
         /// </summary>
         private void OnBust(object sender, EventArgs e)
         {
+            PoliceBust -= OnBust;
             ClearTasksImmediately();
             Ped.PlayAmbientSpeech("GENERIC_FRIGHTENED_HIGH", SpeechModifier.Force);
             Ped.Task.ReactAndFlee(Player);

@@ -93,8 +93,9 @@ namespace RespectMoneyPower.Logic
                 }
                 Vendors.RemoveAll(d => d.IsDead || d.IsFleeing);
 
-                // Restocks when the in-game day of year is greater than the stored one.
-                if (World.CurrentDate.DayOfYear > LastRestockDay)
+                // Restocks when the in-game day of year differs from the stored one, so the turn of
+                // the year restocks too.
+                if (World.CurrentDate.DayOfYear != LastRestockDay)
                 {
                     SpawnDealers(true);
                     GTA.UI.Notification.Show("All drug dealers have been restocked.", false);

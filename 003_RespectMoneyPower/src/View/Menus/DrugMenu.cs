@@ -264,11 +264,15 @@ namespace RespectMoneyPower.View.Menus
 
             if (Transfer[drug][UnitIndex] < count)
             {
-                // Holding sprint adds up to 5 at a time, never more than the remaining stock. For
-                // example, 8 of 10 taken adds 2.
+                // Holding sprint adds up to 5 at a time, never more than the remaining stock, nor
+                // when buying more than the money left covers. For example, 8 of 10 taken adds 2.
                 if(Game.IsControlPressed(GTA.Control.Sprint))
                 {
                     int add = Math.Min(5, count - Transfer[drug][UnitIndex]);
+                    if (MenuType == DrugMenuType.Buy)
+                    {
+                        add = Math.Min(add, (Game.Player.Money - TransferPrice()) / drug.Price);
+                    }
                     Transfer[drug][UnitIndex] += add;
                 }
                 else
