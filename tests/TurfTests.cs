@@ -144,10 +144,10 @@ namespace RespectMoneyPower.Tests
                 Harness.Start();
                 Harness.ChooseGang(0);
                 StandIn.MovePlayer(new Vector3(-200, 0, 0));
-                var own = StandIn.Spawn(PedHash.Famca01GMY, new Vector3(-200, -15, 0));
+                var own = StandIn.Spawn(PedHash.Famca01GMY, new Vector3(-200, -8, 0));
                 StandIn.Wait(15000);
                 StandIn.MovePlayer(new Vector3(0, -200, 0));
-                var rival = StandIn.Spawn(PedHash.BallaOrig01GMY, new Vector3(0, -215, 0));
+                var rival = StandIn.Spawn(PedHash.BallaOrig01GMY, new Vector3(0, -208, 0));
                 StandIn.Wait(15000);
                 Assert.Contains("TASK_GOTO_ENTITY_AIMING", StandIn.Describe(rival));
                 Assert.DoesNotContain("AIMING", StandIn.Describe(own));

@@ -73,10 +73,10 @@ namespace RespectMoneyPower.Logic
                                         var distance = ped.Position.DistanceTo(playerPos);
                                         if (distance < NoticingRange)
                                         {
-                                            // The gain grows with distance: 0.4 per tick at 10
-                                            // units, 0.8 at 20. A ped at 10 units needs 13 ticks
+                                            // The gain shrinks with distance: 0.6 per tick at 10
+                                            // units, 0.2 at 20. A ped at 10 units needs 9 ticks
                                             // to reach 5.
-                                            var val = distance / NoticingRange;
+                                            var val = 1f - distance / NoticingRange;
 
                                             addition += val;
                                             trespassLevel[ped] += val;
