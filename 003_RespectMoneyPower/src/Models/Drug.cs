@@ -51,10 +51,10 @@ namespace RespectMoneyPower.Models
         /// </summary>
         public string AmountName(int[] units)
         {
-            string plural1 = units[0] > 0 ? "s" : string.Empty;
+            string plural1 = units[0] > 1 ? "s" : string.Empty;
             string grams = units[0] > 0 ? $"{units[0]} {Unit.Item1.ToLower()}{plural1}" : string.Empty;
 
-            string plural2 = units[1] > 0 ? "s" : string.Empty;
+            string plural2 = units[1] > 1 ? "s" : string.Empty;
             string ounces = units[1] > 0 ? $", {units[1]} {Unit.Item2.ToLower()}{plural2}" : string.Empty;
 
             return grams + ounces + " of " + Name.ToLower();

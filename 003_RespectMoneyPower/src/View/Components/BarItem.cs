@@ -217,8 +217,8 @@ namespace RespectMoneyPower.View.Components
 
             float barFillSizeX = Background.Size.Width * percentage;
 
-            // Caps the extra segment so fill plus extra never passes the bar's end.
-            if (barFillSizeX + Fill.Size.Width > Background.Size.Width) barFillSizeX = Background.Size.Width - Fill.Size.Width;
+            // Caps a gain so fill plus extra never passes the bar's end; a loss lies within the fill.
+            if (!IsNegative && barFillSizeX + Fill.Size.Width > Background.Size.Width) barFillSizeX = Background.Size.Width - Fill.Size.Width;
 
             ExtraFill.Size = new SizeF(barFillSizeX, Fill.Size.Height);
             if (IsNegative)
@@ -313,8 +313,8 @@ namespace RespectMoneyPower.View.Components
         }
         public override float GetHeight()
         {
-            // Title is null when the bar was built without a title.
-            return Title.LineHeight;
+            // Title is null when the bar was built without a title; then only the bar counts.
+            return Title != null ? Title.LineHeight : Background.Size.Height;
         }
 
         public override void Draw()

@@ -27,7 +27,23 @@ namespace RespectMoneyPower.View.Components
         private readonly ScaledTexture Texture;
 
         public List<LemonUI.IDrawable> Components = new List<LemonUI.IDrawable>();
-        public Color Color = Color.FromArgb(60, 140, 60);
+        private Color color = Color.FromArgb(60, 140, 60);
+        /// <summary>
+        /// A banner's strip is drawn in this colour, also when it is set later; the plain line
+        /// stays black.
+        /// </summary>
+        public Color Color
+        {
+            get { return color; }
+            set
+            {
+                color = value;
+                if (Texture != null)
+                {
+                    Background.Color = value;
+                }
+            }
+        }
 
         public CustomHeader(float width, bool banner) 
         {
@@ -35,8 +51,7 @@ namespace RespectMoneyPower.View.Components
             Components.Add(Background);
             if (banner)
             {
-                // Color is read before the caller can change it, so a banner always starts with
-                // the field's default green.
+                // A banner starts with the default green until Color is set.
                 Background.Color = Color;
                 Texture = new ScaledTexture("commonmenu", "gradient_bgd");
                 Texture.Color = Color.FromArgb(100, Color.Black);

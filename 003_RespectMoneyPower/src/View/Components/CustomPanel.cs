@@ -50,9 +50,9 @@ namespace RespectMoneyPower.View.Components
         }
         public SizeF Size
         {
-            get { return new SizeF(Menu.Width, Header.Height + Background.Size.Height); }
-            // Width and height are derived from the menu and the laid-out items, so assignments
-            // are ignored.
+            get { return new SizeF(Width, Header.Height + Background.Size.Height); }
+            // Width and height are derived from the panel's width and the laid-out items, so
+            // assignments are ignored.
             set { }
         }
         public Color Color

@@ -51,8 +51,8 @@ namespace RespectMoneyPower.View.Components
 
         public void Recalculate(NativeMenu menu)
         {
-            // Unlike other panels this uses every menu item, not just those up to MaxItems.
-            var count = menu.Items.Count;
+            // Like other panels this uses only the visible items, up to MaxItems.
+            var count = System.Math.Min(menu.Items.Count, menu.MaxItems);
             var menuX = menu.Banner.Position.X;
             // For right-aligned menus the left edge is recomputed from the screen width, since the
             // banner position alone is not used here.

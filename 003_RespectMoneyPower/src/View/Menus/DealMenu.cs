@@ -52,6 +52,7 @@ namespace RespectMoneyPower.View.Menus
             Components.Add(Description);
 
             Menu.Opening += OnOpening;
+            Menu.Closing += OnClosing;
         }
 
         private void OnOpening(object sender, EventArgs e)
