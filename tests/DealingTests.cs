@@ -337,7 +337,8 @@ namespace RespectMoneyPower.Tests
                 Assert.False(UI.MenuVisible);
                 Assert.Null(World.RenderingCamera);
                 Assert.DoesNotContain(vendor, VendorHandler.Vendors);
-                // Gone while the player is away, then a bust at the Ballas' vendor leaves it be.
+                // The fled vendor despawns while the player is away; a later bust at the Ballas'
+                // vendor leaves it alone.
                 StandIn.MovePlayer(new Vector3(-40, 200, 0));
                 StandIn.Wait(10000);
                 var ballas = VendorHandler.Vendors.First(v => v.Position.DistanceTo(new Vector3(20, -40, 0)) < 1f);
