@@ -118,6 +118,37 @@ namespace RespectMoneyPower.Tests
         }
 
         [Fact]
+        public void TurfTakeover_AGangKillingOffTheMembersTakesTheTurfFromWhoeverHoldsIt()
+        {
+            Harness.Fresh(() =>
+            {
+                Harness.Start();
+                Harness.ChooseGang(0);
+                var davis = Main.Turves.First(t => t.Name == "Davis");
+                KillOff(PedHash.BallaOrig01GMY, PedHash.MexGoon01GMY);
+                Assert.Equal("Vagos", davis.Gang.Name);
+                // The Ballas win it back from the Vagos with as many kills.
+                KillOff(PedHash.MexGoon01GMY, PedHash.BallaOrig01GMY);
+                Assert.Equal("Ballas", davis.Gang.Name);
+            });
+        }
+
+        /// <summary>Five members of Davis's gang are shot there by a rival standing outside any turf.</summary>
+        private static void KillOff(PedHash members, PedHash rival)
+        {
+            var killer = StandIn.Spawn(rival, new Vector3(0, 0, 0));
+            var peds = Enumerable.Range(1, 5).Select(i => StandIn.Spawn(members, new Vector3(i * 3, -200, 0))).ToArray();
+            StandIn.Frames(25);
+            foreach (var ped in peds)
+            {
+                StandIn.Kill(ped);
+                ped.Killer = killer;
+                ped.CauseOfDeath = WeaponHash.Pistol;
+                StandIn.Frames(25);
+            }
+        }
+
+        [Fact]
         public void TurfMembers_RivalsKilledOffTheirTurfPastItsMembersLeaveTheGameRunningAndItsSaveLoading()
         {
             Harness.Fresh(() =>

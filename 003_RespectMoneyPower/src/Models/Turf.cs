@@ -443,8 +443,8 @@ namespace RespectMoneyPower.Models
             Gang = gang;
             Gang.Turves.Add(this);
 
-            // The new owner starts with a full turf: max members, full integrity and no dealers,
-            // so the next restock builds a new dealer set.
+            // The new owner starts with a full turf: max members, full integrity, no dealers and no
+            // kill history, so the next restock builds a new dealer set.
             Members = MaxMembers; // Reset members count.
 
             // Delete old dealers
@@ -454,6 +454,7 @@ namespace RespectMoneyPower.Models
             }
             Dealers = new List<DrugDealer>(); // Clear dealers
             Integrity = MaxIntegrity;
+            killHistory.Clear();
 
             // Blip is only created when the XML has a Blips node; without one this line throws.
             Blip.Color = Gang.BlipColor;
