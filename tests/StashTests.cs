@@ -33,14 +33,20 @@ namespace RespectMoneyPower.Tests
             Harness.Press(Control.FrontendAccept);
         }
 
-        /// <summary>Places the carried bag from the stash menu and confirms where it lies.</summary>
-        private static Prop Place()
+        /// <summary>Takes the carried bag out from the stash menu to place it.</summary>
+        private static void StartPlacing()
         {
             OpenStash();
             Harness.Press(Control.FrontendDown);
             Harness.Press(Control.FrontendDown);
             Harness.Press(Control.FrontendAccept);
             StandIn.Frames(2);
+        }
+
+        /// <summary>Places the carried bag from the stash menu and confirms where it lies.</summary>
+        private static Prop Place()
+        {
+            StartPlacing();
             Harness.Press(Control.Context);
             return StandIn.Entities.OfType<Prop>().Single();
         }
@@ -79,7 +85,13 @@ namespace RespectMoneyPower.Tests
             Harness.Fresh(() =>
             {
                 StartCarrying();
-                Prop bag = Place();
+                // A passer-by beside the bag is kept in the world while the bag is placed, then let go.
+                Ped passerBy = StandIn.Spawn(PedHash.Hipster01AMY, new Vector3(-24f, -1418.5f, 30.64f));
+                StartPlacing();
+                Assert.True(passerBy.IsPersistent);
+                Harness.Press(Control.Context);
+                Assert.False(passerBy.IsPersistent);
+                Prop bag = StandIn.Entities.OfType<Prop>().Single();
                 Assert.Equal(StashState.Default, Main.PlayerStash.State);
                 Assert.True(bag.Position.DistanceTo(new Vector3(-26f, -1418.5f, 30.64f)) < 0.01f);
                 Assert.Contains("blip:850", StandIn.Describe(bag));

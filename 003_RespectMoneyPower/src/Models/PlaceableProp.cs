@@ -176,8 +176,7 @@ namespace RespectMoneyPower.Models
             // Get entities near the prop's current position
             var nearbyEntities = World.GetNearbyEntities(position, 5f)
                                         .Where(e => 
-                                            e.EntityType != EntityType.Prop && 
-                                            e.IsPersistent);
+                                            e.EntityType != EntityType.Prop);
 
             // Iterate and set persistence for new entities, store original state if not already stored
             foreach (var entity in nearbyEntities)

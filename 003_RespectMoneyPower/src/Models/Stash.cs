@@ -329,8 +329,7 @@ namespace RespectMoneyPower.Models
             // Storing prop position if it was placed somewhere
             if (State != StashState.Collectable && State != StashState.Carrying && Prop != null)
             {
-                // Only the position is refreshed on save; the stored heading is reset to 0.
-                positionData = new PositionData(Prop.Position, 0.0f);
+                positionData = new PositionData(Prop.Position, Prop.Heading);
             }
             if (State == StashState.InVehicle && Vehicle != null)
             {
@@ -401,10 +400,10 @@ namespace RespectMoneyPower.Models
             Vehicle vehicle;
             do
             {
-                // Retries with no delay until the model is available; an invalid saved hash would
-                // make this loop forever.
+                // Retries once per frame until the model is available; an invalid saved hash would
+                // keep it waiting forever.
                 vehicle = World.CreateVehicle(ModelHash, position, Heading);
-
+                Script.Yield();
             } while (vehicle == null);
 
             // A mod kit must be installed before setting mod indices, or the engine ignores the
