@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading.Tasks;
 using GTA;
 using GTA.Math;
 using RespectMoneyPower;
@@ -162,6 +163,22 @@ namespace RespectMoneyPower.Tests
         }
 
         [Fact]
+        public void DealingInAZoneWhoseStreetsTheGameNamesOtherwiseLeavesTheGameRunning()
+        {
+            Harness.Fresh(() =>
+            {
+                CrewMember member = OpenMember();
+                member.Inventory.AddDrug(DrugType.Weed, 0, 2);
+                // The rival dealers are away and the game names Strawberry's streets Davis, so every
+                // street sampled there passes the turf and distance checks but lies outside the zone.
+                foreach (var dealer in Main.Turves.SelectMany(t => t.Dealers)) StandIn.Move(dealer.Ped, new Vector3(0, 2000, 0));
+                StandIn.Zone("DAVIS", -100, -100, 100, 100);
+                Assert.True(Task.Run(() => member.Deal(Main.PlayableZones[0], 25)).Wait(60000), "the game froze");
+                Assert.Contains("FollowPointRoute", StandIn.Describe(member.Ped));
+            });
+        }
+
+        [Fact]
         public void ArmorWeaponAndDrugsMoveBetweenPlayerAndMember()
         {
             Harness.Fresh(() =>
@@ -222,7 +239,11 @@ namespace RespectMoneyPower.Tests
                 member.Deal(Main.PlayableZones[0], 25);
                 StandIn.Wait(2 * 3600 * 1000 / 30);
                 Assert.True(member.Money > 0);
-                int money = Game.Player.Money + member.Money - member.Share;
+                // Wages earned while following stay with the member out of the cash it holds.
+                member.Follow(30);
+                StandIn.Wait(3600 * 1000 / 30);
+                Assert.True(member.Earnings > 0 && member.Money > member.Earnings);
+                int money = Game.Player.Money + member.Money - (int)member.Earnings - member.Share;
                 // Crew is still the main menu's selection; the member's menu opens on Collect.
                 StandIn.Key(System.Windows.Forms.Keys.I);
                 Press(Control.FrontendAccept, Control.FrontendAccept);
@@ -230,6 +251,7 @@ namespace RespectMoneyPower.Tests
                 Harness.Press(Control.FrontendAccept);
                 Assert.Equal(money, Game.Player.Money);
                 Assert.Equal(0, member.Money);
+                Assert.Equal(0, member.Earnings);
                 // Wages owed while following: the player pays what they hold.
                 StandIn.Key(System.Windows.Forms.Keys.I);
                 member.Follow(30);
@@ -259,16 +281,17 @@ namespace RespectMoneyPower.Tests
                 StandIn.Kill(second.Ped);
                 StandIn.Frames(5);
                 int money = Game.Player.Money;
-                // Crew, the first row: Honour Memory pays $2000 for respect and returns to the list.
+                // Crew, the first row: the menu opens on Honour Memory, which pays $2000 for respect
+                // and returns to the list.
                 Press(Control.FrontendCancel, Control.FrontendUp, Control.FrontendUp, Control.FrontendAccept, Control.FrontendAccept);
-                Assert.Contains("menu: FALLEN\nmenu:   Honour Memory  $2000\nmenu: > Forget", Harness.Since(0));
-                Press(Control.FrontendUp, Control.FrontendAccept);
+                Assert.Contains("menu: FALLEN\nmenu: > Honour Memory  $2000\nmenu:   Forget", Harness.Since(0));
+                Harness.Press(Control.FrontendAccept);
                 Assert.Equal(money - 2000, Game.Player.Money);
                 Assert.Equal(0.5215f, Main.PlayerRespect, 4);
                 Assert.Equal(new[] { second }, Main.PlayerCrew.Members);
                 Assert.True(UI.MainMenu.CrewMenu.Visible);
                 // The second: Forget, free; the emptied list closes.
-                Press(Control.FrontendAccept, Control.FrontendAccept);
+                Press(Control.FrontendAccept, Control.FrontendDown, Control.FrontendAccept);
                 Assert.Empty(Main.PlayerCrew.Members);
                 Assert.Equal(money - 2000, Game.Player.Money);
                 Assert.False(UI.MenuVisible);

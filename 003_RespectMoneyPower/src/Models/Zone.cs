@@ -90,7 +90,7 @@ namespace RespectMoneyPower.Models
         {
             get
             {
-                if (Main.PlayerCrew.GetZoneDealers(this).Any())
+                if (Main.PlayerCrew != null && Main.PlayerCrew.GetZoneDealers(this).Any())
                 {
                     float playerCrewSupply = Main.PlayerCrew.GetZoneDealers(this).Sum(val => AdjustHustleForSaturation(val.Stats.Hustle));
 
@@ -368,9 +368,7 @@ namespace RespectMoneyPower.Models
                 var existingPositions = Main.Turves.SelectMany(x => x.OccupiedPositions);
                 farEnough = existingPositions.Any(occupiedPos => Vector3.Distance(finalPos, occupiedPos) < MinDealerDistance) == false;
 
-                // inZone is not tested here, so a failed zone check loops again without counting
-                // an attempt.
-                if(finalPos == Vector3.Zero || foundOwnTurf || !farEnough)
+                if(finalPos == Vector3.Zero || foundOwnTurf || !farEnough || !inZone)
                 {
                     attempts++;
                     // The second half of the attempts always draws from the cache.

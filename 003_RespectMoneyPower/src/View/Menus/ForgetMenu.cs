@@ -45,7 +45,7 @@ namespace RespectMoneyPower.View.Menus
         {
             // Moving the selection forward then back keeps the same item selected.
             Menu.Next();
-            Menu.Back();
+            Menu.Previous();
             Info.Set(member);
             Info.Recalculate(Menu);
             Member = member;

@@ -113,10 +113,11 @@ namespace RespectMoneyPower.View.Menus
             }
             else if (item == CollectItem)
             {
-                // Player gets the held money minus the member's share; e.g. 500 held with a 100
-                // share pays 400.
-                Game.Player.Money += Member.Money - Member.Share;
+                // Player gets the held money minus the member's earnings and share, as shown; e.g.
+                // 500 held with 100 earnings and a 100 share pays 300.
+                Game.Player.Money += Member.Money - (int)Member.Earnings - Member.Share;
                 Member.Money = 0;
+                Member.Earnings = 0;
                 Member.Share = 0;
                 CollectItem.AltTitle = $"$0";
                 Function.Call(Hash.PLAY_SOUND_FRONTEND, -1, "ROBBERY_MONEY_TOTAL", "HUD_FRONTEND_CUSTOM_SOUNDSET", true);

@@ -71,9 +71,8 @@ namespace RespectMoneyPower.View.Menus
                 Menu.Add(ClearItem);
             }
 
-            // This overwrites the Follow check above: Follow then depends only on group space and
-            // the member being within 30 units.
-            FollowItem.Enabled = !Main.PlayerCrew.IsGroupFull &&
+            // Follow also needs group space and the member being within 30 units.
+            FollowItem.Enabled &= !Main.PlayerCrew.IsGroupFull &&
                 Main.Player.Position.DistanceTo(Member.Ped.Position) < 30f;
         }
 
