@@ -177,7 +177,6 @@ namespace RespectMoneyPower.Models
         {
             hasBlip = true;
             ResetBlip(name, color, blipSprite);
-            Main.Blips.Add(Blip);
         }
 
         public void RemoveBlip()
@@ -189,6 +188,7 @@ namespace RespectMoneyPower.Models
 
         public void ResetBlip(string name, BlipColor color, BlipSprite blipSprite)
         {
+            Main.Blips.Remove(Blip);
             Blip?.Delete();
             // Attached to the ped while it exists, otherwise placed at the last saved position.
             Blip = Exists ? ped.AddBlip() : World.CreateBlip(pedData.Position);
@@ -197,6 +197,7 @@ namespace RespectMoneyPower.Models
             Blip.Name = name;
             Blip.Scale = 0.75f;
             Blip.IsShortRange = true;
+            Main.Blips.Add(Blip);
         }
         #endregion
     }

@@ -101,6 +101,7 @@ namespace RespectMoneyPower.Models
                 Main.Blips.Remove(blip);
                 blip.Delete();
             }
+            blips.Clear();
             if (toggle)
             {
                 DrawBlips();

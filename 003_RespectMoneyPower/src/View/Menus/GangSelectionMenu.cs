@@ -24,6 +24,7 @@ namespace RespectMoneyPower.View.Menus
         private Ped leftGangMember;
         private Ped rightGangMember;
         private List<Ped> spawnedGangMembers;
+        private float playerDrop;
 
         public GangSelectionMenu() :
             base(new NativeMenu(string.Empty, "AFFILIATION"), true)
@@ -101,9 +102,10 @@ namespace RespectMoneyPower.View.Menus
             }
             else
             {
-                // If no ground is found, the player is lowered instead, and the ped keeps the
-                // unadjusted height.
+                // If no ground is found, the player is lowered instead, until cleanup, and the ped
+                // keeps the unadjusted height.
                 player.Position -= new Vector3(0, 0, 0.5f);
+                playerDrop += 0.5f;
             }
 
             string[] idleAnims = { "mp_corona@team_idles@male_a", "mp_corona@team_idles@male_b", "mp_corona@team_idles@male_c" };
@@ -158,6 +160,8 @@ namespace RespectMoneyPower.View.Menus
             spawnedGangMembers.Clear();
 
             Game.Player.Character.IsPositionFrozen = false;
+            Game.Player.Character.Position += new Vector3(0, 0, playerDrop);
+            playerDrop = 0f;
         }
 
         void OnSelected(object sender, SelectedEventArgs e)
