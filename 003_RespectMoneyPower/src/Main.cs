@@ -469,7 +469,7 @@ namespace RespectMoneyPower
             Two = 2,
             Intersection = 4,
             Eight = 8,
-            SlowTraffic = Slow | Intersection, //12
+            SlowTraffic = Intersection | Eight, //12
             ThirtyTwo = 32,
             Freeway = 64, // throughways?
             FourWayIntersection = 128,

@@ -86,7 +86,7 @@ namespace RespectMoneyPower.Logic
 
         /// <summary>
         /// Polls readiness while yielding, up to 2000 ms of game time. On timeout, the handle is
-        /// not stored or unregistered.
+        /// unregistered and not stored.
         /// </summary>
         private bool RegisterHeadshot(Ped ped)
         {
@@ -122,6 +122,7 @@ namespace RespectMoneyPower.Logic
                 }
                 else
                 {
+                    Function.Call<int>(Hash.UNREGISTER_PEDHEADSHOT, handle);
                     Notification.Show("~r~Error:~w~ Failed to create ped headshot.");
                     return false;
                 }

@@ -80,7 +80,7 @@ namespace RespectMoneyPower.Logic
         {
             var crewPeds = Main.PlayerCrew.Peds;
             List<Ped> peds = World.GetAllPeds(Main.PlayerGang.PedModels).Where(p => !p.IsDead && !Main.ScriptEntities.Contains(p) && !crewPeds.Contains(p) && Main.IsUsable(p)).ToList();
-            peds.Sort((x, y) => Random.Next(-1, 2));
+            peds = peds.OrderBy(x => Random.Next()).ToList();
             // The old list is replaced only when candidates exist; with none, current recruits
             // remain.
             if (peds.Any())

@@ -381,7 +381,7 @@ namespace RespectMoneyPower.Models
         /// </summary>
         public GTA.Ped FindPed()
         {
-            GTA.Ped ped = GTA.Native.Function.Call<GTA.Ped>(GTA.Native.Hash.DOES_ENTITY_EXIST, Handle);
+            GTA.Ped ped = GTA.Native.Function.Call<bool>(GTA.Native.Hash.DOES_ENTITY_EXIST, Handle) ? GTA.Entity.FromHandle(Handle) as GTA.Ped : null;
             if (ped != null)
             {
                 bool found = true;
