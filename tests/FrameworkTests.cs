@@ -30,12 +30,15 @@ namespace RespectMoneyPower.Tests
                 StandIn.Frames(1);
                 var log = new List<string>();
                 var probe = new Probe(new List<Ped>());
+                int completed = 0;
+                probe.BehaviourCompleted += () => completed++;
                 probe.AddTask(
                     new Task(() => { log.Add("a"); probe.CurrentTask.MarkAsComplete(); probe.Wait(500); }),
-                    new Task(() => log.Add("b" + probe.CurrentTask.Phase++)));
+                    new Task(() => { log.Add("b" + probe.CurrentTask.Phase++); if (probe.CurrentTask.Phase == 2) probe.CurrentTask.MarkAsComplete(); }));
                 probe.Process();
                 probe.Process();
                 Assert.Equal(new[] { "a" }, log);
+                Assert.Equal(0, completed);
                 // The wait ends strictly after 500 ms; until then not even termination is checked.
                 probe.Stop = true;
                 StandIn.Frames(10);
@@ -46,6 +49,9 @@ namespace RespectMoneyPower.Tests
                 probe.Process();
                 probe.Process();
                 Assert.Equal(new[] { "a", "b0", "b1" }, log);
+                // The last task done, the behaviour reports it is complete.
+                Assert.Null(probe.CurrentTask);
+                Assert.Equal(1, completed);
                 probe.Stop = true;
                 probe.Process();
                 Assert.True(probe.IsFinished);

@@ -126,7 +126,10 @@ namespace BehavioursFramework
                 // queue head.
                 taskQueue.Dequeue();
                 SetCurrentTask();
-                return;
+                if (taskQueue.Count > 0)
+                {
+                    return;
+                }
             }
             
             CurrentTask = null;
