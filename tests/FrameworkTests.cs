@@ -103,6 +103,15 @@ namespace RespectMoneyPower.Tests
                 group.Process();
                 Assert.IsType<WalkingState>(group.CurrentState);
                 Assert.All(peds, p => Assert.Equal("FollowToOffsetFromEntity", p.TaskName));
+                // The chat that the switch dropped is over: a follower starts a new one, and
+                // another does when that speaker dies.
+                Follower speaker = Assert.Single(group.Followers, f => f.CurrentTask != null);
+                StandIn.Kill(speaker.Ped);
+                for (int i = 0; i < 3; i++)
+                {
+                    group.Process();
+                }
+                Assert.Single(group.Followers, f => f.CurrentTask != null && f != speaker);
                 StandIn.Frames(2);
                 group.Process();
                 Assert.IsType<IdleState>(group.CurrentState);

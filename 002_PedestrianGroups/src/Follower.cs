@@ -156,7 +156,8 @@ namespace PedestrianGroups
 
         private Vector3 GetRandomizedOffset(Ped leader)
         {
-            var rnd = new System.Random();
+            // Seeded from a new Guid, so followers offset in the same tick get their own jitter.
+            var rnd = new System.Random(System.Guid.NewGuid().GetHashCode());
             // Adds a jitter of up to ±0.1 m on each axis so followers do not line up exactly.
             var randomizedOffsetX = (float)(rnd.NextDouble() * 2 - 1) * 0.1f;
             var randomizedOffsetY = (float)(rnd.NextDouble() * 2 - 1) * 0.1f;

@@ -15,6 +15,7 @@ namespace PedestrianGroups
     public sealed class PedestrianGroup : GroupBehaviour
     {
         private bool isChatting;
+        private Follower chatSpeaker;
 
         public Ped Leader { get; private set; }
         public List<Follower> Followers { get; }
@@ -64,11 +65,15 @@ namespace PedestrianGroups
         {
             CurrentState?.Exit();
             CurrentState = newState;
+            // Entering a state clears every follower's tasks, so a running chat ends with them.
+            isChatting = false;
             CurrentState?.Enter();
         }
 
         private void HandleGroupChat()
         {
+            // A chat whose speaker has finished (its ped died) never completes, so it ends here.
+            if (isChatting && chatSpeaker.IsFinished) isChatting = false;
             // At least two followers are needed so the loop below can find a listener different
             // from the speaker.
             if ((isChatting || chatTimer.IsWaiting) || Followers.Count < 2) return;
@@ -83,6 +88,7 @@ namespace PedestrianGroups
             while (idx2 == idx1);
 
             var speaker = Followers[idx1];
+            chatSpeaker = speaker;
             var listener = Followers[idx2];
             var chatTask = speaker.ChatWithGroupMember(listener);
 
@@ -94,7 +100,8 @@ namespace PedestrianGroups
                 chatTimer.Wait(rnd.Next(5000, 10000));
             };
 
-            // isChatting stays true until the task completes, so only one chat runs at a time.
+            // isChatting stays true until the task completes or is dropped, so only one chat runs
+            // at a time.
             speaker.AddTask(chatTask);
             isChatting = true;
         }
