@@ -62,6 +62,31 @@ namespace RespectMoneyPower.Tests
                 Assert.True(Harness.Until(() => group.CurrentState is FlightState));
                 Assert.Equal(0, Game.Player.Money);
                 Assert.All(group.Peds, p => Assert.Equal("FleeFrom", p.TaskName));
+                // 200 m from the robbery, with the player following at a distance, it wanders again.
+                StandIn.MovePlayer(new Vector3(10, 640, 0));
+                foreach (Ped ped in group.Peds)
+                {
+                    StandIn.Move(ped, new Vector3(10, 705, 0));
+                }
+                Assert.True(Harness.Until(() => group.CurrentState is WanderState));
+                // Robbed again beside a car that seats four of them (any fifth is shot first): the
+                // group gets in, flees and is gone 10 s later.
+                group.Peds.Skip(4).ToList().ForEach(StandIn.Kill);
+                Vehicle car = World.CreateVehicle(VehicleHash.Emperor, new Vector3(15, 705, 0));
+                Main.Random = new LowRoll();
+                StandIn.MovePlayer(new Vector3(10, 700, 0));
+                Assert.True(Harness.Until(() => group.CurrentState is RobberyState));
+                Main.Random = new System.Random(1);
+                int count = StandIn.Lines.Count;
+                Assert.True(Harness.Until(() => Harness.Since(count).Contains("You are being ~r~robbed")));
+                Harness.Press(Control.Context);
+                Assert.True(Harness.Until(() => group.CurrentState is FlightState));
+                Assert.True(Harness.Until(() =>
+                {
+                    group.Peds.ForEach(p => StandIn.Move(p, car.Position));
+                    return group.Peds.All(p => p.IsInVehicle(car));
+                }));
+                Assert.True(Harness.Until(() => !GangSpawner.ActiveGangGroups.Contains(group), 240));
             });
         }
 

@@ -216,8 +216,7 @@ namespace RespectMoneyPower.Behaviours
         }
 
         /// <summary>
-        /// Phase is not advanced here, so the 10 second wait repeats until something outside this
-        /// delegate changes the phase.
+        /// Phase 0 gives the flee orders and waits 10 seconds; phase 1 then finishes the group.
         /// </summary>
         public BehavioursFramework.Task FleeFrom(Vehicle vehicle, Vector3 position)
         {
@@ -254,6 +253,7 @@ namespace RespectMoneyPower.Behaviours
                     }
 
                     Wait(10000);
+                    Phase++;
                 }
                 else
                 {

@@ -15,8 +15,8 @@ namespace RespectMoneyPower.Behaviours.States
         private readonly Vector3 threatPosition;
         private readonly Ped threatEntity; // optional specific threat (like a player or rival gang)
         /// <summary>
-        /// The safe distance is never read in this state, and isFlightComplete is never set to true
-        /// in the code shown.
+        /// The flight is complete once the leader is farther than the safe distance from the threat
+        /// position.
         /// </summary>
         private readonly float safeDistance = 200f; // Distance to consider "safe"
         private bool isFlightComplete = false;
@@ -47,6 +47,12 @@ namespace RespectMoneyPower.Behaviours.States
 
         public override void Update()
         {
+            var leader = Behaviour.GetLeaderPed();
+            if (leader != null && leader.Position.DistanceTo(threatPosition) > safeDistance)
+            {
+                isFlightComplete = true;
+            }
+
             if (isFlightComplete)
             {
                 TransitionToSafeState();
