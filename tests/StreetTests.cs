@@ -91,6 +91,34 @@ namespace RespectMoneyPower.Tests
         }
 
         [Fact]
+        public void RivalGangGroupsTauntEachOtherOnceAndGoTheirWays()
+        {
+            Harness.Fresh(() =>
+            {
+                Harness.Start();
+                for (int i = 0; i < 20; i++)
+                {
+                    StandIn.Spawn(PedHash.Hipster01AMY, new Vector3(i, 500, 0));
+                }
+                StandIn.Frames(20);
+                GangGroup group = GangSpawner.ActiveGangGroups.Single();
+                StandIn.MovePlayer(group.GetLeaderPed().Position + new Vector3(0, 60, 0));
+                // A group of a rival gang comes up beside it, as the spawner starts one.
+                Gang rivalGang = Main.Gangs.First(g => g != group.Gang && g.Turves.Any());
+                GangGroup.Create(rivalGang, group.GetLeaderPed().Position + new Vector3(5, 0, 0), out GangGroup rival);
+                rival.SetWanderingState();
+                GangSpawner.ActiveGangGroups.Add(rival);
+                Main.ObjectPool.Add(rival);
+                GangGroup[] groups = { group, rival };
+                // They taunt each other; then each wanders off, confronts or robs the other and
+                // never taunts it again.
+                Assert.True(Harness.Until(() => groups.All(g => g.CurrentState is TauntState)));
+                Assert.True(Harness.Until(() => groups.All(g => !(g.CurrentState is TauntState || g.CurrentState is ConfrontationState)), 1200));
+                Assert.False(Harness.Until(() => groups.Any(g => g.CurrentState is TauntState), 400));
+            });
+        }
+
+        [Fact]
         public void HoldUpMakesTheVictimHandOverCashThatThePlayerPicksUp()
         {
             Harness.Fresh(() =>

@@ -100,10 +100,11 @@ namespace RespectMoneyPower.Behaviours
             {
                 phase = 1;
 
-                if (isPlayerBeingTaunted)
+                // Other targets never respond, so every taunt gets the timer.
+                if (isPlayerBeingTaunted || !isPlayerTarget)
                 {
-                    // Player taunts get a 6 to 10 second window before the phase can end, since
-                    // Next's upper bound is exclusive.
+                    // Taunts get a 6 to 10 second window before the phase can end, since Next's
+                    // upper bound is exclusive.
                     int randomDuration = new Random().Next(6000, 10000);
                     tauntTimer = new GameTimer(randomDuration);
                 }
@@ -125,7 +126,14 @@ namespace RespectMoneyPower.Behaviours
             }
         }
 
-        private void OnEscalation() => TransitionToNextState();
+        /// <summary>
+        /// The mirrored state can escalate after this state has already moved on by its timer; it
+        /// then moves nothing.
+        /// </summary>
+        private void OnEscalation()
+        {
+            if (Behaviour.CurrentState == this) TransitionToNextState();
+        }
 
         private void HandleTargetPrompts()
         {

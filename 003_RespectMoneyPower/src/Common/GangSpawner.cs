@@ -286,9 +286,8 @@ namespace RespectMoneyPower.Common
 
             foreach (var potentialRival in ActiveGangGroups)
             {
-                // Same-gang groups are skipped only for pedestrian groups; a vehicle group can
-                // pick a group of its own gang, and it can also pick itself at distance 0.
-                if (potentialRival.Gang == gangGroup.Gang && !(gangGroup is VehicleGroup))
+                // Same-gang groups, the group itself among them, are never rivals.
+                if (potentialRival.Gang == gangGroup.Gang)
                     continue;
 
                 var rivalLeaderPed = potentialRival.GetLeaderPed();

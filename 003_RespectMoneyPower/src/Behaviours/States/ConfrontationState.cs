@@ -17,8 +17,9 @@ namespace RespectMoneyPower.Behaviours.States
         private readonly List<Ped> targets;
         private readonly InstructionalButtons buttons;
         /// <summary>
-        /// One entry per target, false until that target has responded; the state leaves phase 1
-        /// only once every value is true.
+        /// One entry per target, false until that target has responded; only the player answers,
+        /// so other targets start as responded. The state leaves phase 1 only once every value is
+        /// true.
         /// </summary>
         private readonly Dictionary<Ped, bool> targetResponses;
         private bool displayPrompt = false;
@@ -42,7 +43,7 @@ namespace RespectMoneyPower.Behaviours.States
         {
             this.targets = targets;
             // ToDictionary throws on a repeated ped, so the targets list must hold no duplicates.
-            targetResponses = targets.ToDictionary(target => target, _ => false);
+            targetResponses = targets.ToDictionary(target => target, target => !target.IsPlayer);
             buttons = new InstructionalButtons(
                 new InstructionalButton("Defuse", Control.Enter),
                 new InstructionalButton("Antagonize", Control.Context)
@@ -114,8 +115,8 @@ namespace RespectMoneyPower.Behaviours.States
             {
                 HandleTargetPrompts();
 
-                // Non-player targets are never marked as responded here, so a target list with no
-                // player in it stays in phase 1.
+                // Non-player targets start as responded, so a target list with no player in it
+                // moves on once the prompt phase starts.
                 if (targetResponses.Values.All(responded => responded))
                 {
                     phase++;
@@ -233,6 +234,7 @@ namespace RespectMoneyPower.Behaviours.States
                     Behaviour.Peds.FirstOrDefault()?.PlayAmbientSpeech("WON_DISPUTE", SpeechModifier.ForceShouted); // Gang member responds to defusal
 
                     gangMember.CurrentTask?.MarkAsComplete(); // Mark the task as complete
+                    gangMember.Finish();
                     Main.PlayerRespect += DefuseRespect;
                 }
             }));

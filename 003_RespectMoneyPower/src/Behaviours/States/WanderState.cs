@@ -86,7 +86,7 @@ namespace RespectMoneyPower.Behaviours.States
                 }
                 Behaviour.SetTauntingState([player]);
             }
-            else if (Common.GangSpawner.GetClosestRivalGroup(Behaviour, RivalGangProximityThreshold, out var closestRivalGroup))
+            else if (Common.GangSpawner.GetClosestRivalGroup(Behaviour, RivalGangProximityThreshold, out var closestRivalGroup) && !closestRivalGroup.Peds.Any(targetsToIgnore.Contains))
             {
                 Behaviour.ChangeState(new TauntState(Behaviour, closestRivalGroup));
             }
