@@ -118,9 +118,10 @@ namespace RespectMoneyPower.Behaviours.Functions
                         closestSidewalk = World.GetNextPositionOnSidewalk(nextPosition);
                     }
 
-                    // Stops when no sidewalk point is found or the search returns the current
-                    // spot, which would otherwise loop forever.
-                    if (closestSidewalk != Vector3.Zero && closestSidewalk != currentPosition)
+                    // Stops when no sidewalk point is found or the search brings the route no
+                    // closer to the destination (the current spot or an earlier one), which would
+                    // otherwise loop forever.
+                    if (closestSidewalk != Vector3.Zero && Vector3.Distance(closestSidewalk, destination) < Vector3.Distance(currentPosition, destination))
                     {
                         routePoints.Add(closestSidewalk);
                         currentPosition = closestSidewalk;
