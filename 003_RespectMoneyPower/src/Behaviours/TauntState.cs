@@ -81,7 +81,7 @@ namespace RespectMoneyPower.Behaviours
             {
                 HandleTargetPrompts();
 
-                // Phase 1 ends once every target has responded, or once the player's timer has run
+                // Phase 1 ends once every target has responded, or once the taunt's timer has run
                 // out while no prompt is on screen, so an open prompt holds the phase until it
                 // closes.
                 if (targetResponses.Values.All(responded => responded) || (tauntTimer != null && tauntTimer.Ended && !displayPrompt)) phase++;
@@ -100,7 +100,7 @@ namespace RespectMoneyPower.Behaviours
             {
                 phase = 1;
 
-                // Other targets never respond, so every taunt gets the timer.
+                // A taunt of other peds, who never respond, gets the timer as well.
                 if (isPlayerBeingTaunted || !isPlayerTarget)
                 {
                     // Taunts get a 6 to 10 second window before the phase can end, since Next's
