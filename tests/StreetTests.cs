@@ -62,6 +62,59 @@ namespace RespectMoneyPower.Tests
                 Assert.True(Harness.Until(() => group.CurrentState is FlightState));
                 Assert.Equal(0, Game.Player.Money);
                 Assert.All(group.Peds, p => Assert.Equal("FleeFrom", p.TaskName));
+                // 200 m from the robbery, with the player following at a distance, it wanders again.
+                StandIn.MovePlayer(new Vector3(10, 640, 0));
+                foreach (Ped ped in group.Peds)
+                {
+                    StandIn.Move(ped, new Vector3(10, 705, 0));
+                }
+                Assert.True(Harness.Until(() => group.CurrentState is WanderState));
+                // Robbed again beside a car that seats four of them (any fifth is shot first): the
+                // group gets in, flees and is gone 10 s later.
+                group.Peds.Skip(4).ToList().ForEach(StandIn.Kill);
+                Vehicle car = World.CreateVehicle(VehicleHash.Emperor, new Vector3(15, 705, 0));
+                Main.Random = new LowRoll();
+                StandIn.MovePlayer(new Vector3(10, 700, 0));
+                Assert.True(Harness.Until(() => group.CurrentState is RobberyState));
+                Main.Random = new System.Random(1);
+                int count = StandIn.Lines.Count;
+                Assert.True(Harness.Until(() => Harness.Since(count).Contains("You are being ~r~robbed")));
+                Harness.Press(Control.Context);
+                Assert.True(Harness.Until(() => group.CurrentState is FlightState));
+                Assert.True(Harness.Until(() =>
+                {
+                    group.Peds.ForEach(p => StandIn.Move(p, car.Position));
+                    return group.Peds.All(p => p.IsInVehicle(car));
+                }));
+                Assert.True(Harness.Until(() => !GangSpawner.ActiveGangGroups.Contains(group), 240));
+            });
+        }
+
+        [Fact]
+        public void RivalGangGroupsTauntEachOtherOnceAndGoTheirWays()
+        {
+            Harness.Fresh(() =>
+            {
+                Harness.Start();
+                for (int i = 0; i < 20; i++)
+                {
+                    StandIn.Spawn(PedHash.Hipster01AMY, new Vector3(i, 500, 0));
+                }
+                StandIn.Frames(20);
+                GangGroup group = GangSpawner.ActiveGangGroups.Single();
+                StandIn.MovePlayer(group.GetLeaderPed().Position + new Vector3(0, 60, 0));
+                // A group of a rival gang comes up beside it, as the spawner starts one.
+                Gang rivalGang = Main.Gangs.First(g => g != group.Gang && g.Turves.Any());
+                GangGroup.Create(rivalGang, group.GetLeaderPed().Position + new Vector3(5, 0, 0), out GangGroup rival);
+                rival.SetWanderingState();
+                GangSpawner.ActiveGangGroups.Add(rival);
+                Main.ObjectPool.Add(rival);
+                GangGroup[] groups = { group, rival };
+                // They taunt each other; then each wanders off, confronts or robs the other and
+                // never taunts it again.
+                Assert.True(Harness.Until(() => groups.All(g => g.CurrentState is TauntState)));
+                Assert.True(Harness.Until(() => groups.All(g => !(g.CurrentState is TauntState || g.CurrentState is ConfrontationState)), 1200));
+                Assert.False(Harness.Until(() => groups.Any(g => g.CurrentState is TauntState), 400));
             });
         }
 

@@ -81,7 +81,7 @@ namespace RespectMoneyPower.Behaviours
             {
                 HandleTargetPrompts();
 
-                // Phase 1 ends once every target has responded, or once the player's timer has run
+                // Phase 1 ends once every target has responded, or once the taunt's timer has run
                 // out while no prompt is on screen, so an open prompt holds the phase until it
                 // closes.
                 if (targetResponses.Values.All(responded => responded) || (tauntTimer != null && tauntTimer.Ended && !displayPrompt)) phase++;
@@ -100,10 +100,11 @@ namespace RespectMoneyPower.Behaviours
             {
                 phase = 1;
 
-                if (isPlayerBeingTaunted)
+                // A taunt of other peds, who never respond, gets the timer as well.
+                if (isPlayerBeingTaunted || !isPlayerTarget)
                 {
-                    // Player taunts get a 6 to 10 second window before the phase can end, since
-                    // Next's upper bound is exclusive.
+                    // Taunts get a 6 to 10 second window before the phase can end, since Next's
+                    // upper bound is exclusive.
                     int randomDuration = new Random().Next(6000, 10000);
                     tauntTimer = new GameTimer(randomDuration);
                 }
@@ -125,7 +126,14 @@ namespace RespectMoneyPower.Behaviours
             }
         }
 
-        private void OnEscalation() => TransitionToNextState();
+        /// <summary>
+        /// The mirrored state can escalate after this state has already moved on by its timer; it
+        /// then moves nothing.
+        /// </summary>
+        private void OnEscalation()
+        {
+            if (Behaviour.CurrentState == this) TransitionToNextState();
+        }
 
         private void HandleTargetPrompts()
         {
