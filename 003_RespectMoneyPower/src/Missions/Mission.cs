@@ -196,10 +196,9 @@ namespace RespectMoneyPower.Missions
                 string locationName = World.GetStreetName(randomPos);
                 bool isBlackListedLocation = locationName.Contains("Fwy") || locationName.Contains("Freeway");
 
-                isInGangTurf = gangTurves.Any(enemyTurf => enemyTurf.Area.Contains((Vector2)randomPos));
-
                 if (inDriveZone && !isBlackListedLocation && nearbyBuilding)
                 {
+                    isInGangTurf = gangTurves.Any(enemyTurf => enemyTurf.Area.Contains((Vector2)randomPos));
                     randomPos = Main.GetPointOnRoadSide(randomPos);
                     roadInZone = randomPos;
                 }

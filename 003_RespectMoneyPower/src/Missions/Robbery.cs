@@ -66,7 +66,7 @@ namespace RespectMoneyPower.Missions
             if (pedTurf == null) return null;
             Gang targetGang = Main.PlayerGang.GetMissionTargetGang(pedTurf);
             if (targetGang == null) return null;
-            Vector3 scenarioPosition = GetRandomStreetLocation();
+            Vector3 scenarioPosition = GetRandomMissionLocation(targetGang);
             if (scenarioPosition == Vector3.Zero) return null;
 
             Robbery robberyMission = new Robbery(ped, targetGang, scenarioPosition);
