@@ -113,10 +113,14 @@ namespace RespectMoneyPower.Tests
                 float respect = Main.PlayerRespect;
                 StandIn.Frames(2);
                 Assert.Contains("subtitle: Go back to", Harness.Since(0));
+                // The time limit passing before the player is back fails nothing once sold out.
+                World.CurrentDate = World.CurrentDate.AddHours(mission.LimitHours);
+                StandIn.Frames(2);
                 CollectReward(giver);
                 Assert.Equal(earned - (int)(earned * 0.75f), Game.Player.Money);
                 Assert.True(Main.PlayerRespect > respect);
                 Assert.Contains("message: ~y~MISSION PASSED~w~", Harness.Since(0));
+                Assert.DoesNotContain("MISSION FAILED", Harness.Since(0));
             });
         }
 

@@ -160,7 +160,7 @@ namespace RespectMoneyPower.Missions
                     drug.SaleMission = null;
                     Sold = true;
                 }
-                else if (IsTimeLimitExceeded)
+                else if (!Sold && IsTimeLimitExceeded)
                 {
                     Fail();
                 }
