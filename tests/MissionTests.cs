@@ -145,6 +145,25 @@ namespace RespectMoneyPower.Tests
                 Assert.InRange(Game.Player.Money, 300, 1990);
                 Assert.Contains("message: ~y~MISSION PASSED~w~", Harness.Since(0));
             });
+            // Every rival dealer, the target among them, dies before the job is taken: that kill
+            // pays nothing, and talking to the giver then drops the job.
+            Harness.Fresh(() =>
+            {
+                Offer(MissionType.Hit, out Ped giver);
+                foreach (Models.DrugDealer dealer in Main.Turves.SelectMany(t => t.Dealers).Where(d => d.IsRivalMember).ToArray())
+                {
+                    StandIn.MovePlayer(dealer.Position + new Vector3(5, 0, 0));
+                    Assert.True(Harness.Until(() => dealer.IsSpawned));
+                    StandIn.Kill(dealer.Ped);
+                    StandIn.Frames(3);
+                }
+                StandIn.MovePlayer(new Vector3(-200, 0, 0));
+                StandIn.Wait(3500);
+                Assert.DoesNotContain("subtitle: Leave the area.", Harness.Since(0));
+                Accept();
+                Assert.Empty(MissionHandler.Missions);
+                Assert.DoesNotContain("subtitle: Eliminate", Harness.Since(0));
+            });
         }
 
         [Fact]

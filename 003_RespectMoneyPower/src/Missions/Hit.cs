@@ -74,7 +74,7 @@ namespace RespectMoneyPower.Missions
         public override void Update()
         {
 
-            if (WinCondition)
+            if (Started && WinCondition)
             {
                 // Win only runs while Playing is false; the flag is never set in this class.
                 if (!Playing)
@@ -142,9 +142,14 @@ namespace RespectMoneyPower.Missions
 
         public override void Start()
         {
-            // A new target is picked, which may differ from the one TryCreate found. This throws
-            // if no rival dealer remains.
+            // A new target is picked, which may differ from the one TryCreate found. If no rival
+            // dealer remains, the contact drops the job: its behaviour ends once the talk starts.
             target = GetTarget();
+            if (target == null)
+            {
+                initiator.Delete();
+                return;
+            }
             var targetName = target.Name;
             var targetGang = target.Gang.AbbreviatedName;
             var streetName = World.GetStreetName(target.Ped.Position);
