@@ -226,7 +226,7 @@ namespace RespectMoneyPower.Tests
         }
 
         [Fact]
-        public void HitFailsWhenThePlayerDiesAndShootoutWhenTheGiverDies()
+        public void HitAndRobberyFailWhenThePlayerDiesShootoutWhenTheGiverDiesAndTheirBlipsGo()
         {
             Harness.Fresh(() =>
             {
@@ -237,6 +237,16 @@ namespace RespectMoneyPower.Tests
                 StandIn.Frames(2);
                 Assert.Contains("message: ~r~MISSION FAILED~w~", Harness.Since(0));
                 Assert.Equal(0.4f, Main.PlayerRespect, 3);
+                Assert.DoesNotContain(Main.Blips, b => b.Exists() && b.Name == "Target");
+            });
+            Harness.Fresh(() =>
+            {
+                Offer(MissionType.Robbery, out Ped giver);
+                Accept();
+                StandIn.Kill(Game.Player.Character);
+                StandIn.Frames(2);
+                Assert.Contains("message: ~r~MISSION FAILED~w~", Harness.Since(0));
+                Assert.DoesNotContain(Main.Blips, b => b.Exists() && b.ShowRoute);
             });
             Harness.Fresh(() =>
             {
@@ -248,6 +258,7 @@ namespace RespectMoneyPower.Tests
                 Assert.Contains("message: ~r~MISSION FAILED~w~", Harness.Since(0));
                 Assert.Equal(0.425f, Main.PlayerRespect, 3);
                 Assert.Empty(MissionHandler.Missions);
+                Assert.DoesNotContain(Main.Blips, b => b.Exists() && b.ShowRoute);
             });
         }
 

@@ -270,10 +270,11 @@ namespace RespectMoneyPower.Missions
         }
 
         /// <summary>
-        /// This only flags the mission as done; it removes no blip and resets no persistence.
+        /// This flags the mission as done and removes the target blip; it resets no persistence.
         /// </summary>
         public override void Finish()
         {
+            blip?.Delete();
             Completed = true;
         }
 

@@ -280,6 +280,7 @@ namespace RespectMoneyPower.Missions
             }
 
             scenario?.Clear();
+            blip?.Delete();
             Completed = true;
         }
     }

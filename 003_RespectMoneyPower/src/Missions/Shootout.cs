@@ -160,6 +160,7 @@ namespace RespectMoneyPower.Missions
             }
 
             scenario?.Clear();
+            blip?.Delete();
         }
 
         public override void Update()
