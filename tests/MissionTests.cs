@@ -113,10 +113,14 @@ namespace RespectMoneyPower.Tests
                 float respect = Main.PlayerRespect;
                 StandIn.Frames(2);
                 Assert.Contains("subtitle: Go back to", Harness.Since(0));
+                // The time limit passing before the player is back fails nothing once sold out.
+                World.CurrentDate = World.CurrentDate.AddHours(mission.LimitHours);
+                StandIn.Frames(2);
                 CollectReward(giver);
                 Assert.Equal(earned - (int)(earned * 0.75f), Game.Player.Money);
                 Assert.True(Main.PlayerRespect > respect);
                 Assert.Contains("message: ~y~MISSION PASSED~w~", Harness.Since(0));
+                Assert.DoesNotContain("MISSION FAILED", Harness.Since(0));
             });
         }
 
@@ -140,6 +144,25 @@ namespace RespectMoneyPower.Tests
                 CollectReward(giver);
                 Assert.InRange(Game.Player.Money, 300, 1990);
                 Assert.Contains("message: ~y~MISSION PASSED~w~", Harness.Since(0));
+            });
+            // Every rival dealer, the target among them, dies before the job is taken: that kill
+            // pays nothing, and talking to the giver then drops the job.
+            Harness.Fresh(() =>
+            {
+                Offer(MissionType.Hit, out Ped giver);
+                foreach (Models.DrugDealer dealer in Main.Turves.SelectMany(t => t.Dealers).Where(d => d.IsRivalMember).ToArray())
+                {
+                    StandIn.MovePlayer(dealer.Position + new Vector3(5, 0, 0));
+                    Assert.True(Harness.Until(() => dealer.IsSpawned));
+                    StandIn.Kill(dealer.Ped);
+                    StandIn.Frames(3);
+                }
+                StandIn.MovePlayer(new Vector3(-200, 0, 0));
+                StandIn.Wait(3500);
+                Assert.DoesNotContain("subtitle: Leave the area.", Harness.Since(0));
+                Accept();
+                Assert.Empty(MissionHandler.Missions);
+                Assert.DoesNotContain("subtitle: Eliminate", Harness.Since(0));
             });
         }
 
@@ -203,7 +226,7 @@ namespace RespectMoneyPower.Tests
         }
 
         [Fact]
-        public void HitFailsWhenThePlayerDiesAndShootoutWhenTheGiverDies()
+        public void HitAndRobberyFailWhenThePlayerDiesShootoutWhenTheGiverDiesAndTheirBlipsGo()
         {
             Harness.Fresh(() =>
             {
@@ -214,6 +237,16 @@ namespace RespectMoneyPower.Tests
                 StandIn.Frames(2);
                 Assert.Contains("message: ~r~MISSION FAILED~w~", Harness.Since(0));
                 Assert.Equal(0.4f, Main.PlayerRespect, 3);
+                Assert.DoesNotContain(Main.Blips, b => b.Exists() && b.Name == "Target");
+            });
+            Harness.Fresh(() =>
+            {
+                Offer(MissionType.Robbery, out Ped giver);
+                Accept();
+                StandIn.Kill(Game.Player.Character);
+                StandIn.Frames(2);
+                Assert.Contains("message: ~r~MISSION FAILED~w~", Harness.Since(0));
+                Assert.DoesNotContain(Main.Blips, b => b.Exists() && b.ShowRoute);
             });
             Harness.Fresh(() =>
             {
@@ -225,6 +258,7 @@ namespace RespectMoneyPower.Tests
                 Assert.Contains("message: ~r~MISSION FAILED~w~", Harness.Since(0));
                 Assert.Equal(0.425f, Main.PlayerRespect, 3);
                 Assert.Empty(MissionHandler.Missions);
+                Assert.DoesNotContain(Main.Blips, b => b.Exists() && b.ShowRoute);
             });
         }
 
