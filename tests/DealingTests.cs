@@ -278,6 +278,9 @@ namespace RespectMoneyPower.Tests
                 Drug stock = vendor.Inventory.DrugsForSale.First();
                 int ounces = stock.Ounces;
                 Assert.Contains($"menu: > {stock.Name}  {ounces}", Harness.Since(n));
+                // Stock enough that the row stays after the first buy.
+                vendor.Inventory.AddDrug(stock.Type, 0, 5);
+                ounces += 5;
                 TakeOneAndConfirm(bust: false);
                 Assert.Equal(100000 - stock.Price, Game.Player.Money);
                 Assert.Equal(1, Main.PlayerInventory.Drugs[stock.Type].Ounces);
