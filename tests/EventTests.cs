@@ -42,6 +42,9 @@ namespace RespectMoneyPower.Tests
                 Vehicle car = Cars("THE FAMILIES_DRIVEBY").Single();
                 Ped[] crew = StandIn.Entities.OfType<Ped>().Where(p => p.CurrentVehicle == car).ToArray();
                 Assert.InRange(car.Position.DistanceTo(Game.Player.Character.Position), 75f, 125f);
+                // On the way the shooters respect their own gang.
+                RelationshipGroup shooters = car.Driver.RelationshipGroup;
+                Assert.Equal(GTA.Relationship.Respect, shooters.GetRelationshipBetweenGroups(Main.GetModelGang(car.Driver.Model).RelationshipGroup));
                 StandIn.Move(car, Destination(car.Driver).Value);
                 Assert.True(Harness.Until(() => crew.All(p => p.TaskName == "FightAgainstHatedTargets")));
                 Assert.True(Harness.Until(() => car.Driver.TaskName == "FleeFrom"));
@@ -100,6 +103,8 @@ namespace RespectMoneyPower.Tests
             Harness.Fresh(() =>
             {
                 Harness.Start();
+                // A Families member: the Families, whose turf is the nearest, sell.
+                Harness.ChooseGang(0);
                 Ped buyer = StandIn.Spawn(PedHash.Hipster01AMY, new Vector3(0, 10, 0));
                 Assert.True(Harness.Until(() => Main.ObjectPool.OfType<CarDeal>().Any(), 19000));
                 CarDeal deal = Main.ObjectPool.OfType<CarDeal>().Single();
@@ -114,6 +119,8 @@ namespace RespectMoneyPower.Tests
                 Assert.True(Harness.Until(() => !buyer.IsInVehicle() && crew.All(p => p.TaskName == "CruiseWithVehicle")));
                 Assert.True(Harness.Until(() => !Main.ObjectPool.Contains(deal)));
                 Assert.All(crew, p => Assert.False(p.IsPersistent));
+                // The deal borrowed its gang's own group, which keeps its bond with the player.
+                Assert.Equal(GTA.Relationship.Companion, crew[0].RelationshipGroup.GetRelationshipBetweenGroups(Game.Player.Character.RelationshipGroup));
             });
         }
 
@@ -140,6 +147,23 @@ namespace RespectMoneyPower.Tests
         }
 
         [Fact]
+        public void DispatchedDriveByWhoseDriverGetsOutOnTheWayStillShoots()
+        {
+            Harness.Fresh(() =>
+            {
+                Harness.Start();
+                Main.FindGangByName("Ballas").PlayerRelationship.AddEventValue(AttitudeEventType.MemberKilled, -100f);
+                StandIn.Spawn(PedHash.BallaEast01GMY, new Vector3(0, -5, 0));
+                Assert.True(Harness.Until(() => Main.ObjectPool.OfType<DriveBy>().Any(), 200));
+                Vehicle car = Cars("BALLAS_DISPATCH").Single();
+                Ped[] crew = StandIn.Entities.OfType<Ped>().Where(p => p.CurrentVehicle == car).ToArray();
+                car.Driver.Task.LeaveVehicle();
+                StandIn.Move(car, Vector3.Zero);
+                Assert.True(Harness.Until(() => crew.All(p => p.TaskName == "FightAgainstHatedTargets"), 40));
+            });
+        }
+
+        [Fact]
         public void DispatchOfAGangThatHatesThePlayerSendsARobberySquadThatRobsAndLeaves()
         {
             Harness.Fresh(() =>
@@ -147,6 +171,8 @@ namespace RespectMoneyPower.Tests
                 Harness.Start();
                 Game.Player.Money = 500;
                 Gang ballas = Main.FindGangByName("Ballas");
+                // The gang's members respect each other, as its load sets it up in the game.
+                ballas.RelationshipGroup.SetRelationshipBetweenGroups(ballas.RelationshipGroup, GTA.Relationship.Respect);
                 ballas.PlayerRelationship.AddEventValue(AttitudeEventType.MemberKilled, -11f);
                 StandIn.Spawn(PedHash.BallaEast01GMY, new Vector3(0, -5, 0));
                 // Each frame starts from a seed whose first 50 rolls all miss the 11% drive-by chance.
@@ -180,6 +206,8 @@ namespace RespectMoneyPower.Tests
                 Assert.True(Harness.Until(() => car.Driver.TaskName == "FleeFrom"));
                 StandIn.Move(car, new Vector3(0, 250, 0));
                 Assert.True(Harness.Until(() => !Main.ObjectPool.Contains(robbery)));
+                // The robbery borrowed the gang's own group, whose members still respect each other.
+                Assert.Equal(GTA.Relationship.Respect, ballas.RelationshipGroup.GetRelationshipBetweenGroups(ballas.RelationshipGroup));
             });
         }
     }

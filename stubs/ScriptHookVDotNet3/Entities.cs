@@ -616,6 +616,8 @@ namespace GTA
             }
         }
 
+        public Relationship GetRelationshipBetweenGroups(RelationshipGroup targetGroup) => Relations.TryGetValue((Hash, targetGroup.Hash), out Relationship relationship) ? relationship : Relationship.Neutral;
+
         public void Remove()
         {
             int hash = Hash;

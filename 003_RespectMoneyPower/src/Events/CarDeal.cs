@@ -129,8 +129,6 @@ namespace RespectMoneyPower.Events
         public override void Finish()
         {
             squad.Finish();
-            // This removes the gang's own shared group, not a per-event one.
-            relationshipGroup.Remove();
             Main.ObjectPool.Remove(this);
         }
     }

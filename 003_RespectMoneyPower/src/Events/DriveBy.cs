@@ -46,8 +46,8 @@ namespace RespectMoneyPower.Events
             // A group per event lets the shooters hate targets without changing how the whole gang
             // relates to others.
             driveby.relationshipGroup = World.AddRelationshipGroup($"{turf.Gang.Name.ToUpper()}_DRIVEBY");
-            // Mutual respect with the turf owner's group is set up before the squad spawns.
-            driveby.relationshipGroup.SetRelationshipBetweenGroups(turf.Gang.RelationshipGroup, GTA.Relationship.Respect, true);
+            // Mutual respect with the shooters' own gang is set up before the squad spawns.
+            driveby.relationshipGroup.SetRelationshipBetweenGroups(gang.RelationshipGroup, GTA.Relationship.Respect, true);
 
             if (driveby.Start())
             {

@@ -110,7 +110,6 @@ namespace RespectMoneyPower.Events
         {
             if (squad.Finished)
             {
-                relationshipGroup.Remove();
                 Main.ObjectPool.Remove(this);
             }
         }
@@ -123,7 +122,7 @@ namespace RespectMoneyPower.Events
                 case 0:
                     // Parks at the player's position, not the target's, keeping its current
                     // heading.
-                    squad.Vehicle.Driver.Task.ParkVehicle(squad.Vehicle, Player.Position, squad.Vehicle.Heading, ParkType.PullOverImmediate, 180, true);
+                    squad.Vehicle.Driver?.Task.ParkVehicle(squad.Vehicle, Player.Position, squad.Vehicle.Heading, ParkType.PullOverImmediate, 180, true);
                     Phase++;
                     break;
 

@@ -94,6 +94,10 @@ namespace RespectMoneyPower.Events
                 // The driver is spawned separately from the loop below, and it is added to Peds
                 // through ConfigurePed.
                 driver = Vehicle.CreatePedOnSeat(VehicleSeat.Driver, gang.RandomModel);
+                if (driver == null)
+                {
+                    return false;
+                }
                 ConfigurePed(driver, heavyWeapons);
                 // Without heavy weapons the driver is left unarmed, so it keeps driving rather
                 // than fighting from the seat.
@@ -268,7 +272,7 @@ namespace RespectMoneyPower.Events
                     // lights for the final approach.
                     if (distanceToTarget < AwarenessRange)
                     {
-                        Vehicle.Driver.Task.DriveTo(Vehicle, targetPosition, stoppingRange, Main.GetRoadSpeed(Vehicle.Position), DrivingStyle.IgnoreLights);
+                        Vehicle.Driver?.Task.DriveTo(Vehicle, targetPosition, stoppingRange, Main.GetRoadSpeed(Vehicle.Position), DrivingStyle.IgnoreLights);
                         Phase++;
                     }
                     Wait(500);
@@ -323,6 +327,7 @@ namespace RespectMoneyPower.Events
                         {
                             p.Task.PerformSequence(attackTask);
                         }
+                        attackTask.Dispose();
                         Phase++;
                     }
                     Wait(500);
