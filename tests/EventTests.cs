@@ -210,5 +210,37 @@ namespace RespectMoneyPower.Tests
                 Assert.Equal(GTA.Relationship.Respect, ballas.RelationshipGroup.GetRelationshipBetweenGroups(ballas.RelationshipGroup));
             });
         }
+
+        [Fact]
+        public void RobberySquadLeftByThePlayerFightsAndTheNextSquadRobsAgain()
+        {
+            Harness.Fresh(() =>
+            {
+                Harness.Start();
+                Gang ballas = Main.FindGangByName("Ballas");
+                ballas.PlayerRelationship.AddEventValue(AttitudeEventType.MemberKilled, -11f);
+                for (int squad = 0; squad < 2; squad++)
+                {
+                    // A Balla sees the player and a robbery squad comes (the seed misses the drive-by).
+                    int count = StandIn.Lines.Count;
+                    Vehicle[] before = Cars(ballas.RelationshipGroup);
+                    StandIn.Spawn(PedHash.BallaEast01GMY, Game.Player.Character.Position + new Vector3(0, -5, 0));
+                    Assert.True(Harness.Until(() => (Main.Random = new System.Random(22)) != null && Cars(ballas.RelationshipGroup).Length > before.Length, 200));
+                    Vehicle car = Cars(ballas.RelationshipGroup).Except(before).Single();
+                    StandIn.Move(car, Destination(car.Driver).Value + new Vector3(0, 10, 0));
+                    Ped[] robbers = StandIn.Entities.OfType<Ped>().Where(p => p.CurrentVehicle == car && p != car.Driver).ToArray();
+                    Assert.True(Harness.Until(() => robbers.All(p => !p.IsInVehicle())));
+                    foreach (Ped p in robbers)
+                    {
+                        StandIn.Move(p, Game.Player.Character.Position + new Vector3(0, 2, 0));
+                    }
+                    Assert.True(Harness.Until(() => Harness.Since(count).Contains("You are being ~r~robbed")));
+                    // The player runs off mid-robbery: the robbers fight; the next squad comes five minutes on.
+                    StandIn.MovePlayer(Game.Player.Character.Position + new Vector3(0, -20, 0));
+                    Assert.True(Harness.Until(() => robbers.All(p => p.TaskName == "FightAgainst")));
+                    StandIn.Wait(300000);
+                }
+            });
+        }
     }
 }

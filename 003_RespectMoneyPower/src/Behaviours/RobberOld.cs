@@ -45,7 +45,7 @@ namespace RespectMoneyPower.Behaviours
         private const float DistanceToRob = 6f;
         private const float FlightDistance = 12f;
 
-        private bool VictimIsArmed => Player.Weapons.Current.Group != WeaponGroup.Unarmed;
+        private bool VictimIsArmed => Victim.Weapons.Current.Group != WeaponGroup.Unarmed;
         private bool VictimIsFleeing => IsRobbing && DistanceToVictim > FlightDistance;
         private bool VictimIsEscaping => DistanceToVictim > 75f;
         private float DistanceToVictim => Ped.Position.DistanceTo(Victim.Position);
@@ -94,6 +94,7 @@ namespace RespectMoneyPower.Behaviours
                     sequence.Close();
                     Ped.Weapons.Select(Ped.Weapons.BestWeapon);
                     Ped.Task.PerformSequence(sequence);
+                    sequence.Dispose();
                     Phase++;
                     break;
                 case 1:
@@ -203,8 +204,8 @@ namespace RespectMoneyPower.Behaviours
                                 Main.PlayerStash.Inventory.Clear();
                             }
                             Main.PickupHandler.Add(Ped, inventory);
-                            IsPlayerBeingRobbed = false;
                         }
+                        IsPlayerBeingRobbed = false;
                         Audio.PlaySoundAt(Ped, "Bus_Schedule_Pickup", "DLC_PRISON_BREAK_HEIST_SOUNDS");
                         DroppedItem.Delete();
                         Ped.PlayAmbientSpeech("WON_DISPUTE", SpeechModifier.Force);
@@ -324,6 +325,9 @@ namespace RespectMoneyPower.Behaviours
             }
 
             SetGameplayHint(false);
+            // A main robber that ends before the handover frees the flag for the next robbery.
+            if (MainRobber && IsRobbing)
+                IsPlayerBeingRobbed = false;
             Finished = true;
         }
 

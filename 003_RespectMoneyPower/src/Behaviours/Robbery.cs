@@ -89,8 +89,8 @@ namespace RespectMoneyPower.Behaviours
                     }
 
                     // The static flag and the camera hint are reset here as well, because Finish
-                    // may skip ResolveRobbery.
-                    if (victim.Ped.IsPlayer)
+                    // may skip ResolveRobbery, whichever victim ends the robbery.
+                    if (victims.Any(v => v.Ped.IsPlayer))
                     {
                         ClearGameplayHint();
                         IsPlayerBeingRobbed = false;

@@ -146,7 +146,7 @@ namespace RespectMoneyPower.Behaviours
                     {
                         goto case 6;
                     }
-                    Ped.Task.FleeFrom(Main.Player, -1);
+                    Ped.Task.FleeFrom(Robber, -1);
                     Function.Call(Hash.SET_PED_AS_NO_LONGER_NEEDED, Ped);
                     Finish();
                     break;
@@ -155,7 +155,7 @@ namespace RespectMoneyPower.Behaviours
                     Function.Call(Hash.SET_PED_AS_NO_LONGER_NEEDED, Ped);
                     // Re-enabling events lets the ped react normally during combat once released.
                     Ped.BlockPermanentEvents = false;
-                    Ped.Task.Combat(Main.Player);
+                    Ped.Task.Combat(Robber);
                     Robbed = true;
                     Finish();
                     break;
