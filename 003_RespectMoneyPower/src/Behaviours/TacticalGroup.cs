@@ -102,8 +102,8 @@ namespace RespectMoneyPower.Behaviours
                 else if (Phase == 1)
                 {
                     // The leader is looked up again on every tick, so this can become another
-                    // vehicle if the first loses its driver.
-                    if (leaderVehicle.CurrentTask == null || leaderVehicle.CurrentTask.IsComplete)
+                    // vehicle if the first loses its driver; with no driver left the drive ends.
+                    if (leaderVehicle == null || leaderVehicle.CurrentTask == null || leaderVehicle.CurrentTask.IsComplete)
                     {
                         CurrentTask.MarkAsComplete();
                         Phase++;

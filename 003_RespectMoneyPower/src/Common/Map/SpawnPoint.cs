@@ -43,7 +43,7 @@ namespace RespectMoneyPower.Common.Map
 
         /// <summary>
         /// True only if the point is within 100 units, in front of the camera, and the ray to it
-        /// hits map or objects.
+        /// hits no map or objects.
         /// </summary>
         public bool IsVisibleToPlayer()
         {
@@ -61,7 +61,7 @@ namespace RespectMoneyPower.Common.Map
 
             // Check line of sight
             var raycast = World.Raycast(cameraPos, Position, IntersectFlags.Map | IntersectFlags.Objects, Game.Player.Character);
-            return raycast.DidHit;
+            return !raycast.DidHit;
         }
 
         /// <summary>
