@@ -105,7 +105,7 @@ public class PolygonArea
     private Vector2 ClosestPointOnLine(Vector2 lineStart, Vector2 lineEnd, Vector2 point)
     {
         Vector2 direction = lineEnd - lineStart;
-        float t = Vector2.Dot(point - lineStart, direction) / Vector2.Dot(direction, direction);
+        float t = direction == Vector2.Zero ? 0 : Vector2.Dot(point - lineStart, direction) / Vector2.Dot(direction, direction);
 
         // Clamp t to the range [0, 1] to find the closest point within the segment
         t = Math.Max(0, Math.Min(1, t));

@@ -255,6 +255,7 @@ namespace RespectMoneyPower.Common.Map
                 foreach(var blip in blips)
                 {
                     blip.Delete();
+                    Main.Blips.Remove(blip);
                 }
             }
 

@@ -141,8 +141,7 @@ namespace RespectMoneyPower.Common.Map
         {
             var frontlineCells = new List<Cell>();
 
-            // A cell is on the frontline when any direct neighbour has a different gang, including
-            // inactive neighbours whose gang may be null.
+            // A cell is on the frontline when any active direct neighbour has a different gang.
             for (int row = 0; row < Rows; row++)
             {
                 for (int col = 0; col < Columns; col++)
@@ -152,7 +151,7 @@ namespace RespectMoneyPower.Common.Map
                         continue;
 
                     var neighbors = GetCellNeighbors(row, col, false);
-                    if (neighbors.Any(n => n.Gang != cell.Gang))
+                    if (neighbors.Any(n => activeGrid[n.Row, n.Column] && n.Gang != cell.Gang))
                     {
                         frontlineCells.Add(cell);
                     }
@@ -335,6 +334,9 @@ namespace RespectMoneyPower.Common.Map
             // Find the nearest starting cell for each faction
             Cell factionAStart = GetDirectionalStartingCell(factionAPosition);
             Cell factionBStart = GetDirectionalStartingCell(factionBPosition);
+
+            factionAStart.Gang = factionA;
+            factionBStart.Gang = factionB;
 
             // Track territories and visited cells
             var factionATerritory = new HashSet<Cell> { factionAStart };

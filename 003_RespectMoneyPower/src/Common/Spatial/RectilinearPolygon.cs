@@ -61,15 +61,16 @@ namespace RespectMoneyPower.Common.Spatial
         {
             mergedEdge = default;
 
-            // Edges that share a line merge even if they do not overlap or touch. The result spans
-            // from the lowest to the highest of the four endpoints, so any gap between them is
-            // filled in.
+            // Edges that share a line merge only where they overlap or touch, so the span from the
+            // lowest to the highest of the four endpoints is no longer than both edges together.
             if (IsCollinear(edge1, edge2))
             {
                 var points = new List<Vector2> { edge1.Start, edge1.End, edge2.Start, edge2.End }
                     .OrderBy(p => p.X)
                     .ThenBy(p => p.Y)
                     .ToList();
+                if (points.First().DistanceTo(points.Last()) > edge1.Start.DistanceTo(edge1.End) + edge2.Start.DistanceTo(edge2.End) + Epsilon)
+                    return false;
 
                 mergedEdge = new Edge(points.First(), points.Last());
                 return true;
@@ -148,10 +149,11 @@ namespace RespectMoneyPower.Common.Spatial
                     if (IsExternalFacingCorner(incoming, outgoing)) externalCorners.Add(corner);
                 }
             }
-            // If no corner passes the external test, every found corner is returned, and each
-            // vertex appears once per edge that touches it. Empty Edges gives an empty list.
+            // If no corner passes the external test, every found corner is returned. Each vertex
+            // is found once per edge that touches it, so the same corner is returned only once.
+            // Empty Edges gives an empty list.
             var retVal = externalCorners.Count > 0 ? externalCorners : allCorners;
-            return retVal;
+            return retVal.Distinct().ToList();
         }
 
         /// <summary>
