@@ -43,8 +43,7 @@ namespace RespectMoneyPower.Tests
                 Ped[] crew = StandIn.Entities.OfType<Ped>().Where(p => p.CurrentVehicle == car).ToArray();
                 Assert.InRange(car.Position.DistanceTo(Game.Player.Character.Position), 75f, 125f);
                 // On the way the shooters respect their own gang.
-                RelationshipGroup shooters = car.Driver.RelationshipGroup;
-                Assert.Equal(GTA.Relationship.Respect, shooters.GetRelationshipBetweenGroups(Main.GetModelGang(car.Driver.Model).RelationshipGroup));
+                Assert.Equal(GTA.Relationship.Respect, car.Driver.RelationshipGroup.GetRelationshipBetweenGroups(Main.GetModelGang(car.Driver.Model).RelationshipGroup));
                 StandIn.Move(car, Destination(car.Driver).Value);
                 Assert.True(Harness.Until(() => crew.All(p => p.TaskName == "FightAgainstHatedTargets")));
                 Assert.True(Harness.Until(() => car.Driver.TaskName == "FleeFrom"));
@@ -157,6 +156,7 @@ namespace RespectMoneyPower.Tests
                 Assert.True(Harness.Until(() => Main.ObjectPool.OfType<DriveBy>().Any(), 200));
                 Vehicle car = Cars("BALLAS_DISPATCH").Single();
                 Ped[] crew = StandIn.Entities.OfType<Ped>().Where(p => p.CurrentVehicle == car).ToArray();
+                // The driver gets out on the way; the car comes up all the same and its crew shoots.
                 car.Driver.Task.LeaveVehicle();
                 StandIn.Move(car, Vector3.Zero);
                 Assert.True(Harness.Until(() => crew.All(p => p.TaskName == "FightAgainstHatedTargets"), 40));
@@ -171,7 +171,8 @@ namespace RespectMoneyPower.Tests
                 Harness.Start();
                 Game.Player.Money = 500;
                 Gang ballas = Main.FindGangByName("Ballas");
-                // The gang's members respect each other, as its load sets it up in the game.
+                // The gang's members respect each other, as its load sets up (the harness starts the
+                // stand-in anew after the script's data is loaded).
                 ballas.RelationshipGroup.SetRelationshipBetweenGroups(ballas.RelationshipGroup, GTA.Relationship.Respect);
                 ballas.PlayerRelationship.AddEventValue(AttitudeEventType.MemberKilled, -11f);
                 StandIn.Spawn(PedHash.BallaEast01GMY, new Vector3(0, -5, 0));
