@@ -42,6 +42,8 @@ namespace RespectMoneyPower.Tests
                 Vehicle car = Cars("THE FAMILIES_DRIVEBY").Single();
                 Ped[] crew = StandIn.Entities.OfType<Ped>().Where(p => p.CurrentVehicle == car).ToArray();
                 Assert.InRange(car.Position.DistanceTo(Game.Player.Character.Position), 75f, 125f);
+                // On the way the shooters respect their own gang.
+                Assert.Equal(GTA.Relationship.Respect, car.Driver.RelationshipGroup.GetRelationshipBetweenGroups(Main.GetModelGang(car.Driver.Model).RelationshipGroup));
                 StandIn.Move(car, Destination(car.Driver).Value);
                 Assert.True(Harness.Until(() => crew.All(p => p.TaskName == "FightAgainstHatedTargets")));
                 Assert.True(Harness.Until(() => car.Driver.TaskName == "FleeFrom"));
@@ -100,6 +102,8 @@ namespace RespectMoneyPower.Tests
             Harness.Fresh(() =>
             {
                 Harness.Start();
+                // A Families member: the Families, whose turf is the nearest, sell.
+                Harness.ChooseGang(0);
                 Ped buyer = StandIn.Spawn(PedHash.Hipster01AMY, new Vector3(0, 10, 0));
                 Assert.True(Harness.Until(() => Main.ObjectPool.OfType<CarDeal>().Any(), 19000));
                 CarDeal deal = Main.ObjectPool.OfType<CarDeal>().Single();
@@ -114,6 +118,8 @@ namespace RespectMoneyPower.Tests
                 Assert.True(Harness.Until(() => !buyer.IsInVehicle() && crew.All(p => p.TaskName == "CruiseWithVehicle")));
                 Assert.True(Harness.Until(() => !Main.ObjectPool.Contains(deal)));
                 Assert.All(crew, p => Assert.False(p.IsPersistent));
+                // The deal borrowed its gang's own group, which keeps its bond with the player.
+                Assert.Equal(GTA.Relationship.Companion, crew[0].RelationshipGroup.GetRelationshipBetweenGroups(Game.Player.Character.RelationshipGroup));
             });
         }
 
@@ -140,6 +146,24 @@ namespace RespectMoneyPower.Tests
         }
 
         [Fact]
+        public void DispatchedDriveByWhoseDriverGetsOutOnTheWayStillShoots()
+        {
+            Harness.Fresh(() =>
+            {
+                Harness.Start();
+                Main.FindGangByName("Ballas").PlayerRelationship.AddEventValue(AttitudeEventType.MemberKilled, -100f);
+                StandIn.Spawn(PedHash.BallaEast01GMY, new Vector3(0, -5, 0));
+                Assert.True(Harness.Until(() => Main.ObjectPool.OfType<DriveBy>().Any(), 200));
+                Vehicle car = Cars("BALLAS_DISPATCH").Single();
+                Ped[] crew = StandIn.Entities.OfType<Ped>().Where(p => p.CurrentVehicle == car).ToArray();
+                // The driver gets out on the way; the car comes up all the same and its crew shoots.
+                car.Driver.Task.LeaveVehicle();
+                StandIn.Move(car, Vector3.Zero);
+                Assert.True(Harness.Until(() => crew.All(p => p.TaskName == "FightAgainstHatedTargets"), 40));
+            });
+        }
+
+        [Fact]
         public void DispatchOfAGangThatHatesThePlayerSendsARobberySquadThatRobsAndLeaves()
         {
             Harness.Fresh(() =>
@@ -147,6 +171,9 @@ namespace RespectMoneyPower.Tests
                 Harness.Start();
                 Game.Player.Money = 500;
                 Gang ballas = Main.FindGangByName("Ballas");
+                // The gang's members respect each other, as its load sets up (the harness starts the
+                // stand-in anew after the script's data is loaded).
+                ballas.RelationshipGroup.SetRelationshipBetweenGroups(ballas.RelationshipGroup, GTA.Relationship.Respect);
                 ballas.PlayerRelationship.AddEventValue(AttitudeEventType.MemberKilled, -11f);
                 StandIn.Spawn(PedHash.BallaEast01GMY, new Vector3(0, -5, 0));
                 // Each frame starts from a seed whose first 50 rolls all miss the 11% drive-by chance.
@@ -180,6 +207,40 @@ namespace RespectMoneyPower.Tests
                 Assert.True(Harness.Until(() => car.Driver.TaskName == "FleeFrom"));
                 StandIn.Move(car, new Vector3(0, 250, 0));
                 Assert.True(Harness.Until(() => !Main.ObjectPool.Contains(robbery)));
+                // The robbery borrowed the gang's own group, whose members still respect each other.
+                Assert.Equal(GTA.Relationship.Respect, ballas.RelationshipGroup.GetRelationshipBetweenGroups(ballas.RelationshipGroup));
+            });
+        }
+
+        [Fact]
+        public void RobberySquadLeftByThePlayerFightsAndTheNextSquadRobsAgain()
+        {
+            Harness.Fresh(() =>
+            {
+                Harness.Start();
+                Gang ballas = Main.FindGangByName("Ballas");
+                ballas.PlayerRelationship.AddEventValue(AttitudeEventType.MemberKilled, -11f);
+                for (int squad = 0; squad < 2; squad++)
+                {
+                    // A Balla sees the player and a robbery squad comes (the seed misses the drive-by).
+                    int count = StandIn.Lines.Count;
+                    Vehicle[] before = Cars(ballas.RelationshipGroup);
+                    StandIn.Spawn(PedHash.BallaEast01GMY, Game.Player.Character.Position + new Vector3(0, -5, 0));
+                    Assert.True(Harness.Until(() => (Main.Random = new System.Random(22)) != null && Cars(ballas.RelationshipGroup).Length > before.Length, 200));
+                    Vehicle car = Cars(ballas.RelationshipGroup).Except(before).Single();
+                    StandIn.Move(car, Destination(car.Driver).Value + new Vector3(0, 10, 0));
+                    Ped[] robbers = StandIn.Entities.OfType<Ped>().Where(p => p.CurrentVehicle == car && p != car.Driver).ToArray();
+                    Assert.True(Harness.Until(() => robbers.All(p => !p.IsInVehicle())));
+                    foreach (Ped p in robbers)
+                    {
+                        StandIn.Move(p, Game.Player.Character.Position + new Vector3(0, 2, 0));
+                    }
+                    Assert.True(Harness.Until(() => Harness.Since(count).Contains("You are being ~r~robbed")));
+                    // The player runs off mid-robbery: the robbers fight; the next squad comes five minutes on.
+                    StandIn.MovePlayer(Game.Player.Character.Position + new Vector3(0, -20, 0));
+                    Assert.True(Harness.Until(() => robbers.All(p => p.TaskName == "FightAgainst")));
+                    StandIn.Wait(300000);
+                }
             });
         }
     }
