@@ -43,7 +43,7 @@ namespace RespectMoneyPower.Tests
                 Ped[] crew = StandIn.Entities.OfType<Ped>().Where(p => p.CurrentVehicle == car).ToArray();
                 Assert.InRange(car.Position.DistanceTo(Game.Player.Character.Position), 75f, 125f);
                 // On the way the shooters respect their own gang.
-                Assert.Equal(GTA.Relationship.Respect, car.Driver.RelationshipGroup.GetRelationshipBetweenGroups(Main.GetModelGang(car.Driver.Model).RelationshipGroup));
+                Assert.Equal(GTA.Relationship.Respect, StandIn.Relation(car.Driver.RelationshipGroup, Main.GetModelGang(car.Driver.Model).RelationshipGroup));
                 StandIn.Move(car, Destination(car.Driver).Value);
                 Assert.True(Harness.Until(() => crew.All(p => p.TaskName == "FightAgainstHatedTargets")));
                 Assert.True(Harness.Until(() => car.Driver.TaskName == "FleeFrom"));
@@ -119,7 +119,7 @@ namespace RespectMoneyPower.Tests
                 Assert.True(Harness.Until(() => !Main.ObjectPool.Contains(deal)));
                 Assert.All(crew, p => Assert.False(p.IsPersistent));
                 // The deal borrowed its gang's own group, which keeps its bond with the player.
-                Assert.Equal(GTA.Relationship.Companion, crew[0].RelationshipGroup.GetRelationshipBetweenGroups(Game.Player.Character.RelationshipGroup));
+                Assert.Equal(GTA.Relationship.Companion, StandIn.Relation(crew[0].RelationshipGroup, Game.Player.Character.RelationshipGroup));
             });
         }
 
@@ -208,7 +208,7 @@ namespace RespectMoneyPower.Tests
                 StandIn.Move(car, new Vector3(0, 250, 0));
                 Assert.True(Harness.Until(() => !Main.ObjectPool.Contains(robbery)));
                 // The robbery borrowed the gang's own group, whose members still respect each other.
-                Assert.Equal(GTA.Relationship.Respect, ballas.RelationshipGroup.GetRelationshipBetweenGroups(ballas.RelationshipGroup));
+                Assert.Equal(GTA.Relationship.Respect, StandIn.Relation(ballas.RelationshipGroup, ballas.RelationshipGroup));
             });
         }
 

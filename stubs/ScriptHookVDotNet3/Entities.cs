@@ -619,8 +619,6 @@ namespace GTA
             }
         }
 
-        public Relationship GetRelationshipBetweenGroups(RelationshipGroup targetGroup) => Relations.TryGetValue((Hash, targetGroup.Hash), out Relationship relationship) ? relationship : Relationship.Neutral;
-
         public void Remove()
         {
             int hash = Hash;

@@ -218,6 +218,12 @@ namespace GTA
 
         private static string F(float v) => v.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
 
+        // How one relationship group stands to another (Neutral where nothing was set).
+        public static Relationship Relation(RelationshipGroup from, RelationshipGroup to)
+        {
+            return RelationshipGroup.Relations.TryGetValue((from.Hash, to.Hash), out Relationship relationship) ? relationship : Relationship.Neutral;
+        }
+
         public static void Abort()
         {
             Raise(s => s.RaiseAborted());
