@@ -34,7 +34,9 @@ namespace RespectMoneyPower.Tests
                 Main.PlayerInventory.AddDrug(Models.DrugType.Meth, 5, 2);
                 Main.PlayerStash.Cash = 1234;
                 Main.PlayerCrew.Recruit(new Models.Recruit(StandIn.Spawn(PedHash.BallaSout01GMY, new GTA.Math.Vector3(2, 2, 0))));
-                StandIn.Wait(Data.AutosaveInterval - 1000);
+                // The interval runs from the script's start at game time 0: its first frame takes
+                // a varying time (dealers search for their spots), so the wait ends at a set time.
+                StandIn.Wait(Data.AutosaveInterval - 500 - Game.GameTime);
                 Assert.False(File.Exists("scripts/RespectMoneyPower/saves/savegame.dat"));
                 StandIn.Wait(1000);
                 Assert.True(File.Exists("scripts/RespectMoneyPower/saves/savegame.dat"));

@@ -25,6 +25,9 @@ namespace RespectMoneyPower.Tests
             Harness.Fresh(() =>
             {
                 Harness.Start();
+                // A group spawns 100 m from the player, its peds within 0.75 m of that point: from
+                // here every such spot lies in a named zone (none is named north of y = 100).
+                StandIn.MovePlayer(new Vector3(0, -10, 0));
                 // The spawner allows gang members in proportion to the civilians about.
                 for (int i = 0; i < 20; i++)
                 {
@@ -34,6 +37,7 @@ namespace RespectMoneyPower.Tests
                 GangGroup group = GangSpawner.ActiveGangGroups.Single();
                 Assert.IsType<WanderState>(group.CurrentState);
                 Assert.Contains(World.GetZoneDisplayName(group.GetLeaderPed().Position), new[] { "STRAW", "CHAMH", "DAVIS", "RANCHO" });
+                StandIn.MovePlayer(Vector3.Zero);
                 // One member stands where the player looks, the others see the player from behind.
                 foreach (Ped ped in group.Peds.Skip(1))
                 {
@@ -181,6 +185,8 @@ namespace RespectMoneyPower.Tests
         {
             Harness.Fresh(() =>
             {
+                // A street dealer may carry nothing; with this seed the first dealer stocked carries drugs.
+                Main.Random = new System.Random(1);
                 Harness.Start();
                 Assert.True(Harness.Until(() => Main.Turves.SelectMany(t => t.Dealers).Any(d => d.Ped != null && d.Ped.Exists() && !d.Inventory.IsEmpty), 400));
                 DrugDealer dealer = Main.Turves.SelectMany(t => t.Dealers).First(d => d.Ped != null && d.Ped.Exists() && !d.Inventory.IsEmpty);
