@@ -123,18 +123,25 @@ namespace RespectMoneyPower.Tests
             });
         }
 
+        /// <summary>Starts, and lets the Ballas, who hate the player, send a drive-by to a member of theirs.</summary>
+        private static Vehicle DispatchedDriveBy(out Ped[] crew)
+        {
+            Harness.Start();
+            // At -100 the drive-by is certain (the attitude is the percent chance).
+            Main.FindGangByName("Ballas").PlayerRelationship.AddEventValue(AttitudeEventType.MemberKilled, -100f);
+            StandIn.Spawn(PedHash.BallaEast01GMY, new Vector3(0, -5, 0));
+            Assert.True(Harness.Until(() => Main.ObjectPool.OfType<DriveBy>().Any(), 200));
+            Vehicle car = Cars("BALLAS_DISPATCH").Single();
+            crew = StandIn.Entities.OfType<Ped>().Where(p => p.CurrentVehicle == car).ToArray();
+            return car;
+        }
+
         [Fact]
         public void DispatchOfAGangThatHatesThePlayerSendsADriveByThatFollowsThePlayer()
         {
             Harness.Fresh(() =>
             {
-                Harness.Start();
-                // At -100 the drive-by is certain (the attitude is the percent chance).
-                Main.FindGangByName("Ballas").PlayerRelationship.AddEventValue(AttitudeEventType.MemberKilled, -100f);
-                StandIn.Spawn(PedHash.BallaEast01GMY, new Vector3(0, -5, 0));
-                Assert.True(Harness.Until(() => Main.ObjectPool.OfType<DriveBy>().Any(), 200));
-                Vehicle car = Cars("BALLAS_DISPATCH").Single();
-                Ped[] crew = StandIn.Entities.OfType<Ped>().Where(p => p.CurrentVehicle == car).ToArray();
+                Vehicle car = DispatchedDriveBy(out Ped[] crew);
                 Assert.Equal(Vector3.Zero, Destination(car.Driver).Value);
                 // The player walks off before the car comes: it follows.
                 StandIn.Move(car, Vector3.Zero);
@@ -150,12 +157,7 @@ namespace RespectMoneyPower.Tests
         {
             Harness.Fresh(() =>
             {
-                Harness.Start();
-                Main.FindGangByName("Ballas").PlayerRelationship.AddEventValue(AttitudeEventType.MemberKilled, -100f);
-                StandIn.Spawn(PedHash.BallaEast01GMY, new Vector3(0, -5, 0));
-                Assert.True(Harness.Until(() => Main.ObjectPool.OfType<DriveBy>().Any(), 200));
-                Vehicle car = Cars("BALLAS_DISPATCH").Single();
-                Ped[] crew = StandIn.Entities.OfType<Ped>().Where(p => p.CurrentVehicle == car).ToArray();
+                Vehicle car = DispatchedDriveBy(out Ped[] crew);
                 // The driver gets out on the way; the car comes up all the same and its crew shoots.
                 car.Driver.Task.LeaveVehicle();
                 StandIn.Move(car, Vector3.Zero);
