@@ -113,7 +113,7 @@ namespace GTA
         }
 
         // The entity of that handle, or null where none exists.
-        public static Entity FromHandle(int handle) => StandIn.World.FirstOrDefault(e => e.Handle == handle && e.Exists());
+        public static Entity FromHandle(int handle) => StandIn.Find(handle) is Entity e && e.Exists() ? e : null;
 
         public bool Equals(Entity other) => other is object && Handle == other.Handle;
         public override bool Equals(object obj) => obj is Entity e && Equals(e);
