@@ -34,7 +34,7 @@ namespace PedestrianGroups
             // always in range.
             var offsets = GenerateFormationOffsets(followers.Count);
 
-            for (int i = 0; i < followers.Count && i < followers.Count; i++)
+            for (int i = 0; i < followers.Count; i++)
             {
                 Followers.Add(new Follower(followers[i], offsets[i]));
             }
