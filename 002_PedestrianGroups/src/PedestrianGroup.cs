@@ -79,17 +79,17 @@ namespace PedestrianGroups
             if ((isChatting || chatTimer.IsWaiting) || Followers.Count < 2) return;
 
             var rnd = new Random();
-            var idx1 = rnd.Next(Followers.Count);
-            int idx2;
+            var speakerIndex = rnd.Next(Followers.Count);
+            int listenerIndex;
             do
             {
-                idx2 = rnd.Next(Followers.Count);
+                listenerIndex = rnd.Next(Followers.Count);
             }
-            while (idx2 == idx1);
+            while (listenerIndex == speakerIndex);
 
-            var speaker = Followers[idx1];
+            var speaker = Followers[speakerIndex];
             chatSpeaker = speaker;
-            var listener = Followers[idx2];
+            var listener = Followers[listenerIndex];
             var chatTask = speaker.ChatWithGroupMember(listener);
 
             chatTask.TaskCompleted += () =>
