@@ -241,10 +241,7 @@ namespace RespectMoneyPower.Common
 
             // Weight based on gang size
             var sizeWeight = gang.TotalMembers / 10.0;
-            var proximityMultiplier = proximityWeight * sizeWeight;
-
-            
-            return proximityMultiplier;
+            return proximityWeight * sizeWeight;
         }
         
         private double CalculateProximityMultiplier(Vector3 position)

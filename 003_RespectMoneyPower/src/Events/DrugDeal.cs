@@ -41,8 +41,7 @@ namespace RespectMoneyPower.Events
                 var seat = (VehicleSeat)(i - 1);
                 // Dealers always use the model set of the gang at index 2, so Main.Gangs must hold
                 // at least three entries.
-                var Dealer = this.Vehicle.CreatePedOnSeat(seat, Main.Gangs[2].RandomModel);
-                this.Dealers[i] = Dealer;
+                this.Dealers[i] = this.Vehicle.CreatePedOnSeat(seat, Main.Gangs[2].RandomModel);
             }
 
             this.Package = World.CreateProp("prop_drug_package", Vector3.Zero, true, true);

@@ -152,8 +152,7 @@ namespace RespectMoneyPower.Events
                 // and out of camera view, so it never appears in sight.
                 if (distanceFromPlayer >= AwarenessRange && distanceFromPlayer <= MaxSpawnDistance && !visibility)
                 {
-                    Vehicle vehicle = World.CreateVehicle(gang.RandomVehicle, spawnParams.Item1, spawnParams.Item2);
-                    return vehicle;
+                    return World.CreateVehicle(gang.RandomVehicle, spawnParams.Item1, spawnParams.Item2);
                 }
             }
 

@@ -155,8 +155,7 @@ namespace RespectMoneyPower.Common.Map
             }
 
             // FirstOrDefault on an empty dictionary yields a default pair whose Key is null.
-            var capturingGang = controlCount.OrderByDescending(g => g.Value).FirstOrDefault().Key;
-            return capturingGang;
+            return controlCount.OrderByDescending(g => g.Value).FirstOrDefault().Key;
         }
 
         private bool IsPointInside(Vector2 point)
