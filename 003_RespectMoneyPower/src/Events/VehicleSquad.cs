@@ -164,7 +164,7 @@ namespace RespectMoneyPower.Events
             Vector3 cameraPos = GameplayCamera.Position;
             // A hit between the camera and the point counts as an obstruction, so only a clear
             // line of sight counts as visible.
-            return !World.Raycast(cameraPos, target, (IntersectFlags)17, Game.Player.Character).DidHit;
+            return !World.Raycast(cameraPos, target, IntersectFlags.Map | IntersectFlags.Objects, Game.Player.Character).DidHit;
         }
 
         private void ConfigurePed(Ped ped, bool heavyWeapons)
@@ -354,7 +354,7 @@ namespace RespectMoneyPower.Events
                                 fleeingPed.PlayAmbientSpeech("FALL_BACK", SpeechModifier.ForceShouted);
                             }
                             fleeingPed.BlockPermanentEvents = true;
-                            fleeingPed.Task.EnterVehicle(Vehicle, VehicleSeat.Any, -1, 2f, (EnterVehicleFlags)1);
+                            fleeingPed.Task.EnterVehicle(Vehicle, VehicleSeat.Any, -1, 2f, EnterVehicleFlags.ResumeIfInterupted);
                             fleeingPed.AlwaysKeepTask = true;
                         }
                     }

@@ -286,8 +286,8 @@ namespace RespectMoneyPower.Common.Map
             var localPosition = position - Origin;
 
             // Calculate starting row/column based on the faction's global position
-            int startRow = Main.Clamp((int)(localPosition.Y / 100f), 0, Rows - 1);
-            int startCol = Main.Clamp((int)(localPosition.X / 100f), 0, Columns - 1);
+            int startRow = Main.Clamp((int)(localPosition.Y / CellSize), 0, Rows - 1);
+            int startCol = Main.Clamp((int)(localPosition.X / CellSize), 0, Columns - 1);
 
             // Perform a breadth-first search (BFS) to find the nearest active border cell
             var queue = new Queue<(int row, int col)>();
