@@ -58,7 +58,7 @@ namespace RespectMoneyPower.Events
             this.targetGang = targetGang;
             // The lifetime is a whole number of minutes from 10 to 14, since the upper bound of
             // Random.Next is exclusive; for example 12 gives 720000 ms.
-            int endTime = Random.Next(MaxSpawnAttempts, 15) * 60000;
+            int endTime = Random.Next(10, 15) * 60000;
             endTimer = new GameTimer(endTime);
         }
 
