@@ -35,13 +35,13 @@ namespace RespectMoneyPower.Common.Events
             
             warzone = new Warzone((Vector2)Game.Player.Character.Position, 4, 4);
             
-            var gang1 = Main.FindGangByName("The Families");
+            var families = Main.FindGangByName("The Families");
             // Throws if The Families is not found or has no turfs; the rival must also have at
             // least one turf.
-            var gang2 = gang1.GetMissionTargetGang(gang1.Turves[Main.Random.Next(gang1.Turves.Count)]);
+            var rivalGang = families.GetMissionTargetGang(families.Turves[Main.Random.Next(families.Turves.Count)]);
             warzone.GenerateBattlefield(new List<(Gang gang, Vector2 position)>
             {
-                (gang1, gang1.Turves[0].Area.GetRandomPoint()), (gang2, gang2.Turves[0].Area.GetRandomPoint())
+                (families, families.Turves[0].Area.GetRandomPoint()), (rivalGang, rivalGang.Turves[0].Area.GetRandomPoint())
             });
           
             // VehicleGroups is still empty here, so this call sets no relationships.

@@ -57,7 +57,7 @@ namespace RespectMoneyPower.Common.Spatial
             var gridWidth = grid.GetLength(1);
             var expandableAreas = new List<(int width, int height)>();
 
-            var everyNeighbor = new[]
+            var diagonalDirections = new[]
             {
                 (dr: -1, dc: -1),
                 (dr: -1, dc: 1),
@@ -65,7 +65,7 @@ namespace RespectMoneyPower.Common.Spatial
                 (dr: 1, dc: 1)
             };
 
-            foreach (var neighbor in everyNeighbor)
+            foreach (var neighbor in diagonalDirections)
             {
                 int offsetDirectionRow = neighbor.dr;
                 int offsetDirectionColumn = neighbor.dc;
