@@ -28,12 +28,12 @@ namespace RespectMoneyPower.Events
         public DrugDeal()
         {
             // The spawn point and heading are fixed map values.
-            var spawndir = new Vector3(-183, -1285, 30);
+            var spawnPosition = new Vector3(-183, -1285, 30);
             var spawnheading = 0;
-            this.Vehicle = World.CreateVehicle(VehicleHash.Baller, spawndir, spawnheading);
+            this.Vehicle = World.CreateVehicle(VehicleHash.Baller, spawnPosition, spawnheading);
             var dealercount = 2;
             this.Dealers = new Ped[dealercount];
-            var spawnend = new Vector3(0.00f, -2.00f, -0.14f);
+            var packageOffset = new Vector3(0.00f, -2.00f, -0.14f);
 
             for (int i = 0; i < dealercount; i++)
             {
@@ -47,7 +47,7 @@ namespace RespectMoneyPower.Events
             this.Package = World.CreateProp("prop_drug_package", Vector3.Zero, true, true);
             // The prop is attached only to get a world position and rotation behind the car for
             // the pickup, then removed.
-            this.Package.AttachTo(this.Vehicle, spawnend);
+            this.Package.AttachTo(this.Vehicle, packageOffset);
 
             this.Pickup = World.CreatePickup(PickupType.PortablePackage, Package.Position, Package.Rotation, "prop_drug_package");
             // delete prop

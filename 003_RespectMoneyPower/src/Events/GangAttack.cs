@@ -37,16 +37,16 @@ namespace RespectMoneyPower.Events
         {
             // choose a gang thats enemies with turf owner
             var gang = turf.Gang.GetMissionTargetGang(turf);
-            var ganga = new GangAttack(gang, turf);
-            ganga.targetPosition = turf.GetVulnerablePosition();
-            ganga.targetGang = turf.Gang;
+            var gangAttack = new GangAttack(gang, turf);
+            gangAttack.targetPosition = turf.GetVulnerablePosition();
+            gangAttack.targetGang = turf.Gang;
 
-            ganga.relationshipGroup = World.AddRelationshipGroup($"{turf.Gang.Name.ToUpper()}_ATTACK");
-            ganga.relationshipGroup.SetRelationshipBetweenGroups(turf.Gang.RelationshipGroup, GTA.Relationship.Respect, true);
+            gangAttack.relationshipGroup = World.AddRelationshipGroup($"{turf.Gang.Name.ToUpper()}_ATTACK");
+            gangAttack.relationshipGroup.SetRelationshipBetweenGroups(turf.Gang.RelationshipGroup, GTA.Relationship.Respect, true);
 
-            if (ganga.Start())
+            if (gangAttack.Start())
             {
-                Main.ObjectPool.Add(ganga);
+                Main.ObjectPool.Add(gangAttack);
                 return true;
             }
             return false;

@@ -112,10 +112,10 @@ namespace RespectMoneyPower.Events
                 int capacity = full ? Vehicle.PassengerCapacity : 1;
                 for (int i = 0; i < capacity; i++)
                 {
-                    Ped stickMan = Vehicle.CreatePedOnSeat((VehicleSeat)i, gang.RandomModel);
-                    if (stickMan != null)
+                    Ped passenger = Vehicle.CreatePedOnSeat((VehicleSeat)i, gang.RandomModel);
+                    if (passenger != null)
                     {
-                        ConfigurePed(stickMan, heavyWeapons);
+                        ConfigurePed(passenger, heavyWeapons);
                     }
                     else
                     {
@@ -182,7 +182,7 @@ namespace RespectMoneyPower.Events
 
         public override void Update()
         {
-            List<Ped> deadPeds = new List<Ped>();
+            List<Ped> droppedPeds = new List<Ped>();
             foreach (Ped p in Peds)
             {
                 // Members that are dead, fleeing or matched by this native check are released from
@@ -190,11 +190,11 @@ namespace RespectMoneyPower.Events
                 if (p.IsDead || p.IsFleeing || Call<bool>((Hash)0xD839450756ED5A80, p))
                 {
                     p.SetIsPersistentNoClearTask(false);
-                    deadPeds.Add(p);
+                    droppedPeds.Add(p);
                 }
             }
 
-            foreach (Ped p in deadPeds)
+            foreach (Ped p in droppedPeds)
             {
                 Peds.Remove(p);
             }
@@ -233,11 +233,11 @@ namespace RespectMoneyPower.Events
 
             if (Vehicle != null && Vehicle.Driver != null)
             {
-                Ped v = Vehicle.Driver;
+                Ped currentDriver = Vehicle.Driver;
                 // At double the road speed the crew rushes in from afar and slows down once inside
                 // AwarenessRange.
                 float speed = Main.GetRoadSpeed(Vehicle.Position) * 2;
-                v.Task.DriveTo(Vehicle, position, stoppingRange, speed, DrivingStyle.Rushed);
+                currentDriver.Task.DriveTo(Vehicle, position, stoppingRange, speed, DrivingStyle.Rushed);
                 State = SquadState.Driving;
                 Phase = 0;
             }
@@ -253,9 +253,9 @@ namespace RespectMoneyPower.Events
 
             if (Vehicle != null && Vehicle.Driver != null)
             {
-                Ped v = Vehicle.Driver;
+                Ped currentDriver = Vehicle.Driver;
                 float speed = Main.GetRoadSpeed(Vehicle.Position) * 2;
-                v.Task.DriveTo(Vehicle, targetPosition, stoppingRange, speed, DrivingStyle.Rushed);
+                currentDriver.Task.DriveTo(Vehicle, targetPosition, stoppingRange, speed, DrivingStyle.Rushed);
                 State = SquadState.Driving;
                 Phase = 0;
             }

@@ -97,9 +97,9 @@ namespace RespectMoneyPower.Triggers
         /// <summary>
         /// Marks these peds as already robbed so they are never offered as targets.
         /// </summary>
-        public static void IgnorePeds(List<Ped> ped)
+        public static void IgnorePeds(List<Ped> peds)
         {
-            foreach (Ped p in ped)
+            foreach (Ped p in peds)
             {
                 RobbedPeds.Add(p);
             }
