@@ -58,7 +58,7 @@ namespace RespectMoneyPower.Events
             this.targetGang = targetGang;
             // The lifetime is a whole number of minutes from 10 to 14, since the upper bound of
             // Random.Next is exclusive; for example 12 gives 720000 ms.
-            int endTime = Random.Next(MaxSpawnAttempts, 15) * 60000;
+            int endTime = Random.Next(10, 15) * 60000;
             endTimer = new GameTimer(endTime);
         }
 
@@ -112,10 +112,10 @@ namespace RespectMoneyPower.Events
                 int capacity = full ? Vehicle.PassengerCapacity : 1;
                 for (int i = 0; i < capacity; i++)
                 {
-                    Ped stickMan = Vehicle.CreatePedOnSeat((VehicleSeat)i, gang.RandomModel);
-                    if (stickMan != null)
+                    Ped passenger = Vehicle.CreatePedOnSeat((VehicleSeat)i, gang.RandomModel);
+                    if (passenger != null)
                     {
-                        ConfigurePed(stickMan, heavyWeapons);
+                        ConfigurePed(passenger, heavyWeapons);
                     }
                     else
                     {
@@ -152,8 +152,7 @@ namespace RespectMoneyPower.Events
                 // and out of camera view, so it never appears in sight.
                 if (distanceFromPlayer >= AwarenessRange && distanceFromPlayer <= MaxSpawnDistance && !visibility)
                 {
-                    Vehicle vehicle = World.CreateVehicle(gang.RandomVehicle, spawnParams.Item1, spawnParams.Item2);
-                    return vehicle;
+                    return World.CreateVehicle(gang.RandomVehicle, spawnParams.Item1, spawnParams.Item2);
                 }
             }
 
@@ -165,7 +164,7 @@ namespace RespectMoneyPower.Events
             Vector3 cameraPos = GameplayCamera.Position;
             // A hit between the camera and the point counts as an obstruction, so only a clear
             // line of sight counts as visible.
-            return !World.Raycast(cameraPos, target, (IntersectFlags)17, Game.Player.Character).DidHit;
+            return !World.Raycast(cameraPos, target, IntersectFlags.Map | IntersectFlags.Objects, Game.Player.Character).DidHit;
         }
 
         private void ConfigurePed(Ped ped, bool heavyWeapons)
@@ -183,7 +182,7 @@ namespace RespectMoneyPower.Events
 
         public override void Update()
         {
-            List<Ped> deadPeds = new List<Ped>();
+            List<Ped> droppedPeds = new List<Ped>();
             foreach (Ped p in Peds)
             {
                 // Members that are dead, fleeing or matched by this native check are released from
@@ -191,11 +190,11 @@ namespace RespectMoneyPower.Events
                 if (p.IsDead || p.IsFleeing || Call<bool>((Hash)0xD839450756ED5A80, p))
                 {
                     p.SetIsPersistentNoClearTask(false);
-                    deadPeds.Add(p);
+                    droppedPeds.Add(p);
                 }
             }
 
-            foreach (Ped p in deadPeds)
+            foreach (Ped p in droppedPeds)
             {
                 Peds.Remove(p);
             }
@@ -234,11 +233,11 @@ namespace RespectMoneyPower.Events
 
             if (Vehicle != null && Vehicle.Driver != null)
             {
-                Ped v = Vehicle.Driver;
+                Ped currentDriver = Vehicle.Driver;
                 // At double the road speed the crew rushes in from afar and slows down once inside
                 // AwarenessRange.
                 float speed = Main.GetRoadSpeed(Vehicle.Position) * 2;
-                v.Task.DriveTo(Vehicle, position, stoppingRange, speed, DrivingStyle.Rushed);
+                currentDriver.Task.DriveTo(Vehicle, position, stoppingRange, speed, DrivingStyle.Rushed);
                 State = SquadState.Driving;
                 Phase = 0;
             }
@@ -254,9 +253,9 @@ namespace RespectMoneyPower.Events
 
             if (Vehicle != null && Vehicle.Driver != null)
             {
-                Ped v = Vehicle.Driver;
+                Ped currentDriver = Vehicle.Driver;
                 float speed = Main.GetRoadSpeed(Vehicle.Position) * 2;
-                v.Task.DriveTo(Vehicle, targetPosition, stoppingRange, speed, DrivingStyle.Rushed);
+                currentDriver.Task.DriveTo(Vehicle, targetPosition, stoppingRange, speed, DrivingStyle.Rushed);
                 State = SquadState.Driving;
                 Phase = 0;
             }
@@ -355,7 +354,7 @@ namespace RespectMoneyPower.Events
                                 fleeingPed.PlayAmbientSpeech("FALL_BACK", SpeechModifier.ForceShouted);
                             }
                             fleeingPed.BlockPermanentEvents = true;
-                            fleeingPed.Task.EnterVehicle(Vehicle, VehicleSeat.Any, -1, 2f, (EnterVehicleFlags)1);
+                            fleeingPed.Task.EnterVehicle(Vehicle, VehicleSeat.Any, -1, 2f, EnterVehicleFlags.ResumeIfInterupted);
                             fleeingPed.AlwaysKeepTask = true;
                         }
                     }
