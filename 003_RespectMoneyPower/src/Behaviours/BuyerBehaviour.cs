@@ -75,8 +75,8 @@ namespace RespectMoneyPower.Behaviours
                 Blip.ShowRoute = true;
                 Main.Blips.Add(Blip);
 
-                var rp = Main.GetNextPositionOnStreet(Ped.Position, Main.Nodetype.Road, false);
-                Ped.Task.TurnTo(rp);
+                var streetPosition = Main.GetNextPositionOnStreet(Ped.Position, Main.Nodetype.Road, false);
+                Ped.Task.TurnTo(streetPosition);
                 this.sale = sale;
             }
             else
@@ -100,8 +100,8 @@ namespace RespectMoneyPower.Behaviours
         {
             this.dealer = dealer;
             this.dealerVehicle = dealerVehicle;
-            var rp = Main.GetNextPositionOnStreet(Ped.Position, Main.Nodetype.Road, false);
-            Ped.Task.TurnTo(rp);
+            var streetPosition = Main.GetNextPositionOnStreet(Ped.Position, Main.Nodetype.Road, false);
+            Ped.Task.TurnTo(streetPosition);
             Ped.SetConfigFlag(329, true);
             State = BuyerState.WaitingForVehicle;
             Ordered = true;
@@ -208,8 +208,8 @@ namespace RespectMoneyPower.Behaviours
                     {
                         var gender = Ped.Gender == Gender.Male ? 'm' : 'f';
                         // A ped holding an attached entity gets the other head-shake clip.
-                        var type = Ped.AttachedEntity == null ? "gesture_nod_no_soft" : "gesture_head_no";
-                        Ped.Task.PlayAnimation($"gestures@{gender}@standing@casual", type, 4f, -4f, -1, AnimationFlags.UpperBodyOnly | AnimationFlags.AllowRotation, 0f);
+                        var clip = Ped.AttachedEntity == null ? "gesture_nod_no_soft" : "gesture_head_no";
+                        Ped.Task.PlayAnimation($"gestures@{gender}@standing@casual", clip, 4f, -4f, -1, AnimationFlags.UpperBodyOnly | AnimationFlags.AllowRotation, 0f);
                     }
 
                     Player.Task.ClearLookAt();
@@ -475,9 +475,9 @@ namespace RespectMoneyPower.Behaviours
                     // and then marked as done.
                     if (!Main.Tutorials.IsTutorialCompleted(TutorialType.Reputation))
                     {
-                        string text = $"Selling drugs boosts your reputation in that zone, making local pedestrians more likely to buy from you.";
-                        string text2 = $"Whether a person buys or not is also affected by their appearance. Age and gender play a role in this.";
-                        Main.Tutorials.Add(1000, (text, 8000), (text2, 8000));
+                        string reputationTip = $"Selling drugs boosts your reputation in that zone, making local pedestrians more likely to buy from you.";
+                        string appearanceTip = $"Whether a person buys or not is also affected by their appearance. Age and gender play a role in this.";
+                        Main.Tutorials.Add(1000, (reputationTip, 8000), (appearanceTip, 8000));
                         Main.Tutorials.MarkTutorialCompleted(TutorialType.Reputation);
                     }
 
@@ -507,19 +507,19 @@ namespace RespectMoneyPower.Behaviours
         private void AlertNearbyGangMembers()
         {
             var nearbyTurves = Main.GetNearbyTurves(75);
-            var turves2 = new HashSet<Turf>();
+            var rivalTurves = new HashSet<Turf>();
             // Only ambient rival gang members within 50 units are considered, so the mod's own
             // spawned peds are left out. The turfs of those who are found are collected, without
             // duplicates, if they lie within 75 units.
-            var spottedPlayer = World.GetNearbyPeds(Player, 50).Where(x => !Main.ScriptEntities.Contains(x) && Main.IsRivalGangMember(x));
-            foreach (var rival in spottedPlayer)
+            var nearbyRivals = World.GetNearbyPeds(Player, 50).Where(x => !Main.ScriptEntities.Contains(x) && Main.IsRivalGangMember(x));
+            foreach (var rival in nearbyRivals)
             {
                 if (Function.Call<bool>(Hash.HAS_ENTITY_CLEAR_LOS_TO_ENTITY_IN_FRONT, rival, Player))
                     Function.Call((Hash)1860469957888209150L, rival, Player);
 
                 var turf = Main.GetPedTurf(rival);
                 if (turf != null && nearbyTurves.Contains(turf))
-                    turves2.Add(turf);
+                    rivalTurves.Add(turf);
             }
 
             var rivalGangGroups = GangSpawner.GetRivalGangGroups(Main.PlayerGang);
@@ -532,7 +532,7 @@ namespace RespectMoneyPower.Behaviours
                     rg.ChangeState(new RespectMoneyPower.Behaviours.States.RobberyState(rg, new List<Ped> { Player }));
             }
 
-            foreach (var turf in turves2)
+            foreach (var turf in rivalTurves)
                 turf.Gang.HandleSellingOnTurf();
         }
 
@@ -540,7 +540,7 @@ namespace RespectMoneyPower.Behaviours
         {
             Function.Call(Hash.REQUEST_ANIM_DICT, "amb@world_human_guard_patrol@male@idle_a");
             var time = Random.Next(30, 50) * 100;
-            var arr = new string[]
+            var idleVariants = new string[]
             {
                 "a", "b", "c"
             };
@@ -549,7 +549,7 @@ namespace RespectMoneyPower.Behaviours
             if (Function.Call<bool>(Hash.HAS_ANIM_DICT_LOADED, "amb@world_human_guard_patrol@male@idle_a"))
             {
                 var sequence = new TaskSequence();
-                sequence.AddTask.PlayAnimation("amb@world_human_guard_patrol@male@idle_a", $"idle_{arr[Random.Next(0, arr.Length)]}",
+                sequence.AddTask.PlayAnimation("amb@world_human_guard_patrol@male@idle_a", $"idle_{idleVariants[Random.Next(0, idleVariants.Length)]}",
                     0.5F, -0.5F, time, AnimationFlags.None, 0f);
                 sequence.AddTask.TurnTo(Player);
                 sequence.Close();
