@@ -113,7 +113,7 @@ namespace RespectMoneyPower.Behaviours
 
             // A clear shout is used when the player is the target, and an ordinary forced shout
             // otherwise.
-            var predicate = ped.IsPlayer ?
+            var speechModifier = ped.IsPlayer ?
                 SpeechModifier.ForceShoutedClear : SpeechModifier.ForceShouted;
 
             // Even odds between the gang-sign gesture and the finger gesture. Each comes with its
@@ -162,7 +162,7 @@ namespace RespectMoneyPower.Behaviours
                             // from further away.
                             var speech = distance < 6 ? "GENERIC_INSULT_MED" : "SHOUT_INSULT";
 
-                            PlayConditionalAmbientSpeech(speech, predicate);
+                            PlayConditionalAmbientSpeech(speech, speechModifier);
                             WaitRandom(random, 2000, 4000);
                             
                             Phase++;
@@ -175,11 +175,11 @@ namespace RespectMoneyPower.Behaviours
                             // cone. A target looking away gets the "ignored" line.
                             if (!IsPedFacingPed(ped, Ped, 90))
                             {
-                                PlayConditionalAmbientSpeech("SHOUT_IGNORED", predicate);
+                                PlayConditionalAmbientSpeech("SHOUT_IGNORED", speechModifier);
                             }
                             else
                             {
-                                PlayConditionalAmbientSpeech("GENERIC_INSULT_HIGH", predicate);
+                                PlayConditionalAmbientSpeech("GENERIC_INSULT_HIGH", speechModifier);
                             }
 
                             if (random.NextDouble() < 0.5)
@@ -211,7 +211,7 @@ namespace RespectMoneyPower.Behaviours
                         }
                         else if (Phase == 4)
                         {
-                            PlayConditionalAmbientSpeech("SHOUT_THREATEN_GANG", predicate);
+                            PlayConditionalAmbientSpeech("SHOUT_THREATEN_GANG", speechModifier);
                             CurrentTask.MarkAsComplete();
                         }
                     }

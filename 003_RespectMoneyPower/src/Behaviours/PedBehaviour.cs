@@ -84,10 +84,10 @@ public abstract class PedBehaviour : IProcessable, IUpdatable
         // Seated peds are left as they are.
         if (IsSitting) return;
 
-        bool inRange = Function.Call<bool>(Hash.DOES_SCENARIO_EXIST_IN_AREA, //This is needed to see if the scenario point is still valid in order to use it again
+        bool scenarioExists = Function.Call<bool>(Hash.DOES_SCENARIO_EXIST_IN_AREA, //This is needed to see if the scenario point is still valid in order to use it again
             ScenarioPosition.X, ScenarioPosition.Y, ScenarioPosition.Z, 2f, true);
 
-        if (inRange)
+        if (scenarioExists)
         {
             Function.Call(Hash.TASK_USE_NEAREST_SCENARIO_TO_COORD, Ped, ScenarioPosition.X, ScenarioPosition.Y, ScenarioPosition.Z, 2f, -1);
         }

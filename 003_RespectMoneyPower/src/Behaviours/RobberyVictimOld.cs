@@ -66,8 +66,8 @@ namespace RespectMoneyPower.Behaviours
                     }
                     ClearTasksImmediately();
                     Function.Call(Hash.TASK_HANDS_UP, Ped, -1, Robber, -1, 0);
-                    var ending = Ped.Model.IsMalePed ? "male" : "female";
-                    Function.Call(Hash.SET_FACIAL_IDLE_ANIM_OVERRIDE, Ped, "mood_stressed_1", "facials@gen_" + ending + "@base");
+                    var gender = Ped.Model.IsMalePed ? "male" : "female";
+                    Function.Call(Hash.SET_FACIAL_IDLE_ANIM_OVERRIDE, Ped, "mood_stressed_1", "facials@gen_" + gender + "@base");
                     // Adds 0 to 5000 ms in 100 ms steps before begging starts.
                     Wait(Random.Next(0, 51) * 100);
 

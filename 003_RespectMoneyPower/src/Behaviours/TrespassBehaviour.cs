@@ -124,8 +124,8 @@ namespace RespectMoneyPower.Behaviours
             }
             else if (Trespasses == 1)
             {
-                var friendlyNearby = Function.Call<bool>(Hash.IS_PED_FACING_PED, trespasser, Ped, 60f);
-                if (friendlyNearby == false)
+                var trespasserFacing = Function.Call<bool>(Hash.IS_PED_FACING_PED, trespasser, Ped, 60f);
+                if (trespasserFacing == false)
                 {
                     Ped.PlayAmbientSpeech("SHOUT_IGNORED", SpeechModifier.ForceShouted);
                 }

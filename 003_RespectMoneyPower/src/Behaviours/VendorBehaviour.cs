@@ -71,8 +71,8 @@ namespace RespectMoneyPower.Behaviours
                     camera.Activate(perspective.Item1);
 
                     // View mode 4 skips the 1000 ms wait, leaving no camera blend time to cover.
-                    var sp = Function.Call<int>(Hash.GET_FOLLOW_PED_CAM_VIEW_MODE);
-                    if (sp != 4)
+                    var viewMode = Function.Call<int>(Hash.GET_FOLLOW_PED_CAM_VIEW_MODE);
+                    if (viewMode != 4)
                     {
                         Wait(1000);
                     }
@@ -193,12 +193,12 @@ namespace RespectMoneyPower.Behaviours
         private void CreateCameras()
         {
             // Both cameras sit 1 unit behind the player and 0.6 units up.
-            Vector3 forwardVector = -Player.ForwardVector * 1f + new Vector3(0f, 0f, 0.6f);
+            Vector3 cameraOffset = -Player.ForwardVector * 1f + new Vector3(0f, 0f, 0.6f);
             Vector3 rotation = new Vector3(0f, 0f, Game.Player.Character.Heading + 30f);
             Vector3 heightVector = new Vector3(0f, 0f, 0.25f);
 
-            Camera cam1 = CreateCamera(right: true, rotation, heightVector, forwardVector);
-            Camera cam2 = CreateCamera(right: false, rotation, heightVector, forwardVector);
+            Camera cam1 = CreateCamera(right: true, rotation, heightVector, cameraOffset);
+            Camera cam2 = CreateCamera(right: false, rotation, heightVector, cameraOffset);
 
             perspective = (cam1, cam2);
         }
@@ -210,14 +210,14 @@ namespace RespectMoneyPower.Behaviours
             perspective.Item2.Delete();
         }
 
-        private Camera CreateCamera(bool right, Vector3 rotation, Vector3 heightVector, Vector3 forwardVector)
+        private Camera CreateCamera(bool right, Vector3 rotation, Vector3 heightVector, Vector3 cameraOffset)
         {
             float sideMultiplier = right ? -1f : 1f;
             // The right-hand camera starts from the player's left position and moves 0.3 units
             // further left, and the reverse for the left camera; each aims 0.2 units off the
             // dealer's head on the matching side, 0.25 units below it.
             Vector3 pedPos = right ? Player.LeftPosition : Player.RightPosition;
-            Vector3 cameraPos = pedPos + Player.RightVector * (0.3f * sideMultiplier) + forwardVector;
+            Vector3 cameraPos = pedPos + Player.RightVector * (0.3f * sideMultiplier) + cameraOffset;
             var cam = World.CreateCamera(cameraPos, rotation, 35f);
             cam.PointAt(Ped.Bones[Bone.IK_Head].Position + Ped.RightVector * (0.2f * sideMultiplier) - heightVector);
             cam.Shake(CameraShake.Hand, 0.3f);
