@@ -118,7 +118,7 @@ namespace RespectMoneyPower.Behaviours
                             {
                                 // Only AI victims roll for resistance: an armed victim fights back
                                 // 25 times in 100.
-                                if (!isPlayer && GetArmedResistanceChance())
+                                if (!isPlayer && RollArmedResistance())
                                 {
                                     Resist();
                                     break;
@@ -266,7 +266,7 @@ namespace RespectMoneyPower.Behaviours
             Finish();
         }
 
-        private bool GetArmedResistanceChance()
+        private bool RollArmedResistance()
         {
             // random.Next(0, 101) returns 0 to 100, so values 0 to 24 succeed: 25 out of 101.
             return IsArmed(false) && random.Next(0, 101) < 25;
