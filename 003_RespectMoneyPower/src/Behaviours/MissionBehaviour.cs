@@ -60,7 +60,7 @@ namespace RespectMoneyPower.Behaviours
             Blip = Ped.AddBlip();
             Blip.Sprite = (BlipSprite)465;
             Blip.Name = $"{Member.Gang} Member";
-            Blip.Color = (BlipColor)0;
+            Blip.Color = BlipColor.White;
             Main.Blips.Add(Blip);
             ScenarioPosition = Ped.Position;
         }
@@ -232,7 +232,7 @@ namespace RespectMoneyPower.Behaviours
             CollectReward = true;
             Phase = 0;           
             Blip = Ped.AddBlip();
-            Blip.Color = (BlipColor)0;
+            Blip.Color = BlipColor.White;
             Blip.Sprite = (BlipSprite)367;
             Blip.Name = Member.Name;
             Main.Blips.Add(Blip);

@@ -254,9 +254,9 @@ namespace RespectMoneyPower.Behaviours
                     {
                         // A lone robber must drive; in a group robbery any free seat will do.
                         if (!GroupRobbery)
-                            Ped.Task.EnterVehicle(EscapeVehicle, VehicleSeat.Driver, -1, 2f, (EnterVehicleFlags)8);
+                            Ped.Task.EnterVehicle(EscapeVehicle, VehicleSeat.Driver, -1, 2f, EnterVehicleFlags.JackAnyone);
                         else
-                            Ped.Task.EnterVehicle(EscapeVehicle, VehicleSeat.Any, -1, 2f, (EnterVehicleFlags)1);
+                            Ped.Task.EnterVehicle(EscapeVehicle, VehicleSeat.Any, -1, 2f, EnterVehicleFlags.ResumeIfInterupted);
 
                         Phase++;
                     }
