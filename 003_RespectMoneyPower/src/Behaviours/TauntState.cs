@@ -155,7 +155,7 @@ namespace RespectMoneyPower.Behaviours
                 if (!Behaviour.Members.Any(m => PedBehaviours.IsPedFacingPed(player, m.Ped, 90) && m.IsCameraLookingAtPed(50)))
                     return;
 
-                GameplayCamera.SetEntityHint(Behaviour.Members.First().Ped, new Vector3(RobberyChance, 0, 0.5f), true, -1, 1500, 2000);
+                GameplayCamera.SetEntityHint(Behaviour.Members.First().Ped, new Vector3(0.25f, 0, 0.5f), true, -1, 1500, 2000);
 
                 displayPrompt         = true;
             }
