@@ -217,11 +217,9 @@ namespace RespectMoneyPower.Behaviours
                     // The police-call chance depends on where the refusal happens. On a hit, a
                     // separate snitch behaviour takes over the ped.
                     var policeChance = Main.PoliceCallProbability.GetPoliceCallChance(Ped.Position);
-                    var probability = Main.Probability(policeChance);
-                    if (probability)
+                    if (Main.Probability(policeChance))
                     {
-                        SnitchBehaviour s = new SnitchBehaviour(Ped);
-                        Main.ObjectPool.Add(s);
+                        Main.ObjectPool.Add(new SnitchBehaviour(Ped));
                     }
                     Wait(3000);
                     Delete();
@@ -418,8 +416,7 @@ namespace RespectMoneyPower.Behaviours
                                 AnimationPhase++;
                                 // The pause is in steps of 10 ms, between 250 and 400 ms, so the
                                 // ped's reaction is not perfectly in sync with the player.
-                                var rand = Random.Next(25, 41) * 10;
-                                Wait(rand);
+                                Wait(Random.Next(25, 41) * 10);
                             }
                             break;
                         case 1:

@@ -336,8 +336,7 @@ namespace RespectMoneyPower.Behaviours
                         calledPed.PlayAmbientSpeech("GENERIC_BUY", SpeechModifier.Force);
                         // Waits 3 to 4.9 seconds after the buyer asks before starting the
                         // animation.
-                        var wait = Random.Next(30, 50) * 100;
-                        Wait(wait);
+                        Wait(Random.Next(30, 50) * 100);
                         Phase++;
                     }
                     else
@@ -403,8 +402,7 @@ namespace RespectMoneyPower.Behaviours
                         Function.Call(Hash.SET_ENTITY_ANIM_SPEED, Ped, dictionary, "shoplift_high", 0.65f);
                         animationPhase++;
                         // Delay of 250 to 400 ms before the buyer starts its part.
-                        var wait = Random.Next(25, 41) * 10;
-                        Wait(wait);
+                        Wait(Random.Next(25, 41) * 10);
                     }
                     break;
 

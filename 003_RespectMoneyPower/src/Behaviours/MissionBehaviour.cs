@@ -203,8 +203,7 @@ namespace RespectMoneyPower.Behaviours
 
                         // A random pause of 1000 to 1900 ms, in steps of 100, before the cleanup
                         // phase.
-                        int interval = Random.Next(10, 20) * 100;
-                        Wait(interval);
+                        Wait(Random.Next(10, 20) * 100);
                         Phase++;
                     }
                     break;

@@ -35,8 +35,7 @@ namespace RespectMoneyPower.Behaviours
                         ClearTasksImmediately();                    
                         Ped.Task.TurnTo(Player);
                         // Waits 2000 to 4990 ms in 10 ms steps before taking out the phone.
-                        int waitTime = Random.Next(200, 500) * 10;
-                        Wait(waitTime);
+                        Wait(Random.Next(200, 500) * 10);
                         Phase++;
                     }
                     break;

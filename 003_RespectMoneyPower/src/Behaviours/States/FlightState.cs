@@ -101,8 +101,6 @@ namespace RespectMoneyPower.Behaviours.States
                 // If no vehicle, set them to run on foot
                 foreach (var member in Behaviour.Members)
                 {
-                    var ped = member.Ped;
-
                     if (threatEntity != null)
                     {
                         // A known threat ped is fled directly, so the escape follows it as it
