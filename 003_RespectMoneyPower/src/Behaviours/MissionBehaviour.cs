@@ -60,7 +60,7 @@ namespace RespectMoneyPower.Behaviours
             Blip = Ped.AddBlip();
             Blip.Sprite = (BlipSprite)465;
             Blip.Name = $"{Member.Gang} Member";
-            Blip.Color = (BlipColor)0;
+            Blip.Color = BlipColor.White;
             Main.Blips.Add(Blip);
             ScenarioPosition = Ped.Position;
         }
@@ -203,8 +203,7 @@ namespace RespectMoneyPower.Behaviours
 
                         // A random pause of 1000 to 1900 ms, in steps of 100, before the cleanup
                         // phase.
-                        int interval = Random.Next(10, 20) * 100;
-                        Wait(interval);
+                        Wait(Random.Next(10, 20) * 100);
                         Phase++;
                     }
                     break;
@@ -232,7 +231,7 @@ namespace RespectMoneyPower.Behaviours
             CollectReward = true;
             Phase = 0;           
             Blip = Ped.AddBlip();
-            Blip.Color = (BlipColor)0;
+            Blip.Color = BlipColor.White;
             Blip.Sprite = (BlipSprite)367;
             Blip.Name = Member.Name;
             Main.Blips.Add(Blip);
