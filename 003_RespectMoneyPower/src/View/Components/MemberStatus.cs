@@ -77,9 +77,9 @@ namespace RespectMoneyPower.View.Components
         public void Recalculate()
         {
             // Locate background position.
-            PointF Offset = new(Position.X - 6f, Position.Y);
+            PointF backgroundPosition = new(Position.X - 6f, Position.Y);
             // Recalculate positions.
-            Background.Position = Offset;
+            Background.Position = backgroundPosition;
             Background.Size = new(240f, IconSize);
             // Sprite coordinates are scaled by 0.666, unlike the scaled textures, e.g. X 1740
             // becomes about 1158.8.

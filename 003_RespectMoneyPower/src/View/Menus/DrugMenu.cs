@@ -400,13 +400,13 @@ namespace RespectMoneyPower.View.Menus
                     float step = (drug.Value.Item2 - drug.Value.Item1) + (drug.Value.Item2 - drug.Value.Item1) * 0.25f;
                     // Where the price sits in that range, from 0 up to about 0.8. Buy inverts it
                     // so a cheaper price reads higher.
-                    float price = (currentPrice - drug.Value.Item1) / step;
-                    price = MenuType == DrugMenuType.Sell ? price : 1f - price;
+                    float profit = (currentPrice - drug.Value.Item1) / step;
+                    profit = MenuType == DrugMenuType.Sell ? profit : 1f - profit;
                     // Affordability counts the money already committed to pending transfers.
                     bool affordable = MenuType == DrugMenuType.Buy ? Game.Player.Money - TransferPrice() >= currentPrice : true;
                     if (Description != null)
                     {
-                        Description.Set(drugType, currentPrice, price, affordable);
+                        Description.Set(drugType, currentPrice, profit, affordable);
                         Description.Visible = true;
                     }
                 }

@@ -65,13 +65,13 @@ namespace RespectMoneyPower.View.Menus
 
         private void OnActivated(object sender, ItemActivatedArgs e)
         {
-            NativeItem giveItem = e.Item;
-            if (giveItem == this.giveItem)
+            NativeItem item = e.Item;
+            if (item == giveItem)
             {
                 // Refreshed on activation because Member can change between openings.
                 playerMenu.Refresh(Member, Main.PlayerInventory);
             }
-            else if (giveItem == takeItem)
+            else if (item == takeItem)
             {
                 memberMenu.Refresh(Member, Member.Inventory);
             }

@@ -26,8 +26,8 @@ namespace RespectMoneyPower.View.Menus
             // below 0.1 the cap is 0 and nobody can be hired.
             get
             {
-                var height = (int)Math.Floor(Main.PlayerRespect * 10f);
-                return Main.PlayerCrew.Members.Count < height;
+                var maxMembers = (int)Math.Floor(Main.PlayerRespect * 10f);
+                return Main.PlayerCrew.Members.Count < maxMembers;
             }
         }
 
