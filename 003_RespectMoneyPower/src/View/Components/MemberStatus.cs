@@ -84,14 +84,14 @@ namespace RespectMoneyPower.View.Components
             // Sprite coordinates are scaled by 0.666, unlike the scaled textures, e.g. X 1740
             // becomes about 1158.8.
             if (Headshot != null) Headshot.Position = new(Position.X * 0.666f, (Position.Y + 0.5f) * 0.666f);
-            PointF EndBarPosition = new(Position.X + IconSize + Spacing, Position.Y + 7f);
+            PointF barPosition = new(Position.X + IconSize + Spacing, Position.Y + 7f);
             // Recalculate killed overlay rectangle.
             KilledOverlay.Position = Position; 
             KilledOverlay.Size = new SizeF(IconSize, IconSize);
             // Recalculate health/armor progress bars.
-            HealthBar.Recalculate(EndBarPosition, BarWidth);
+            HealthBar.Recalculate(barPosition, BarWidth);
             // Armor bar sits one bar height plus 5 below health, e.g. Y 930 + 7 + 16 + 5 = 958.
-            ArmorBar.Recalculate(new(EndBarPosition.X, EndBarPosition.Y + BarHeight + 5f), BarWidth);
+            ArmorBar.Recalculate(new(barPosition.X, barPosition.Y + BarHeight + 5f), BarWidth);
         }
         public void Draw()
         {

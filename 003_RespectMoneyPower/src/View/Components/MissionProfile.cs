@@ -64,8 +64,8 @@ namespace RespectMoneyPower.View.Components
 
             if (!MissionPrompt) Reposition(IconOffset);
             else Reposition(new(offset.X + IconOffset.X, offset.Y));
-            // PosNew is the icon's left edge, 73 units left of the panel.
-            PointF PosNew = new(Position.X - IconOffset.X, Position.Y);
+            // iconPosition is the icon's left edge, 73 units left of the panel.
+            PointF iconPosition = new(Position.X - IconOffset.X, Position.Y);
             // Setup sprite icon.
             if (Mission.Type == MissionType.Hustle)
             {
@@ -78,7 +78,7 @@ namespace RespectMoneyPower.View.Components
                 // Icon is the panel height minus 1 in sprite scale, e.g. height 40 gives 39 ×
                 // 0.666 ≈ 26.
                 CustomSprite.Size = new((Height - 1) * 0.666f, (Height - 1) * 0.666f);
-                CustomSprite.Position = new((PosNew.X + 1) * 0.666f, (PosNew.Y + 1) * 0.666f);
+                CustomSprite.Position = new((iconPosition.X + 1) * 0.666f, (iconPosition.Y + 1) * 0.666f);
                 Objective.AltTitle.Color = Color.FromArgb(90, 190, 240);
             }
             else if (Mission.Type == MissionType.Shootout)
@@ -86,7 +86,7 @@ namespace RespectMoneyPower.View.Components
                 Sprite = null!;
                 CustomSprite = new("scripts/RespectMoneyPower/sprites/shootout.png", SizeF.Empty, PointF.Empty);
                 CustomSprite.Size = new((Height - 1) * 0.666f, (Height - 1) * 0.666f);
-                CustomSprite.Position = new((PosNew.X + 1) * 0.666f, (PosNew.Y + 1) * 0.666f);
+                CustomSprite.Position = new((iconPosition.X + 1) * 0.666f, (iconPosition.Y + 1) * 0.666f);
                 Objective.AltTitle.Color = Color.Red;
             }
             else if (Mission.Type == MissionType.Robbery)
@@ -94,7 +94,7 @@ namespace RespectMoneyPower.View.Components
                 Sprite = null!;
                 CustomSprite = new("scripts/RespectMoneyPower/sprites/robbery.png", SizeF.Empty, PointF.Empty);
                 CustomSprite.Size = new((Height - 1) * 0.666f, (Height - 1) * 0.666f);
-                CustomSprite.Position = new((PosNew.X + 1) * 0.666f, (PosNew.Y + 1) * 0.666f);
+                CustomSprite.Position = new((iconPosition.X + 1) * 0.666f, (iconPosition.Y + 1) * 0.666f);
                 Objective.AltTitle.Color = Color.Red;
             }
             // Setup vanilla sprite icon.
@@ -103,7 +103,7 @@ namespace RespectMoneyPower.View.Components
                 CustomSprite = null!;
                 Sprite = Headshots.GetHeadshot(Mission.MissionPed);
                 Sprite.Size = new((Height - 1) * 0.666f, (Height - 1) * 0.666f);
-                Sprite.Position = new((PosNew.X + 1) * 0.666f, (PosNew.Y + 1) * 0.666f);
+                Sprite.Position = new((iconPosition.X + 1) * 0.666f, (iconPosition.Y + 1) * 0.666f);
                 Objective.AltTitle.Color = Color.Red;
             }
             // Prompts show the mission's hour limit; active missions show hours:minutes remaining,

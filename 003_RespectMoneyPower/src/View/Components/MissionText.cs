@@ -40,14 +40,14 @@ namespace RespectMoneyPower.View.Components
             Width = width;
             SizeF bannerSize = new(width, 8);
             // Banner is a colored strip with a dark gradient on top, 8 units tall.
-            ScaledRectangle banner1 = new(position, bannerSize);
-            banner1.Color = Color.FromArgb(60, 140, 60);
-            ScaledTexture banner2 = new(position, bannerSize, "commonmenu", 
+            ScaledRectangle strip = new(position, bannerSize);
+            strip.Color = Color.FromArgb(60, 140, 60);
+            ScaledTexture shading = new(position, bannerSize, "commonmenu", 
                 "gradient_bgd")
             { 
                 Color = Color.FromArgb(100, Color.Black)
             };
-            Banner = (banner1, banner2);
+            Banner = (strip, shading);
 
             // Setup position for the mission banner.
             position = new(position.X, position.Y + 8);
@@ -97,7 +97,7 @@ namespace RespectMoneyPower.View.Components
             Buttons.Visible = true;
 
             // Refresh number of lines.
-            int lineMax = Description.Item2.LineCount;
+            int lineCount = Description.Item2.LineCount;
             // Refresh available space per each line.
             float lineSpacing = Description.Item2.LineHeight * 1.25f;
 
@@ -110,7 +110,7 @@ namespace RespectMoneyPower.View.Components
             Icon.Position = new(Background.Position.X * 0.666f, Background.Position.Y * 0.666f);
 
             // Refresh background size.
-            Background.Size = new(Width, 68f + Description.Item1.LineHeight + 5f + (lineMax * lineSpacing) + 5f);
+            Background.Size = new(Width, 68f + Description.Item1.LineHeight + 5f + (lineCount * lineSpacing) + 5f);
 
             // Refresh profile.
             PointF setPosition = new(Background.Position.X, Background.Position.Y + Background.Size.Height + 6);

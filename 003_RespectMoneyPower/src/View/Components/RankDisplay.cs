@@ -60,18 +60,18 @@ namespace RespectMoneyPower.View.Components
             // Center positions based on banner size.
             menu.Banner = Container.Item1;
             PointF pos = Container.Item1.Position;
-            float rankPositionX = pos.X + 7f;
+            float titleX = pos.X + 7f;
             // Right-aligns the bar inside the banner with 3 units of overhang.
-            float progressPositionX = pos.X + Container.Item1.Size.Width - ProgressBar.Width + 3f;
+            float barX = pos.X + Container.Item1.Size.Width - ProgressBar.Width + 3f;
             // Vertically centers the bar title in the 45-unit banner.
-            float vertexPositionY = Container.Item1.Position.Y + (Container.Item1.Size.Height / 2f) - (ProgressBar.Title.LineHeight / 2f);
-            float verticeLineY = Container.Item1.Position.Y + (Container.Item1.Size.Height / 2f) - 4f;
+            float titleY = Container.Item1.Position.Y + (Container.Item1.Size.Height / 2f) - (ProgressBar.Title.LineHeight / 2f);
+            float barY = Container.Item1.Position.Y + (Container.Item1.Size.Height / 2f) - 4f;
 
             RankTexture.Position = pos;
             // Center of the rank badge, with 0.5 nudge right; the number is centre-aligned there.
             PointF rankTextureNumberPos = new(pos.X + (RankTexture.Size.Width / 2f) + 0.5f, pos.Y + (RankTexture.Size.Height / 2f) - (RankNumber.LineHeight / 2f));
             RankNumber.Position = rankTextureNumberPos;
-            ProgressBar.Position(new(rankPositionX, vertexPositionY), new(progressPositionX, verticeLineY));
+            ProgressBar.Position(new(titleX, titleY), new(barX, barY));
             // Placeholder fill until Refresh supplies the player's respect.
             ProgressBar.Set(0.4f);
 
