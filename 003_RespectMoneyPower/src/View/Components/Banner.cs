@@ -44,8 +44,7 @@ namespace RespectMoneyPower.View.Components
 			// The mask becomes the menu's own banner, so its position is set by the menu; the
 			// strip and title are placed from it.
 			menu.Banner = mask;
-			var maskPos = mask.Position;
-			float titleX = maskPos.X + 7f;
+			float titleX = mask.Position.X + 7f;
 			// Centres the title vertically within the banner's height.
 			float titleY = Container.Item1.Position.Y + Container.Item1.Size.Height / 2 - Title.Title.LineHeight / 2;
 			Title.Title.Position = new PointF(titleX, titleY);

@@ -82,12 +82,10 @@ namespace RespectMoneyPower.View.Components
 
             if (MiddleTextures.Item1 != null || MiddleTextures.Item2 != null)
             {
-                var mask = new PointF(Background.Position.X - 1f, Background.Position.Y);
+                MiddleTextures.Item1.Position = new PointF(Background.Position.X - 1f, Background.Position.Y);
                 // MidPoint holds an absolute X coordinate once SetMiddleTexture has run; before
                 // that it is its initial 0.5.
-                var middle = new PointF(MidPoint, Background.Position.Y);
-                MiddleTextures.Item1.Position = mask;
-                MiddleTextures.Item2.Position = middle;
+                MiddleTextures.Item2.Position = new PointF(MidPoint, Background.Position.Y);
             }
 
 
@@ -110,10 +108,8 @@ namespace RespectMoneyPower.View.Components
             Texture.Position = barPosition;
             if (MiddleTextures.Item1 != null || MiddleTextures.Item2 != null)
             {
-                var mask = new PointF(Background.Position.X - 1f, Background.Position.Y);
-                var middle = new PointF(MidPoint, Background.Position.Y);
-                MiddleTextures.Item1.Position = mask;
-                MiddleTextures.Item2.Position = middle;
+                MiddleTextures.Item1.Position = new PointF(Background.Position.X - 1f, Background.Position.Y);
+                MiddleTextures.Item2.Position = new PointF(MidPoint, Background.Position.Y);
             }
 
         }

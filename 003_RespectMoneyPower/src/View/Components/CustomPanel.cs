@@ -132,8 +132,7 @@ namespace RespectMoneyPower.View.Components
                 var itemHeight = 37.3f;
                 var bannerHeight = (count + 1) * itemHeight + 5.5f;
                 Background.Size = new SizeF(Width, 0);
-                var pos = new PointF(Menu.Banner.Position.X + Offset, Menu.Banner.Position.Y + Menu.Banner.Size.Height + bannerHeight);
-                Position = pos;
+                Position = new PointF(Menu.Banner.Position.X + Offset, Menu.Banner.Position.Y + Menu.Banner.Size.Height + bannerHeight);
             }
             else
             {

@@ -113,8 +113,7 @@ namespace RespectMoneyPower.View.Components
             Background.Size = new(Width, 68f + Description.Item1.LineHeight + 5f + (lineCount * lineSpacing) + 5f);
 
             // Refresh profile.
-            PointF setPosition = new(Background.Position.X, Background.Position.Y + Background.Size.Height + 6);
-            Profile.Refresh(mission, setPosition);
+            Profile.Refresh(mission, new(Background.Position.X, Background.Position.Y + Background.Size.Height + 6));
         }
         public void Draw()
         {

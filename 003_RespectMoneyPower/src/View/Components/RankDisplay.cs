@@ -69,8 +69,7 @@ namespace RespectMoneyPower.View.Components
 
             RankTexture.Position = pos;
             // Center of the rank badge, with 0.5 nudge right; the number is centre-aligned there.
-            PointF rankTextureNumberPos = new(pos.X + (RankTexture.Size.Width / 2f) + 0.5f, pos.Y + (RankTexture.Size.Height / 2f) - (RankNumber.LineHeight / 2f));
-            RankNumber.Position = rankTextureNumberPos;
+            RankNumber.Position = new(pos.X + (RankTexture.Size.Width / 2f) + 0.5f, pos.Y + (RankTexture.Size.Height / 2f) - (RankNumber.LineHeight / 2f));
             ProgressBar.Position(new(titleX, titleY), new(barX, barY));
             // Placeholder fill until Refresh supplies the player's respect.
             ProgressBar.Set(0.4f);

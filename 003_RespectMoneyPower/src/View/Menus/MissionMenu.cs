@@ -36,8 +36,7 @@ namespace RespectMoneyPower.View.Menus
         {
             Menu.Clear();
             MissionItems.Clear();
-            Mission[] missions = MissionHandler.ActiveMissions;
-            foreach (var mission in missions)
+            foreach (var mission in MissionHandler.ActiveMissions)
             {
                 var item = new NativeItem(mission.Title, string.Empty);
                 MissionItems.Add(item, mission);
