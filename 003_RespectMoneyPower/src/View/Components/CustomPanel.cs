@@ -114,11 +114,11 @@ namespace RespectMoneyPower.View.Components
         {
             var count = Math.Min(Menu.Items.Count, Menu.MaxItems);
             var itemHeight = 37.3f;
-            var bannerHeight = (count + 1) * itemHeight + 5.5f;
+            var rowsHeight = (count + 1) * itemHeight + 5.5f;
             // Height is reset to zero here and rebuilt from the items when the Position setter
             // calls Recalculate.
             Background.Size = new SizeF(Menu.Width - Offset, 0);
-            Position = new PointF(Menu.Banner.Position.X + Offset, Menu.Banner.Position.Y + Menu.Banner.Size.Height + bannerHeight);
+            Position = new PointF(Menu.Banner.Position.X + Offset, Menu.Banner.Position.Y + Menu.Banner.Size.Height + rowsHeight);
         }
         /// <summary>
         /// The offset argument is used only when there is no menu; with a menu the panel follows
@@ -130,9 +130,9 @@ namespace RespectMoneyPower.View.Components
             {
                 var count = Math.Min(Menu.Items.Count, Menu.MaxItems);
                 var itemHeight = 37.3f;
-                var bannerHeight = (count + 1) * itemHeight + 5.5f;
+                var rowsHeight = (count + 1) * itemHeight + 5.5f;
                 Background.Size = new SizeF(Width, 0);
-                Position = new PointF(Menu.Banner.Position.X + Offset, Menu.Banner.Position.Y + Menu.Banner.Size.Height + bannerHeight);
+                Position = new PointF(Menu.Banner.Position.X + Offset, Menu.Banner.Position.Y + Menu.Banner.Size.Height + rowsHeight);
             }
             else
             {

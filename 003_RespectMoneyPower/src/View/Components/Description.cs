@@ -92,9 +92,9 @@ namespace RespectMoneyPower.View.Components
             {
                 Stats = new BarItem[2];
                 // Stats bars are narrow, sized to the portrait box, and sit under it.
-                var statOffset = Type is DescriptionType.Default ? IconBox.Size.Width + 8 : IconBox.Size.Width + 10;
-                Stats[0] = new BarItem(statOffset, null, false, 9.5f, UI.DefaultBarColors);
-                Stats[1] = new BarItem(statOffset, null, false, 9.5f, UI.DefaultBarColors);
+                var statWidth = Type is DescriptionType.Default ? IconBox.Size.Width + 8 : IconBox.Size.Width + 10;
+                Stats[0] = new BarItem(statWidth, null, false, 9.5f, UI.DefaultBarColors);
+                Stats[1] = new BarItem(statWidth, null, false, 9.5f, UI.DefaultBarColors);
                 Components.Add(Stats[0]);
                 Components.Add(Stats[1]);
             }
@@ -117,14 +117,14 @@ namespace RespectMoneyPower.View.Components
                     Stats[1].Position(PointF.Empty, new PointF(IconBox.Position.X + 2, IconBox.Position.Y + IconBox.Size.Height + 3 + 11.5f));
                 }
 
-                var t = new PointF(Container.Container.Position.X, Container.Container.Position.Y - 8);
-                Container.Top.Position = t;
+                var stripPosition = new PointF(Container.Container.Position.X, Container.Container.Position.Y - 8);
+                Container.Top.Position = stripPosition;
 
                 SeparatorTexture = new ScaledTexture("commonmenu", "gradient_bgd")
                 {
                     Heading = -180,
                     Color = Color.FromArgb(100, Color.Black),
-                    Position = t,
+                    Position = stripPosition,
                     Size = new SizeF(menu.Width, 8),
                 };
                 Components.Add(SeparatorTexture);
@@ -221,13 +221,13 @@ namespace RespectMoneyPower.View.Components
             if (!IsBanner)
             {
                 var count = Math.Min(menu.Items.Count, menu.MaxItems);
-                var bannerHeight = (count + 1) * 37.4f;
+                var rowsHeight = (count + 1) * 37.4f;
                 var pos = menu.Banner.Position;
-                IconBox.Position = new PointF(pos.X, pos.Y + menu.Banner.Size.Height + bannerHeight + 5.5f);
+                IconBox.Position = new PointF(pos.X, pos.Y + menu.Banner.Size.Height + rowsHeight + 5.5f);
                 var y = Type == DescriptionType.Zone ? 3f : 0f;
                 // Sprite positions are scaled by 0.666 to match the sprites' coordinate scale,
                 // unlike the scaled elements around them.
-                SpritePosition = new PointF(pos.X * 0.666f, (pos.Y + menu.Banner.Size.Height + bannerHeight + 5.5f + y) * 0.666f);
+                SpritePosition = new PointF(pos.X * 0.666f, (pos.Y + menu.Banner.Size.Height + rowsHeight + 5.5f + y) * 0.666f);
 
                 if (Icon != null)
                 {

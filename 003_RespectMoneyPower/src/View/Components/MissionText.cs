@@ -61,11 +61,11 @@ namespace RespectMoneyPower.View.Components
             float padding = 6f;
             // Text starts 68 units down, below the icon area.
             float topOffset = 68f;
-            float textSize = width - (padding * 2f);
+            float wrapWidth = width - (padding * 2f);
 
             Background = new ScaledTexture(position, SizeF.Empty, "commonmenu", "gradient_bgd");
-            ScaledText header = new(new PointF(position.X + padding, position.Y + topOffset), string.Empty, 0.525f, (GTA.UI.Font)6) { WordWrap = textSize };
-            ScaledText body = new(new PointF(position.X + padding, position.Y + topOffset + header.LineHeight + 5f), string.Empty, 0.351f, GTA.UI.Font.ChaletLondon) { WordWrap = textSize };
+            ScaledText header = new(new PointF(position.X + padding, position.Y + topOffset), string.Empty, 0.525f, (GTA.UI.Font)6) { WordWrap = wrapWidth };
+            ScaledText body = new(new PointF(position.X + padding, position.Y + topOffset + header.LineHeight + 5f), string.Empty, 0.351f, GTA.UI.Font.ChaletLondon) { WordWrap = wrapWidth };
             Description = (header, body);
 
             // Buttons.

@@ -13,12 +13,12 @@ namespace RespectMoneyPower.View.Components
         public PlayerProfile(NativeMenu menu) : base(menu, menu.Width, false)
         {
             // Setup dimensions for bar items.
-            float dimensions = (menu.Width - 24f) / 2;
+            float barWidth = (menu.Width - 24f) / 2;
             // Add respect.
-            Respect = new BarItem(dimensions, "Respect", true, 9f);
+            Respect = new BarItem(barWidth, "Respect", true, 9f);
             Add(Respect);
             // Add reputation.
-            Reputation = new BarItem(dimensions, "Reputation", true, 9f);
+            Reputation = new BarItem(barWidth, "Reputation", true, 9f);
             Reputation.MonochromeColor = (Color.FromArgb(220, 90, 50), Color.FromArgb(115, 60, 40));
             Add(Reputation);
             MinusHeight = 5f;

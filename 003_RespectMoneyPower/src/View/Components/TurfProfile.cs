@@ -17,13 +17,13 @@ namespace RespectMoneyPower.View.Components
         public TurfProfile(NativeMenu menu) : base(menu, menu.Width, false)
         {
             // Setup dimensions for bar items.
-            float dimensions = (menu.Width - 24f) / 2;
+            float barWidth = (menu.Width - 24f) / 2;
             // Setup power.
-            PowerItem = new BarItem(dimensions, "Power", false, 9f);
+            PowerItem = new BarItem(barWidth, "Power", false, 9f);
             PowerItem.Monochrome = true;
             MemberItem = new TextItem("Members");
             // Setup integrity.
-            IntegrityItem = new BarItem(dimensions, "Integrity", false, 9f);
+            IntegrityItem = new BarItem(barWidth, "Integrity", false, 9f);
             IntegrityItem.Monochrome = true;
             IntegrityItem.MonochromeColor = (Color.FromArgb(190, 30, 30), Color.FromArgb(105, 25, 25));
             MinusHeight = 5f;
