@@ -217,7 +217,7 @@ namespace RespectMoneyPower
         {
             Vector3 position = Vector3.Zero;
             bool offroad = false;
-            OutputArgument vector3OutputArgument = new OutputArgument();
+            OutputArgument positionArg = new OutputArgument();
             var sideNumber = 1;
             var nodetype = 0;
             if (roadtype == Nodetype.AnyRoad) nodetype = 1; // ANY ROAD
@@ -239,8 +239,8 @@ namespace RespectMoneyPower
                     sideNumber += 1;
                 }
             }
-            Function.Call(Hash.GET_VEHICLE_NODE_POSITION, pathHandle, vector3OutputArgument);
-            position = vector3OutputArgument.GetResult<Vector3>();
+            Function.Call(Hash.GET_VEHICLE_NODE_POSITION, pathHandle, positionArg);
+            position = positionArg.GetResult<Vector3>();
             if (sidewalk) position = World.GetNextPositionOnSidewalk(position);
             return position;
         }
@@ -250,9 +250,9 @@ namespace RespectMoneyPower
             Vector3 position = Vector3.Zero;
             float heading = 0f;
             bool offroad = false;
-            OutputArgument vector3OutputArgument = new OutputArgument();
-            OutputArgument floatOutputArgument1 = new OutputArgument();
-            OutputArgument floatOutputArgument2 = new OutputArgument();
+            OutputArgument positionArg = new OutputArgument();
+            OutputArgument headingArg = new OutputArgument();
+            OutputArgument laneCountArg = new OutputArgument();
             var sideNumber = 1;
             var nodetype = 0;
             if (roadtype == Nodetype.AnyRoad) nodetype = 1; // ANY ROAD
@@ -283,13 +283,13 @@ namespace RespectMoneyPower
                 sideNumber += 1;
             } while (!offroadRoadPlaced);
             bool success = Function.Call<bool>(Hash.GET_NTH_CLOSEST_VEHICLE_NODE_WITH_HEADING, desiredPos.X, desiredPos.Y, desiredPos.Z, sideNumber-1, 
-                vector3OutputArgument, floatOutputArgument1, floatOutputArgument2, nodetype, 200f, 200f);
+                positionArg, headingArg, laneCountArg, nodetype, 200f, 200f);
             // If the lookup fails, the position stays at Vector3.Zero and the heading stays at 0.
             // The sidewalk step below then starts from the origin.
             if (success)
             {
-                position = vector3OutputArgument.GetResult<Vector3>();
-                heading = floatOutputArgument1.GetResult<float>();
+                position = positionArg.GetResult<Vector3>();
+                heading = headingArg.GetResult<float>();
             }
             if (sidewalk)
             {
@@ -301,9 +301,9 @@ namespace RespectMoneyPower
         public static Vector3 GetPointOnRoadSide(Vector3 desiredPos)
         {
             Vector3 position;
-            var vector3OutputArgument = new OutputArgument();
-            Function.Call((Hash)0x16F46FB18C8009E4, desiredPos.X, desiredPos.Y, desiredPos.Z, -1, vector3OutputArgument);
-            position = vector3OutputArgument.GetResult<Vector3>();
+            var positionArg = new OutputArgument();
+            Function.Call((Hash)0x16F46FB18C8009E4, desiredPos.X, desiredPos.Y, desiredPos.Z, -1, positionArg);
+            position = positionArg.GetResult<Vector3>();
             return position;
         }
 
@@ -395,12 +395,12 @@ namespace RespectMoneyPower
 
         public static float GetRoadSpeed(Vector3 pos)
         {
-            OutputArgument og1 = new OutputArgument();
-            OutputArgument og2 = new OutputArgument();
-            if (Function.Call<bool>(Hash.GET_VEHICLE_NODE_PROPERTIES, pos.X, pos.Y, pos.Z, og1, og2))
+            OutputArgument densityArg = new OutputArgument();
+            OutputArgument flagsArg = new OutputArgument();
+            if (Function.Call<bool>(Hash.GET_VEHICLE_NODE_PROPERTIES, pos.X, pos.Y, pos.Z, densityArg, flagsArg))
             {
-                int density = og1.GetResult<int>();
-                int flags = og2.GetResult<int>();
+                int density = densityArg.GetResult<int>();
+                int flags = flagsArg.GetResult<int>();
                 var speed = 8f; // roughly default speed
                 // Enum.GetValues yields the flags in ascending value order, and each match
                 // overwrites speed, so the highest matching flag wins. SlowTraffic (12) matches
