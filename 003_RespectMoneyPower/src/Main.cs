@@ -148,10 +148,10 @@ namespace RespectMoneyPower
         public static bool WillBuyDrugs(Ped ped, bool player)
         {
             Zone zone = GetZoneFromPosition(ped.Position);
-            string pedHashMS = ((PedHash)ped.Model.Hash).ToString();
+            string pedHashName = ((PedHash)ped.Model.Hash).ToString();
             // The demographics key is the last three characters of the model's PedHash name. A
             // name shorter than three characters makes Substring throw.
-            string lastThreeDigits = pedHashMS.Substring(pedHashMS.Length - 3);
+            string lastThreeDigits = pedHashName.Substring(pedHashName.Length - 3);
             // A model whose last three characters have no demographics entry gets (0, 0). Next(0,
             // 0) returns 0, so only the zone reputation bonus can make that ped buy.
             var (minNum, maxNum) = Demographics.ContainsKey(lastThreeDigits) ? Demographics[lastThreeDigits] : default;

@@ -57,8 +57,8 @@ namespace RespectMoneyPower.Logic
             // The upper bound is exclusive and scales with the drop count, including one just
             // added. With the defaults and 2 drops the interval is 5 to 79 minutes; with none it
             // is 5 to 39.
-            var r = Main.Random.Next(MinWaitMinutes, MaxWaitMinutes * deliveriesNumber);
-            var totalMinutes = TimeSpan.FromMinutes(r);
+            var minutes = Main.Random.Next(MinWaitMinutes, MaxWaitMinutes * deliveriesNumber);
+            var totalMinutes = TimeSpan.FromMinutes(minutes);
             OrderInterval = totalMinutes;
             LastOrderTime = Main.CurrentTime;
         }
@@ -76,7 +76,7 @@ namespace RespectMoneyPower.Logic
             {
                 // A new order waits until every drop has been accepted. The one-second wait
                 // applies only when no order is created.
-                bool activeDropExists = Deliveries.Any(val => !val.Accepted);
+                bool activeDropExists = Deliveries.Any(drop => !drop.Accepted);
                 if (Main.IsDealing && !activeDropExists && CanScheduleNewOrders)
                 {
                     Drop d = new Drop();

@@ -61,11 +61,11 @@ namespace RespectMoneyPower.Logic
 
         public void UnregisterAll()
         {
-            foreach (var hndl in handles.Values)
+            foreach (var handle in handles.Values)
             {
                 // Every handle must be unregistered, since the game has a limited number of
                 // headshot slots.
-                Function.Call<int>(Hash.UNREGISTER_PEDHEADSHOT, hndl);
+                Function.Call<int>(Hash.UNREGISTER_PEDHEADSHOT, handle);
             }
 
             handles.Clear();

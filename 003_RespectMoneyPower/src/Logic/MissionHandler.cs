@@ -83,28 +83,28 @@ namespace RespectMoneyPower.Logic
                 type = weightedMissions.OrderByDescending(val => val.weight).First().type;
 
 
-            Mission mis = null;
+            Mission newMission = null;
             switch (type)
             {
                 case MissionType.Hustle:
-                    mis = new Hustle(ped);
+                    newMission = new Hustle(ped);
                     break;
                 case MissionType.Robbery:
-                    mis = Robbery.TryCreate(ped);
+                    newMission = Robbery.TryCreate(ped);
                     break;
                 case MissionType.Hit:
-                    mis = Hit.TryCreate(ped);
+                    newMission = Hit.TryCreate(ped);
                     break;
                 case MissionType.Shootout:
-                    mis = Shootout.TryCreate(ped);
+                    newMission = Shootout.TryCreate(ped);
                     break;
             }
 
             // TryCreate may return null; then nothing is recorded and the ped can be offered a
             // mission again later.
-            if (mis != null)
+            if (newMission != null)
             {
-                Missions.Add(mis);
+                Missions.Add(newMission);
                 missionPeds.Add(ped);
             }
 

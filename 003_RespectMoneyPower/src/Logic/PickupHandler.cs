@@ -29,11 +29,11 @@ namespace RespectMoneyPower.Logic
         {
             // Each dead ped's inventory drops only once, because entries with a dead or null ped
             // are removed right after this loop in the same Update.
-            foreach (var m in AllInventories)
+            foreach (var entry in AllInventories)
             {
-                if (m.ped != null && m.ped.Exists() && m.ped.IsDead)
+                if (entry.ped != null && entry.ped.Exists() && entry.ped.IsDead)
                 {
-                    CreatePickup(m.inventory);
+                    CreatePickup(entry.inventory);
                 }
             }
             AllInventories.RemoveWhere(x => x.ped == null || x.ped.IsDead);

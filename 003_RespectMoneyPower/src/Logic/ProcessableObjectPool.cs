@@ -19,14 +19,14 @@ namespace RespectMoneyPower.Logic
             return GetEnumerator();
         }
 
-        public void Add(IProcessable obj)
+        public void Add(IProcessable processable)
         {
-            objects.Add(obj);
+            objects.Add(processable);
         }
 
-        public void Remove(IProcessable obj)
+        public void Remove(IProcessable processable)
         {
-            objects.Remove(obj);
+            objects.Remove(processable);
         }
 
         /// <summary>
@@ -35,14 +35,14 @@ namespace RespectMoneyPower.Logic
         /// </summary>
         public void Process()
         {
-            var array = objects.ToArray();
+            var snapshot = objects.ToArray();
 
-            foreach (var m in array)
+            foreach (var processable in snapshot)
             {
-                m.Process();
-                if (m is Behaviour b && b.IsFinished)
+                processable.Process();
+                if (processable is Behaviour b && b.IsFinished)
                 {
-                    Remove(m);
+                    Remove(processable);
                 }
             }
         }

@@ -76,10 +76,10 @@ namespace RespectMoneyPower.Logic
                                             // The gain shrinks with distance: 0.6 per tick at 10
                                             // units, 0.2 at 20. A ped at 10 units needs 9 ticks
                                             // to reach 5.
-                                            var val = 1f - distance / NoticingRange;
+                                            var gain = 1f - distance / NoticingRange;
 
-                                            addition += val;
-                                            trespassLevel[ped] += val;
+                                            addition += gain;
+                                            trespassLevel[ped] += gain;
 
                                         }
                                     }

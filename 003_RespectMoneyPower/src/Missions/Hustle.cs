@@ -72,17 +72,17 @@ namespace RespectMoneyPower.Missions
             member.TogglePedPersistence(false);
 
 
-            List<int> values = [];
+            List<int> rolls = [];
             // The loop casts the index to DrugType. This relies on the enum values running 0 to
             // Count-1 in the same order as the keys.
             for (int i = 0; i < DrugWeights.Count; i++)
             {
-                values.Add(Random.Next(DrugWeights[(DrugType)i]));
+                rolls.Add(Random.Next(DrugWeights[(DrugType)i]));
             }
 
             // The index of the first maximum maps back to the enum value. On ties, the
             // lower-numbered drug wins.
-            var drugType = DrugWeights.Keys.FirstOrDefault(val => (int)val == values.IndexOf(values.Max()));
+            var drugType = DrugWeights.Keys.FirstOrDefault(type => (int)type == rolls.IndexOf(rolls.Max()));
             // The upper bound is exclusive, so the amount is 1 or 2.
             var amount = Random.Next(1, 3);
             MissionDrug = drugType;

@@ -177,7 +177,7 @@ namespace RespectMoneyPower.Missions
 
             int attemptLimit = 100;
             // The query is lazy and re-evaluated each iteration against the current Turves.
-            var gangTurves = Main.Turves.Where(val => val.Gang != gang);
+            var gangTurves = Main.Turves.Where(turf => turf.Gang != gang);
             bool isInGangTurf = true;
 
             Vector3 roadInZone = Vector3.Zero;

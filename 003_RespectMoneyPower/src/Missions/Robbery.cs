@@ -100,11 +100,11 @@ namespace RespectMoneyPower.Missions
             // mugging never replays it.
             if (!Main.Tutorials.IsTutorialCompleted(TutorialType.Mugging))
             {
-                string text0 = "Your mission is to mug all the targets and steal their belongings.";
-                string text1 = "Approach the targets and aim a gun at them to intimidate them into giving up their valuables.";
-                string text2 = "Be careful not to kill the victims, as that could attract unwanted attention.";
+                string goalText = "Your mission is to mug all the targets and steal their belongings.";
+                string approachText = "Approach the targets and aim a gun at them to intimidate them into giving up their valuables.";
+                string warningText = "Be careful not to kill the victims, as that could attract unwanted attention.";
 
-                Main.Tutorials.Add(2000, (text0, 6000), (text1, 8000), (text2, 8000));
+                Main.Tutorials.Add(2000, (goalText, 6000), (approachText, 8000), (warningText, 8000));
                 Main.Tutorials.MarkTutorialCompleted(TutorialType.Mugging);
             }
 
