@@ -151,10 +151,10 @@ namespace RespectMoneyPower
             string pedHashName = ((PedHash)ped.Model.Hash).ToString();
             // The demographics key is the last three characters of the model's PedHash name. A
             // name shorter than three characters makes Substring throw.
-            string lastThreeDigits = pedHashName.Substring(pedHashName.Length - 3);
+            string demographicsKey = pedHashName.Substring(pedHashName.Length - 3);
             // A model whose last three characters have no demographics entry gets (0, 0). Next(0,
             // 0) returns 0, so only the zone reputation bonus can make that ped buy.
-            var (minNum, maxNum) = Demographics.ContainsKey(lastThreeDigits) ? Demographics[lastThreeDigits] : default;
+            var (minNum, maxNum) = Demographics.ContainsKey(demographicsKey) ? Demographics[demographicsKey] : default;
             int randomNum = Random.Next(minNum, maxNum);
             if (player && zone != null)
             {

@@ -76,8 +76,8 @@ namespace RespectMoneyPower.Logic
             {
                 // A new order waits until every drop has been accepted. The one-second wait
                 // applies only when no order is created.
-                bool activeDropExists = Deliveries.Any(drop => !drop.Accepted);
-                if (Main.IsDealing && !activeDropExists && CanScheduleNewOrders)
+                bool pendingDropExists = Deliveries.Any(drop => !drop.Accepted);
+                if (Main.IsDealing && !pendingDropExists && CanScheduleNewOrders)
                 {
                     Drop d = new Drop();
                     Deliveries.Add(d);

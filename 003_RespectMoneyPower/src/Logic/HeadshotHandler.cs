@@ -94,12 +94,12 @@ namespace RespectMoneyPower.Logic
             {
                 var handle = Function.Call<int>(Hash.REGISTER_PEDHEADSHOT, ped);
 
-                var gameTime = Game.GameTime + 2000;
+                var deadline = Game.GameTime + 2000;
                 var hadTimedOut = false;
                 while(!Function.Call<bool>(Hash.IS_PEDHEADSHOT_READY, handle))
                 {
                     Script.Yield();
-                    if(Game.GameTime > gameTime)
+                    if(Game.GameTime > deadline)
                     {
                         hadTimedOut = true;
                         break;

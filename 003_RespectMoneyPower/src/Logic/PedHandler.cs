@@ -81,11 +81,11 @@ namespace RespectMoneyPower.Logic
         /// </summary>
         public static Turf AssignTurfToPed(Ped ped, Gang gang)
         {
-            var civilianTurf = FindTurfForPed(ped, gang);
-            if (civilianTurf != null)
+            var turf = FindTurfForPed(ped, gang);
+            if (turf != null)
             {
-                PedTurfMapping[ped] = civilianTurf; // Stocker la relation supplémentaire
-                return civilianTurf;
+                PedTurfMapping[ped] = turf; // Stocker la relation supplémentaire
+                return turf;
             }
 
             return null;

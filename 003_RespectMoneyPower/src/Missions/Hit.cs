@@ -169,7 +169,7 @@ namespace RespectMoneyPower.Missions
         /// </summary>
         private Member GetTarget()
         {
-            var gangMembersWithSameZoneAsPlayer = Main.Turves.SelectMany(t => t.Dealers)
+            var playerDealersOnTurf = Main.Turves.SelectMany(t => t.Dealers)
                                                               .Where(d => !d.IsRivalMember && d.Turf == Main.GetPedTurf(initiator.Ped)).ToArray();
 
             var enemyGangMembers = Main.Turves.SelectMany(t => t.Dealers)
@@ -177,7 +177,7 @@ namespace RespectMoneyPower.Missions
 
             DrugDealer targetDealer = null;
 
-            foreach (var playerDealer in gangMembersWithSameZoneAsPlayer)
+            foreach (var playerDealer in playerDealersOnTurf)
             {
                 foreach (var enemyDealer in enemyGangMembers)
                 {

@@ -88,10 +88,10 @@ namespace RespectMoneyPower.Missions
             MissionDrug = drugType;
             Sale = (drugType, amount);
 
-            var limitHours = DrugSaleHours[drugType];
+            var hoursPerUnit = DrugSaleHours[drugType];
             // The hours come from amount times base hours, up to four times that, exclusive. For
             // example, 2 units of cocaine at 3 hours give 6 to 23 hours.
-            LimitHours = Random.Next(amount * limitHours, amount * limitHours * 4);
+            LimitHours = Random.Next(amount * hoursPerUnit, amount * hoursPerUnit * 4);
 
             initiator = new(member, this);
             Main.ObjectPool.Add(initiator);

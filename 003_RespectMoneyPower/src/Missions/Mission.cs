@@ -123,7 +123,7 @@ namespace RespectMoneyPower.Missions
             // Squaring a uniform value weights the results toward the near end. A roll of 0.5
             // gives 0.25, so 0.25 * 600 + 400 = 550.
             double scaledRandom = Math.Pow(Main.Random.NextDouble(), alpha);
-            int bias = (int)(scaledRandom * (1000 - 400) + 400);
+            int distance = (int)(scaledRandom * (1000 - 400) + 400);
 
             int attemptLimit = 100;
 
@@ -132,7 +132,7 @@ namespace RespectMoneyPower.Missions
             // The distance is fixed per call, so only the direction changes between attempts.
             do
             {
-                Vector3 randomPos = Player.Position.Around(bias);
+                Vector3 randomPos = Player.Position.Around(distance);
                 // Z is dropped before snapping to the street, so the node search is not skewed by
                 // the player's height.
                 randomPos = new(randomPos.X, randomPos.Y, 0);
@@ -173,18 +173,18 @@ namespace RespectMoneyPower.Missions
 
             double alpha = 2.0;
             double scaledRandom = Math.Pow(Main.Random.NextDouble(), alpha);
-            int bias = (int)(scaledRandom * (1000 - 400) + 400);
+            int distance = (int)(scaledRandom * (1000 - 400) + 400);
 
             int attemptLimit = 100;
             // The query is lazy and re-evaluated each iteration against the current Turves.
-            var gangTurves = Main.Turves.Where(turf => turf.Gang != gang);
+            var rivalTurves = Main.Turves.Where(turf => turf.Gang != gang);
             bool isInGangTurf = true;
 
             Vector3 roadInZone = Vector3.Zero;
 
             do
             {
-                Vector3 randomPos = Player.Position.Around(bias);
+                Vector3 randomPos = Player.Position.Around(distance);
                 randomPos = new(randomPos.X, randomPos.Y, 0);
                 randomPos = Main.GetNextPositionOnStreet(randomPos, Main.Nodetype.Road, false);
 
@@ -198,7 +198,7 @@ namespace RespectMoneyPower.Missions
 
                 if (inDriveZone && !isBlackListedLocation && nearbyBuilding)
                 {
-                    isInGangTurf = gangTurves.Any(enemyTurf => enemyTurf.Area.Contains((Vector2)randomPos));
+                    isInGangTurf = rivalTurves.Any(enemyTurf => enemyTurf.Area.Contains((Vector2)randomPos));
                     randomPos = Main.GetPointOnRoadSide(randomPos);
                     roadInZone = randomPos;
                 }

@@ -207,10 +207,10 @@ namespace RespectMoneyPower.Missions
             {
                 // Aiming at any single target within 10 m, with a clear line of sight from that
                 // target, starts the robbery for the whole group.
-                bool playerTargetingOrShooting = targets.Any(t => Player.Position.DistanceTo(t.Position) < 10f 
+                bool playerAimingAtTarget = targets.Any(t => Player.Position.DistanceTo(t.Position) < 10f 
                     && (Game.Player.IsTargeting(t) && Function.Call<bool>(Hash.HAS_ENTITY_CLEAR_LOS_TO_ENTITY_IN_FRONT, t, Game.Player.Character)));
 
-                if (playerTargetingOrShooting)
+                if (playerAimingAtTarget)
                 {
                     foreach (Ped victim in targets)
                     {
