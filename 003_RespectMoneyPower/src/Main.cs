@@ -112,8 +112,7 @@ namespace RespectMoneyPower
 
         public static List<Ped> GetPotentialBuyers(Ped ped, float radius)
         {
-            var peds = World.GetNearbyPeds(ped, radius).Where(p => IsPotentialBuyer(p)).ToList();
-            return peds;
+            return World.GetNearbyPeds(ped, radius).Where(p => IsPotentialBuyer(p)).ToList();
         }
 
         public static bool IsPotentialBuyer(Ped ped)
@@ -121,8 +120,7 @@ namespace RespectMoneyPower
             // A ped is a buyer only if it is a live human on foot, not fighting, not spawned by
             // this script, not already approached, not a gang model and not police. Turning one of
             // these checks off lets the same or hostile peds be offered deals.
-            bool isBuyer = ped.Model.IsHumanPed && ped.IsAlive && !ped.IsInCombat && !ped.IsInVehicle() && !ScriptEntities.Contains(ped) && !IgnorePlayer.Contains(ped) && !GangPedModelSet.Contains(ped.Model) && !EmergencyModels.Contains(ped.Model);
-            return isBuyer;
+            return ped.Model.IsHumanPed && ped.IsAlive && !ped.IsInCombat && !ped.IsInVehicle() && !ScriptEntities.Contains(ped) && !IgnorePlayer.Contains(ped) && !GangPedModelSet.Contains(ped.Model) && !EmergencyModels.Contains(ped.Model);
         }
 
         public static bool VendorBustChance()
@@ -162,8 +160,7 @@ namespace RespectMoneyPower
                 // ReputationChance 50 adds 25 points to the roll.
                 randomNum += (int)(zone.Reputation * ReputationChance);
             }
-            bool buyDrugs = Probability(randomNum);
-            return buyDrugs;
+            return Probability(randomNum);
         }
 
         /// <summary>
@@ -300,11 +297,9 @@ namespace RespectMoneyPower
 
         public static Vector3 GetPointOnRoadSide(Vector3 desiredPos)
         {
-            Vector3 position;
             var positionArg = new OutputArgument();
             Function.Call((Hash)0x16F46FB18C8009E4, desiredPos.X, desiredPos.Y, desiredPos.Z, -1, positionArg);
-            position = positionArg.GetResult<Vector3>();
-            return position;
+            return positionArg.GetResult<Vector3>();
         }
 
         public enum Nodetype

@@ -58,8 +58,7 @@ namespace RespectMoneyPower.Logic
             // added. With the defaults and 2 drops the interval is 5 to 79 minutes; with none it
             // is 5 to 39.
             var minutes = Main.Random.Next(MinWaitMinutes, MaxWaitMinutes * deliveriesNumber);
-            var totalMinutes = TimeSpan.FromMinutes(minutes);
-            OrderInterval = totalMinutes;
+            OrderInterval = TimeSpan.FromMinutes(minutes);
             LastOrderTime = Main.CurrentTime;
         }
 

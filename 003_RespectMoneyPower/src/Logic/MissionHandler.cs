@@ -118,7 +118,7 @@ namespace RespectMoneyPower.Logic
             }
             // Every mission gets its Update before completed ones are removed, so one finishing
             // this frame still gets a final Update.
-            var len = Missions.RemoveAll(m => m.Completed);
+            Missions.RemoveAll(m => m.Completed);
             missionPeds.RemoveWhere(p => !p.Exists());
         }
 

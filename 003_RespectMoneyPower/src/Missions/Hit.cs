@@ -150,7 +150,6 @@ namespace RespectMoneyPower.Missions
                 initiator.Delete();
                 return;
             }
-            var targetName = target.Name;
             var targetGang = target.Gang.AbbreviatedName;
             var streetName = World.GetStreetName(target.Ped.Position);
 

@@ -69,8 +69,7 @@ namespace RespectMoneyPower.Missions
             Vector3 scenarioPosition = GetRandomMissionLocation(targetGang);
             if (scenarioPosition == Vector3.Zero) return null;
 
-            Robbery robberyMission = new Robbery(ped, targetGang, scenarioPosition);
-            return robberyMission;
+            return new Robbery(ped, targetGang, scenarioPosition);
         }
 
         public override void Start()
