@@ -80,7 +80,7 @@ namespace RespectMoneyPower
         public static MissionHandler MissionHandler = new MissionHandler();
         public static PickupHandler PickupHandler = new PickupHandler();
         public static readonly EventSpawner EventSpawner = new EventSpawner();
-        public static int NextAutosaveTime = Game.GameTime + 300000;
+        public static int NextAutosaveTime = Game.GameTime + Data.AutosaveInterval;
         public static bool AutosaveEnabled = Configuration.GetValue<bool>("CONFIG", "AutosaveEnabled", true);
 
         private static int DrugDealBustChance = Configuration.GetValue<int>("DEALING", "DrugDealBustChance", 10);

@@ -11,7 +11,7 @@ namespace RespectMoneyPower.Logic
     /// </summary>
     public class HeadshotHandler
     {
-        private static Sprite DefaultSprite = new("CHAR_DEFAULT", "CHAR_DEFAULT", new SizeF(48.6f, 48.6f), System.Drawing.PointF.Empty);
+        private static Sprite DefaultSprite = new("CHAR_DEFAULT", "CHAR_DEFAULT", Main.HeadshotSizeDefault, System.Drawing.PointF.Empty);
 
         private HashSet<Ped> registeredPeds    = new HashSet<Ped>();
         private Dictionary<Ped, Sprite> headshots = new Dictionary<Ped, Sprite>();
@@ -106,11 +106,10 @@ namespace RespectMoneyPower.Logic
                     }
                 }
 
-                var spriteSize = new SizeF(48.6f, 48.6f);
                 if(!hadTimedOut)
                 {
                     string txd = Function.Call<string>(Hash.GET_PEDHEADSHOT_TXD_STRING, handle);
-                    Sprite sprite = new(txd, txd, spriteSize, System.Drawing.PointF.Empty);
+                    Sprite sprite = new(txd, txd, Main.HeadshotSizeDefault, System.Drawing.PointF.Empty);
                     // Add throws if the ped is already present; callers only get here after a
                     // ContainsKey miss.
                     textures.Add(ped, txd);
