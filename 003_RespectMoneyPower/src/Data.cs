@@ -143,7 +143,7 @@ namespace RespectMoneyPower
         public Data()
         {
             // Loads a list of gangs, one per string "Name" in gangs.xml
-            List<string> allGangs = new List<string>();
+            List<string> gangNames = new List<string>();
 
             XmlDocument gangsXml = new XmlDocument();
             gangsXml.Load(@"scripts/RespectMoneyPower/gangs.xml");
@@ -154,14 +154,14 @@ namespace RespectMoneyPower
             {
                 string gangName = gangNode.Attributes["Name"].Value;
 
-                allGangs.Add(gangName);
+                gangNames.Add(gangName);
             }
 
-            Gangs = new Gang[allGangs.Count];
+            Gangs = new Gang[gangNames.Count];
 
-            for (int i = 0; i < allGangs.Count; i++)
+            for (int i = 0; i < gangNames.Count; i++)
             {
-                Gangs[i] = new Gang(allGangs[i]);
+                Gangs[i] = new Gang(gangNames[i]);
             }
 
             Zones = LoadZonesFromXml(@"scripts/RespectMoneyPower/zones.xml", Gangs);

@@ -153,14 +153,14 @@ namespace RespectMoneyPower
             // A model whose last three characters have no demographics entry gets (0, 0). Next(0,
             // 0) returns 0, so only the zone reputation bonus can make that ped buy.
             var (minNum, maxNum) = Demographics.ContainsKey(demographicsKey) ? Demographics[demographicsKey] : default;
-            int randomNum = Random.Next(minNum, maxNum);
+            int buyChance = Random.Next(minNum, maxNum);
             if (player && zone != null)
             {
                 // The bonus scales with the zone's reputation. A reputation of 0.5 with
                 // ReputationChance 50 adds 25 points to the roll.
-                randomNum += (int)(zone.Reputation * ReputationChance);
+                buyChance += (int)(zone.Reputation * ReputationChance);
             }
-            return Probability(randomNum);
+            return Probability(buyChance);
         }
 
         /// <summary>

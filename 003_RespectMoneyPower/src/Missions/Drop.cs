@@ -280,21 +280,21 @@ namespace RespectMoneyPower.Missions
             Vector3 spawnPosition = Vector3.Zero;
             do
             {
-                Vector3 result = Player.Position.Around(distanceFromPlayer);
-                result = new Vector3(result.X, result.Y, World.GetGroundHeight(result));
-                result = Main.GetNextPositionOnStreet(result, Main.Nodetype.Road);
+                Vector3 candidate = Player.Position.Around(distanceFromPlayer);
+                candidate = new Vector3(candidate.X, candidate.Y, World.GetGroundHeight(candidate));
+                candidate = Main.GetNextPositionOnStreet(candidate, Main.Nodetype.Road);
                 // A candidate must fall in a listed zone, must not be on a freeway, and must have
                 // a building within 100 m.
-                bool isWithinAllowedZone = DeliveryZones.Contains(World.GetZoneDisplayName(result));
-                Building building = World.GetClosestBuilding(result, 100f);
+                bool isWithinAllowedZone = DeliveryZones.Contains(World.GetZoneDisplayName(candidate));
+                Building building = World.GetClosestBuilding(candidate, 100f);
                 bool canPerformDrop = building != null;
 
-                string streetName = World.GetStreetName(result);
+                string streetName = World.GetStreetName(candidate);
                 bool onHighway = streetName.Contains("Fwy") || streetName.Contains("Freeway");
                 if (isWithinAllowedZone && !onHighway && canPerformDrop)
                 {
-                    result = Main.GetPointOnRoadSide(result);
-                    spawnPosition = result;
+                    candidate = Main.GetPointOnRoadSide(candidate);
+                    spawnPosition = candidate;
                 }
                 failLimit--;
                 Script.Yield();
