@@ -54,7 +54,7 @@ namespace RespectMoneyPower.Missions
             {
                 // The fade lasts 1020 ms. Dividing the remaining ms by 4 maps it onto alpha 255
                 // down to 0.
-                var alpha = System.Convert.ToInt32((FadeTimer - Game.GameTime) / 4);
+                var alpha = (FadeTimer - Game.GameTime) / 4;
                 if (alpha < 1)
                 {
                     alpha = 0;
