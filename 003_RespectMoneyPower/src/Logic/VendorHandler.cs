@@ -178,8 +178,8 @@ namespace RespectMoneyPower.Logic
                 foreach (XmlNode gangNode in gangNodes)
                 {
                     string gangName = gangNode.Attributes["Name"].Value;
-                    Gang g = Main.FindGangByName(gangName);
-                    if (g != null)
+                    Gang gang = Main.FindGangByName(gangName);
+                    if (gang != null)
                     {
                         var dealerNodes = gangNode.SelectNodes("Dealer");
                         if (dealerNodes != null)
@@ -200,7 +200,7 @@ namespace RespectMoneyPower.Logic
                                     float.TryParse(values[3], System.Globalization.NumberStyles.Float, provider, out float heading))
                                 {
                                     Vector3 position = new Vector3(x, y, z);
-                                    locations.Add((position, heading, g));
+                                    locations.Add((position, heading, gang));
                                 }
                             }
                         }

@@ -107,16 +107,16 @@ namespace RespectMoneyPower.Missions
             Main.PlayerCrew.AddToGroup(initiator.Ped, true);
             initiator.Ped.RelationshipGroup = Player.RelationshipGroup;
 
-            foreach (var item in bodyguardPeds)
+            foreach (var bodyguardPed in bodyguardPeds)
             {
-                if (item != null)
+                if (bodyguardPed != null)
                 {
-                    item.IsPersistent = true;
-                    var behaviour = new BodyguardBehaviour(item);
+                    bodyguardPed.IsPersistent = true;
+                    var behaviour = new BodyguardBehaviour(bodyguardPed);
 
                     this.bodyguards.Add(behaviour);
-                    Main.PlayerCrew.AddToGroup(item, true);
-                    item.RelationshipGroup = Player.RelationshipGroup;
+                    Main.PlayerCrew.AddToGroup(bodyguardPed, true);
+                    bodyguardPed.RelationshipGroup = Player.RelationshipGroup;
                     Main.ObjectPool.Add(behaviour);
                 }
             }
@@ -146,13 +146,13 @@ namespace RespectMoneyPower.Missions
             // Reset bodyguards
             if (bodyguards != null && bodyguards.Any())
             {
-                foreach (var item in bodyguards)
+                foreach (var bodyguard in bodyguards)
                 {
-                    if (item != null && item.Ped != null)
+                    if (bodyguard != null && bodyguard.Ped != null)
                     {
-                        Main.PlayerCrew.RemoveFromGroup(item.Ped);
-                        item.Ped.IsPersistent = false;
-                        Main.ObjectPool.Remove(item);
+                        Main.PlayerCrew.RemoveFromGroup(bodyguard.Ped);
+                        bodyguard.Ped.IsPersistent = false;
+                        Main.ObjectPool.Remove(bodyguard);
                     }
                 }
 
