@@ -80,7 +80,7 @@ namespace RespectMoneyPower
         public static MissionHandler MissionHandler = new MissionHandler();
         public static PickupHandler PickupHandler = new PickupHandler();
         public static readonly EventSpawner EventSpawner = new EventSpawner();
-        public static int NextAutosaveTime = Game.GameTime + 300000;
+        public static int NextAutosaveTime = Game.GameTime + Data.AutosaveInterval;
         public static bool AutosaveEnabled = Configuration.GetValue<bool>("CONFIG", "AutosaveEnabled", true);
 
         private static int DrugDealBustChance = Configuration.GetValue<int>("DEALING", "DrugDealBustChance", 10);
@@ -112,8 +112,7 @@ namespace RespectMoneyPower
 
         public static List<Ped> GetPotentialBuyers(Ped ped, float radius)
         {
-            var peds = World.GetNearbyPeds(ped, radius).Where(p => IsPotentialBuyer(p)).ToList();
-            return peds;
+            return World.GetNearbyPeds(ped, radius).Where(p => IsPotentialBuyer(p)).ToList();
         }
 
         public static bool IsPotentialBuyer(Ped ped)
@@ -121,8 +120,7 @@ namespace RespectMoneyPower
             // A ped is a buyer only if it is a live human on foot, not fighting, not spawned by
             // this script, not already approached, not a gang model and not police. Turning one of
             // these checks off lets the same or hostile peds be offered deals.
-            bool isBuyer = ped.Model.IsHumanPed && ped.IsAlive && !ped.IsInCombat && !ped.IsInVehicle() && !ScriptEntities.Contains(ped) && !IgnorePlayer.Contains(ped) && !GangPedModelSet.Contains(ped.Model) && !EmergencyModels.Contains(ped.Model);
-            return isBuyer;
+            return ped.Model.IsHumanPed && ped.IsAlive && !ped.IsInCombat && !ped.IsInVehicle() && !ScriptEntities.Contains(ped) && !IgnorePlayer.Contains(ped) && !GangPedModelSet.Contains(ped.Model) && !EmergencyModels.Contains(ped.Model);
         }
 
         public static bool VendorBustChance()
@@ -148,22 +146,21 @@ namespace RespectMoneyPower
         public static bool WillBuyDrugs(Ped ped, bool player)
         {
             Zone zone = GetZoneFromPosition(ped.Position);
-            string pedHashMS = ((PedHash)ped.Model.Hash).ToString();
+            string pedHashName = ((PedHash)ped.Model.Hash).ToString();
             // The demographics key is the last three characters of the model's PedHash name. A
             // name shorter than three characters makes Substring throw.
-            string lastThreeDigits = pedHashMS.Substring(pedHashMS.Length - 3);
+            string demographicsKey = pedHashName.Substring(pedHashName.Length - 3);
             // A model whose last three characters have no demographics entry gets (0, 0). Next(0,
             // 0) returns 0, so only the zone reputation bonus can make that ped buy.
-            var (minNum, maxNum) = Demographics.ContainsKey(lastThreeDigits) ? Demographics[lastThreeDigits] : default;
-            int randomNum = Random.Next(minNum, maxNum);
+            var (minNum, maxNum) = Demographics.ContainsKey(demographicsKey) ? Demographics[demographicsKey] : default;
+            int buyChance = Random.Next(minNum, maxNum);
             if (player && zone != null)
             {
                 // The bonus scales with the zone's reputation. A reputation of 0.5 with
                 // ReputationChance 50 adds 25 points to the roll.
-                randomNum += (int)(zone.Reputation * ReputationChance);
+                buyChance += (int)(zone.Reputation * ReputationChance);
             }
-            bool buyDrugs = Probability(randomNum);
-            return buyDrugs;
+            return Probability(buyChance);
         }
 
         /// <summary>
@@ -217,7 +214,7 @@ namespace RespectMoneyPower
         {
             Vector3 position = Vector3.Zero;
             bool offroad = false;
-            OutputArgument vector3OutputArgument = new OutputArgument();
+            OutputArgument positionArg = new OutputArgument();
             var sideNumber = 1;
             var nodetype = 0;
             if (roadtype == Nodetype.AnyRoad) nodetype = 1; // ANY ROAD
@@ -239,8 +236,8 @@ namespace RespectMoneyPower
                     sideNumber += 1;
                 }
             }
-            Function.Call(Hash.GET_VEHICLE_NODE_POSITION, pathHandle, vector3OutputArgument);
-            position = vector3OutputArgument.GetResult<Vector3>();
+            Function.Call(Hash.GET_VEHICLE_NODE_POSITION, pathHandle, positionArg);
+            position = positionArg.GetResult<Vector3>();
             if (sidewalk) position = World.GetNextPositionOnSidewalk(position);
             return position;
         }
@@ -250,9 +247,9 @@ namespace RespectMoneyPower
             Vector3 position = Vector3.Zero;
             float heading = 0f;
             bool offroad = false;
-            OutputArgument vector3OutputArgument = new OutputArgument();
-            OutputArgument floatOutputArgument1 = new OutputArgument();
-            OutputArgument floatOutputArgument2 = new OutputArgument();
+            OutputArgument positionArg = new OutputArgument();
+            OutputArgument headingArg = new OutputArgument();
+            OutputArgument laneCountArg = new OutputArgument();
             var sideNumber = 1;
             var nodetype = 0;
             if (roadtype == Nodetype.AnyRoad) nodetype = 1; // ANY ROAD
@@ -283,13 +280,13 @@ namespace RespectMoneyPower
                 sideNumber += 1;
             } while (!offroadRoadPlaced);
             bool success = Function.Call<bool>(Hash.GET_NTH_CLOSEST_VEHICLE_NODE_WITH_HEADING, desiredPos.X, desiredPos.Y, desiredPos.Z, sideNumber-1, 
-                vector3OutputArgument, floatOutputArgument1, floatOutputArgument2, nodetype, 200f, 200f);
+                positionArg, headingArg, laneCountArg, nodetype, 200f, 200f);
             // If the lookup fails, the position stays at Vector3.Zero and the heading stays at 0.
             // The sidewalk step below then starts from the origin.
             if (success)
             {
-                position = vector3OutputArgument.GetResult<Vector3>();
-                heading = floatOutputArgument1.GetResult<float>();
+                position = positionArg.GetResult<Vector3>();
+                heading = headingArg.GetResult<float>();
             }
             if (sidewalk)
             {
@@ -300,11 +297,9 @@ namespace RespectMoneyPower
 
         public static Vector3 GetPointOnRoadSide(Vector3 desiredPos)
         {
-            Vector3 position;
-            var vector3OutputArgument = new OutputArgument();
-            Function.Call((Hash)0x16F46FB18C8009E4, desiredPos.X, desiredPos.Y, desiredPos.Z, -1, vector3OutputArgument);
-            position = vector3OutputArgument.GetResult<Vector3>();
-            return position;
+            var positionArg = new OutputArgument();
+            Function.Call((Hash)0x16F46FB18C8009E4, desiredPos.X, desiredPos.Y, desiredPos.Z, -1, positionArg);
+            return positionArg.GetResult<Vector3>();
         }
 
         public enum Nodetype
@@ -395,12 +390,12 @@ namespace RespectMoneyPower
 
         public static float GetRoadSpeed(Vector3 pos)
         {
-            OutputArgument og1 = new OutputArgument();
-            OutputArgument og2 = new OutputArgument();
-            if (Function.Call<bool>(Hash.GET_VEHICLE_NODE_PROPERTIES, pos.X, pos.Y, pos.Z, og1, og2))
+            OutputArgument densityArg = new OutputArgument();
+            OutputArgument flagsArg = new OutputArgument();
+            if (Function.Call<bool>(Hash.GET_VEHICLE_NODE_PROPERTIES, pos.X, pos.Y, pos.Z, densityArg, flagsArg))
             {
-                int density = og1.GetResult<int>();
-                int flags = og2.GetResult<int>();
+                int density = densityArg.GetResult<int>();
+                int flags = flagsArg.GetResult<int>();
                 var speed = 8f; // roughly default speed
                 // Enum.GetValues yields the flags in ascending value order, and each match
                 // overwrites speed, so the highest matching flag wins. SlowTraffic (12) matches

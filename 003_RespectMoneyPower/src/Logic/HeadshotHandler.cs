@@ -11,7 +11,7 @@ namespace RespectMoneyPower.Logic
     /// </summary>
     public class HeadshotHandler
     {
-        private static Sprite DefaultSprite = new("CHAR_DEFAULT", "CHAR_DEFAULT", new SizeF(48.6f, 48.6f), System.Drawing.PointF.Empty);
+        private static Sprite DefaultSprite = new("CHAR_DEFAULT", "CHAR_DEFAULT", Main.HeadshotSizeDefault, System.Drawing.PointF.Empty);
 
         private HashSet<Ped> registeredPeds    = new HashSet<Ped>();
         private Dictionary<Ped, Sprite> headshots = new Dictionary<Ped, Sprite>();
@@ -61,11 +61,11 @@ namespace RespectMoneyPower.Logic
 
         public void UnregisterAll()
         {
-            foreach (var hndl in handles.Values)
+            foreach (var handle in handles.Values)
             {
                 // Every handle must be unregistered, since the game has a limited number of
                 // headshot slots.
-                Function.Call<int>(Hash.UNREGISTER_PEDHEADSHOT, hndl);
+                Function.Call<int>(Hash.UNREGISTER_PEDHEADSHOT, handle);
             }
 
             handles.Clear();
@@ -94,23 +94,22 @@ namespace RespectMoneyPower.Logic
             {
                 var handle = Function.Call<int>(Hash.REGISTER_PEDHEADSHOT, ped);
 
-                var gameTime = Game.GameTime + 2000;
+                var deadline = Game.GameTime + 2000;
                 var hadTimedOut = false;
                 while(!Function.Call<bool>(Hash.IS_PEDHEADSHOT_READY, handle))
                 {
                     Script.Yield();
-                    if(Game.GameTime > gameTime)
+                    if(Game.GameTime > deadline)
                     {
                         hadTimedOut = true;
                         break;
                     }
                 }
 
-                var spriteSize = new SizeF(48.6f, 48.6f);
                 if(!hadTimedOut)
                 {
                     string txd = Function.Call<string>(Hash.GET_PEDHEADSHOT_TXD_STRING, handle);
-                    Sprite sprite = new(txd, txd, spriteSize, System.Drawing.PointF.Empty);
+                    Sprite sprite = new(txd, txd, Main.HeadshotSizeDefault, System.Drawing.PointF.Empty);
                     // Add throws if the ped is already present; callers only get here after a
                     // ContainsKey miss.
                     textures.Add(ped, txd);

@@ -69,8 +69,7 @@ namespace RespectMoneyPower.Missions
             Vector3 scenarioPosition = GetRandomMissionLocation(targetGang);
             if (scenarioPosition == Vector3.Zero) return null;
 
-            Robbery robberyMission = new Robbery(ped, targetGang, scenarioPosition);
-            return robberyMission;
+            return new Robbery(ped, targetGang, scenarioPosition);
         }
 
         public override void Start()
@@ -100,11 +99,11 @@ namespace RespectMoneyPower.Missions
             // mugging never replays it.
             if (!Main.Tutorials.IsTutorialCompleted(TutorialType.Mugging))
             {
-                string text0 = "Your mission is to mug all the targets and steal their belongings.";
-                string text1 = "Approach the targets and aim a gun at them to intimidate them into giving up their valuables.";
-                string text2 = "Be careful not to kill the victims, as that could attract unwanted attention.";
+                string goalText = "Your mission is to mug all the targets and steal their belongings.";
+                string approachText = "Approach the targets and aim a gun at them to intimidate them into giving up their valuables.";
+                string warningText = "Be careful not to kill the victims, as that could attract unwanted attention.";
 
-                Main.Tutorials.Add(2000, (text0, 6000), (text1, 8000), (text2, 8000));
+                Main.Tutorials.Add(2000, (goalText, 6000), (approachText, 8000), (warningText, 8000));
                 Main.Tutorials.MarkTutorialCompleted(TutorialType.Mugging);
             }
 
@@ -207,10 +206,10 @@ namespace RespectMoneyPower.Missions
             {
                 // Aiming at any single target within 10 m, with a clear line of sight from that
                 // target, starts the robbery for the whole group.
-                bool playerTargetingOrShooting = targets.Any(t => Player.Position.DistanceTo(t.Position) < 10f 
+                bool playerAimingAtTarget = targets.Any(t => Player.Position.DistanceTo(t.Position) < 10f 
                     && (Game.Player.IsTargeting(t) && Function.Call<bool>(Hash.HAS_ENTITY_CLEAR_LOS_TO_ENTITY_IN_FRONT, t, Game.Player.Character)));
 
-                if (playerTargetingOrShooting)
+                if (playerAimingAtTarget)
                 {
                     foreach (Ped victim in targets)
                     {
