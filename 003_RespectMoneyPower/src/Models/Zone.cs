@@ -326,19 +326,19 @@ namespace RespectMoneyPower.Models
         {
             var enemyTurves = Main.Turves.Where(val => val.Gang != gang);
 
-            bool foundOwnTurf = true;
+            bool inEnemyTurf = true;
             bool farEnough = false;
             bool inZone = false;
-            bool denyPositionCache = false;
+            bool usePositionCache = false;
             var finalPos = Vector3.Zero;
 
             int attempts = 0;
-            while ((finalPos == Vector3.Zero || foundOwnTurf || !farEnough || !inZone) && attempts < maxAttempts)
+            while ((finalPos == Vector3.Zero || inEnemyTurf || !farEnough || !inZone) && attempts < maxAttempts)
             {
-                foundOwnTurf = true;
+                inEnemyTurf = true;
                 inZone = false;
 
-                if (!denyPositionCache)
+                if (!usePositionCache)
                 {
                     Vector2 randPos = Area.GetRandomPoint();
 
@@ -347,20 +347,20 @@ namespace RespectMoneyPower.Models
                     // widened to a Vector3 with Z at 0 for this distance.
                     if(Vector3.Distance(Game.Player.Character.Position, randPos) > 500f)
                     {
-                        denyPositionCache = true;
+                        usePositionCache = true;
                     }
                     else
                     {
                         finalPos = Main.GetNextPositionOnStreet(randPos);
-                        foundOwnTurf = enemyTurves.Any(enemyTurf => enemyTurf.Area.Contains(finalPos));
+                        inEnemyTurf = enemyTurves.Any(enemyTurf => enemyTurf.Area.Contains(finalPos));
                         inZone = Main.GetZoneFromPosition(finalPos) == this && Area.Contains(finalPos);
                     }
                 }
 
-                if (denyPositionCache)
+                if (usePositionCache)
                 {
                     finalPos = PositionCache[Main.Random.Next(PositionCache.Length)];
-                    foundOwnTurf = enemyTurves.Any(enemyTurf => enemyTurf.Area.Contains(finalPos));
+                    inEnemyTurf = enemyTurves.Any(enemyTurf => enemyTurf.Area.Contains(finalPos));
                     // Cached positions are taken as inside the zone without testing.
                     inZone = true;
                 }
@@ -368,11 +368,11 @@ namespace RespectMoneyPower.Models
                 var existingPositions = Main.Turves.SelectMany(x => x.OccupiedPositions);
                 farEnough = existingPositions.Any(occupiedPos => Vector3.Distance(finalPos, occupiedPos) < MinDealerDistance) == false;
 
-                if(finalPos == Vector3.Zero || foundOwnTurf || !farEnough || !inZone)
+                if(finalPos == Vector3.Zero || inEnemyTurf || !farEnough || !inZone)
                 {
                     attempts++;
                     // The second half of the attempts always draws from the cache.
-                    denyPositionCache = attempts >= maxAttempts / 2;
+                    usePositionCache = attempts >= maxAttempts / 2;
 
                     Script.Yield();
                 }
