@@ -122,9 +122,9 @@ namespace RespectMoneyPower.Models
                 {
                     // Raw hustle is used here, while Coverage applies the saturation cut, so the
                     // two parts are not scaled alike.
-                    float res = member.Stats.Hustle / PlayerDemand;
+                    float memberCoverage = member.Stats.Hustle / PlayerDemand;
 
-                    return res + Coverage;
+                    return memberCoverage + Coverage;
                 }
                 else
                 {
@@ -145,8 +145,8 @@ namespace RespectMoneyPower.Models
             {
                 if (RivalDealers.Any())
                 {
-                    float res = RivalDealers.Sum(val => val.Hustle) / Demand;
-                    return Math.Min(1.0f, res);
+                    float rivalShare = RivalDealers.Sum(val => val.Hustle) / Demand;
+                    return Math.Min(1.0f, rivalShare);
                 }
                 else
                 {
