@@ -167,9 +167,7 @@ namespace RespectMoneyPower.Models
 
                 hustle *= 1 - saturationLevel;
 
-                float adjustedHustle = Math.Max(hustle, 0);
-
-                return adjustedHustle;
+                return Math.Max(hustle, 0);
             }
             else
             {
