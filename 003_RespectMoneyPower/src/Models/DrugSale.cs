@@ -33,8 +33,8 @@ namespace RespectMoneyPower.Models
             var ranges = drug.PurchaseRanges[saleType];
 
             // Both range ends are capped by stock, so a sale never asks for more than is held.
-            int drugAmountTotal = Math.Min(drug.TotalGrams, ranges.Item1);
-            int drugAmountTotal1 = Math.Min(drug.TotalGrams, ranges.Item2);
+            int minAmount = Math.Min(drug.TotalGrams, ranges.Item1);
+            int maxAmount = Math.Min(drug.TotalGrams, ranges.Item2);
 
             // Squaring the roll for street sales biases them toward the low end of the range;
             // orders use a linear roll.
@@ -51,7 +51,7 @@ namespace RespectMoneyPower.Models
             }
             // The amount is interpolated between the capped range ends; a roll of 0.5 over 5 to 28
             // gives 16.
-            int amount = (int)(distanceWeight * (drugAmountTotal1 - drugAmountTotal) + drugAmountTotal);
+            int amount = (int)(distanceWeight * (maxAmount - minAmount) + minAmount);
             var currentQuantity = drug.Quantities[0];
             string key = currentQuantity.Item1; 
             int value = currentQuantity.Item2;
