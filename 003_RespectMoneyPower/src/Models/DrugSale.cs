@@ -53,10 +53,10 @@ namespace RespectMoneyPower.Models
             // gives 16.
             int amount = (int)(distanceWeight * (maxAmount - minAmount) + minAmount);
             var currentQuantity = drug.Quantities[0];
-            string key = currentQuantity.Item1; 
-            int value = currentQuantity.Item2;
-            int quantityValue = currentQuantity.Item3;
-            int totalQuantityValue = amount * quantityValue;
+            string unitName = currentQuantity.Item1; 
+            int unitCount = currentQuantity.Item2;
+            int unitPrice = currentQuantity.Item3;
+            int totalQuantityValue = amount * unitPrice;
 
  
            
@@ -66,18 +66,18 @@ namespace RespectMoneyPower.Models
             {
                 if (amount >= quantity.Item2)
                 {
-                    key = quantity.Item1;
-                    value = amount / quantity.Item2;
-                    amount = value * quantity.Item2;
-                    quantityValue = quantity.Item3;
+                    unitName = quantity.Item1;
+                    unitCount = amount / quantity.Item2;
+                    amount = unitCount * quantity.Item2;
+                    unitPrice = quantity.Item3;
                     break;
                 }
                 else if(totalQuantityValue >= quantity.Item3)
                 {
-                    key = quantity.Item1;
-                    value = 1;
+                    unitName = quantity.Item1;
+                    unitCount = 1;
                     amount = quantity.Item2;
-                    quantityValue = quantity.Item3;
+                    unitPrice = quantity.Item3;
                     break;
                 }
             }
@@ -85,7 +85,7 @@ namespace RespectMoneyPower.Models
 
             // Assign the values to the object's properties
             Units = amount;
-            Price = value * quantityValue;
+            Price = unitCount * unitPrice;
 
             // Calculate reputation based on price and a multiplier
             Drug = drug.Type;
@@ -93,15 +93,15 @@ namespace RespectMoneyPower.Models
             Reputation = Price * ReputationGainMultiplier;
 
             // Set key to default value if it's an empty string
-            if (key == string.Empty)
+            if (unitName == string.Empty)
             {
-                key = drug.Quantities[0].Item1;
-                value = amount;
+                unitName = drug.Quantities[0].Item1;
+                unitCount = amount;
             }
             // Add an "s" if the value is greater than 1
-            string plural = value > 1 ? "s" : "";
-            HelpText = $"Press ~INPUT_CONTEXT~ to sell {value} {key.ToLower()}{plural} of {drug.Name.ToLower()} to this person for ${Price}.";
-            OrderText = $"{value} {key.ToLower()}{plural} of {drug.Name.ToLower()} for ${Price}";
+            string plural = unitCount > 1 ? "s" : "";
+            HelpText = $"Press ~INPUT_CONTEXT~ to sell {unitCount} {unitName.ToLower()}{plural} of {drug.Name.ToLower()} to this person for ${Price}.";
+            OrderText = $"{unitCount} {unitName.ToLower()}{plural} of {drug.Name.ToLower()} for ${Price}";
         }
     }
 }
