@@ -407,8 +407,8 @@ namespace RespectMoneyPower.Models
                 }
 
                 Turf deadPedTurf = Main.GetPedTurf(deadPed);
-                Gang killerGang1 = null;
-                killerGang1 = Main.GetModelGang(killerPed.Model);
+                Gang killerPedGang = null;
+                killerPedGang = Main.GetModelGang(killerPed.Model);
 
                 Turf killerPedTurf = Main.GetPedTurf(killerPed);
 
@@ -422,7 +422,7 @@ namespace RespectMoneyPower.Models
                 // Turf control only changes when the ped died on its own gang's turf.
                 if (deadPedTurf != null && deadPedTurf.Gang == this)
                 {
-                    deadPedTurf.ProcessKill(playerKill, killerGang1);
+                    deadPedTurf.ProcessKill(playerKill, killerPedGang);
                 }
             }
         }
