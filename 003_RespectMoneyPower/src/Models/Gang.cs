@@ -156,9 +156,9 @@ namespace RespectMoneyPower.Models
             {
                 RelationshipGroup relationHash;
 
-                if (int.TryParse(relation, out int m))
+                if (int.TryParse(relation, out int groupHash))
                 {
-                    relationHash = (RelationshipGroup)m;
+                    relationHash = (RelationshipGroup)groupHash;
                 }
                 else
                 {
@@ -241,9 +241,9 @@ namespace RespectMoneyPower.Models
             {
                 // Numeric entries are taken as raw model hashes, so vehicles missing from the
                 // VehicleHash enum can still be listed.
-                if (int.TryParse(modelNode.InnerText, out int m))
+                if (int.TryParse(modelNode.InnerText, out int modelHash))
                 {
-                    vehicleModels.Add((Model)m);
+                    vehicleModels.Add((Model)modelHash);
                 }
                 else
                 {
