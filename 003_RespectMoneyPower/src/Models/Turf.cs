@@ -492,7 +492,7 @@ namespace RespectMoneyPower.Models
 
             if (eligiblePeds.Any())
             {
-                var weightedPlayers = eligiblePeds.Select(p =>
+                var weightedPeds = eligiblePeds.Select(p =>
                 {
                     Vector3 roadPos = World.GetNextPositionOnStreet(p.Position);
                     if (roadPos != Vector3.Zero)
@@ -511,9 +511,9 @@ namespace RespectMoneyPower.Models
                 });
 
                 // Sum all weights to get the total weight
-                totalWeight = weightedPlayers.Sum(pair => pair.Item2);
+                totalWeight = weightedPeds.Sum(pair => pair.Item2);
                 // Normalize weights
-                var normalizedWeightedPlayers = weightedPlayers.Select(pair => (pair.Item1, pair.Item2 / totalWeight));
+                var normalizedWeightedPeds = weightedPeds.Select(pair => (pair.Item1, pair.Item2 / totalWeight));
 
                 // Generate a random number between 0 and 1
                 var randomNumber = (float)Main.Random.NextDouble();
@@ -524,13 +524,13 @@ namespace RespectMoneyPower.Models
                 // Loop through each player and their respective probability
                 // If the random number falls within the range of the current cumulative probability,
                 // select the corresponding player and break the loop
-                foreach (var (player, probability) in normalizedWeightedPlayers)
+                foreach (var (ped, probability) in normalizedWeightedPeds)
                 {
                     cumulativeProbability += probability;
                     if (randomNumber <= cumulativeProbability)
                     {
                         // Returns the road node near the chosen ped, not the ped's own position.
-                        return Main.GetNextPositionOnStreet(player.Position, Main.Nodetype.Road, false);
+                        return Main.GetNextPositionOnStreet(ped.Position, Main.Nodetype.Road, false);
                     }
                 }
             }
