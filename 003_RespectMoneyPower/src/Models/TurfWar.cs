@@ -75,7 +75,7 @@ namespace RespectMoneyPower.Models
                 cooldownTimer.Wait(CooldownInterval);
 
                 // The third qualifying kill starts the war.
-                if (!Active && CurrentKills >= 3)
+                if (!Active && CurrentKills >= Turf.KillThreshold)
                 {
                     StartTurfWar();
                 }
