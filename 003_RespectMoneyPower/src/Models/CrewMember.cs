@@ -280,7 +280,7 @@ namespace RespectMoneyPower.Models
             // The notice uses the closest remaining member as its sender.
             CrewMember sender = Crew.GetClosestCrewMember(this);
 
-            string[] infos = new string[]
+            string[] genericMessages = new string[]
             {
                 "{0}'s fucking dead. Someone's gonna pay for this shit.",
                 "Who the fuck took out {0}? Gonna tear the streets up 'til we find the motherfucker.",
@@ -335,7 +335,7 @@ namespace RespectMoneyPower.Models
                 }
                 else
                 {
-                    message = Main.GenerateMessage(infos, Name);
+                    message = Main.GenerateMessage(genericMessages, Name);
                 }
 
                 Main.IconNotification(sender.Texture, "~r~~bold~Member Loss~bold~~w~", sender.Name, message);
@@ -344,7 +344,7 @@ namespace RespectMoneyPower.Models
             // Generic message
             else
             {
-                message = Main.GenerateMessage(infos, Name);
+                message = Main.GenerateMessage(genericMessages, Name);
                 Main.IconNotification(sender.Texture, "~r~~bold~Member Loss~bold~~w~", sender.Name, message);
             }
         }
