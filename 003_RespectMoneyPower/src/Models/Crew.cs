@@ -109,10 +109,9 @@ namespace RespectMoneyPower.Models
 
         private void SetRandomRefreshInterval()
         {
-            // The upper bound of Random.Next is exclusive, so this gives 1 or 2, used as minutes
-            // despite the variable name.
-            int hoursInterval = Random.Next(1, 3); // Random interval of 1 or 2
-            updateInterval = TimeSpan.FromMinutes(hoursInterval);
+            // The upper bound of Random.Next is exclusive, so this gives 1 or 2, used as minutes.
+            int intervalMinutes = Random.Next(1, 3); // Random interval of 1 or 2
+            updateInterval = TimeSpan.FromMinutes(intervalMinutes);
         }
 
         public void Recruit(Recruit recruit)
