@@ -205,18 +205,18 @@ namespace RespectMoneyPower.Models
 
             // Check entities whose persistence is currently managed by us
             // If they are no longer in the nearby set, restore their original persistence state
-            var entitiesToRestore = new List<Entity>();
+            var restoredEntities = new List<Entity>();
             foreach (var entry in originalPersistenceStates)
             {
                 if (!nearbyEntities.Contains(entry.Key))
                 {
                     entry.Key.IsPersistent = entry.Value; // Restore to original
-                    entitiesToRestore.Add(entry.Key);
+                    restoredEntities.Add(entry.Key);
                 }
             }
 
             // Remove entities whose persistence has been restored from the tracking dictionary
-            foreach (var entity in entitiesToRestore)
+            foreach (var entity in restoredEntities)
             {
                 originalPersistenceStates.Remove(entity);
             }
