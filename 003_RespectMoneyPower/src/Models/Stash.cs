@@ -379,12 +379,12 @@ namespace RespectMoneyPower.Models
                 RimColor = (int)vehicle.Mods.RimColor;
                 TrimColor = (int)vehicle.Mods.TrimColor;
 
-                Array enumArray = Enum.GetValues(typeof(VehicleModType));
+                Array modTypes = Enum.GetValues(typeof(VehicleModType));
                 ModCollection = new List<int>();
 
                 // Mod slots are stored by enum index, which assumes VehicleModType values run
                 // 0..n-1; SpawnVehicle reads them back by the same index.
-                for (int i = 0; i < enumArray.Length; i++)
+                for (int i = 0; i < modTypes.Length; i++)
                 {
                     ModCollection.Add(vehicle.Mods[(VehicleModType)i].Index);
                 }
