@@ -51,11 +51,11 @@ namespace RespectMoneyPower.Models
         /// </summary>
         public string AmountName(int[] units)
         {
-            string plural1 = units[0] > 1 ? "s" : string.Empty;
-            string grams = units[0] > 0 ? $"{units[0]} {Unit.Item1.ToLower()}{plural1}" : string.Empty;
+            string gramsPlural = units[0] > 1 ? "s" : string.Empty;
+            string grams = units[0] > 0 ? $"{units[0]} {Unit.Item1.ToLower()}{gramsPlural}" : string.Empty;
 
-            string plural2 = units[1] > 1 ? "s" : string.Empty;
-            string ounces = units[1] > 0 ? $", {units[1]} {Unit.Item2.ToLower()}{plural2}" : string.Empty;
+            string ouncesPlural = units[1] > 1 ? "s" : string.Empty;
+            string ounces = units[1] > 0 ? $", {units[1]} {Unit.Item2.ToLower()}{ouncesPlural}" : string.Empty;
 
             return grams + ounces + " of " + Name.ToLower();
         }
@@ -68,9 +68,9 @@ namespace RespectMoneyPower.Models
 
             // Prices snap to multiples of 5 for weed and crack and 10 otherwise; weed's 85 to 250
             // range gives Next(17, 50) * 5, so 85 to 245, as the upper bound is exclusive.
-            int difference = this.Type == DrugType.Weed || this.Type == DrugType.Crack ? 5 : 10;
+            int priceStep = this.Type == DrugType.Weed || this.Type == DrugType.Crack ? 5 : 10;
             // Choose a random price within the range for the drug's value
-            Price = Random.Next(Value.Item1 / difference, Value.Item2 / difference) * difference;
+            Price = Random.Next(Value.Item1 / priceStep, Value.Item2 / priceStep) * priceStep;
         }
 
         /// <summary>
