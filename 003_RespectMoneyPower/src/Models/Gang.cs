@@ -156,9 +156,9 @@ namespace RespectMoneyPower.Models
             {
                 RelationshipGroup relationHash;
 
-                if (int.TryParse(relation, out int m))
+                if (int.TryParse(relation, out int groupHash))
                 {
-                    relationHash = (RelationshipGroup)m;
+                    relationHash = (RelationshipGroup)groupHash;
                 }
                 else
                 {
@@ -241,9 +241,9 @@ namespace RespectMoneyPower.Models
             {
                 // Numeric entries are taken as raw model hashes, so vehicles missing from the
                 // VehicleHash enum can still be listed.
-                if (int.TryParse(modelNode.InnerText, out int m))
+                if (int.TryParse(modelNode.InnerText, out int modelHash))
                 {
-                    vehicleModels.Add((Model)m);
+                    vehicleModels.Add((Model)modelHash);
                 }
                 else
                 {
@@ -407,8 +407,8 @@ namespace RespectMoneyPower.Models
                 }
 
                 Turf deadPedTurf = Main.GetPedTurf(deadPed);
-                Gang killerGang1 = null;
-                killerGang1 = Main.GetModelGang(killerPed.Model);
+                Gang killerPedGang = null;
+                killerPedGang = Main.GetModelGang(killerPed.Model);
 
                 Turf killerPedTurf = Main.GetPedTurf(killerPed);
 
@@ -422,7 +422,7 @@ namespace RespectMoneyPower.Models
                 // Turf control only changes when the ped died on its own gang's turf.
                 if (deadPedTurf != null && deadPedTurf.Gang == this)
                 {
-                    deadPedTurf.ProcessKill(playerKill, killerGang1);
+                    deadPedTurf.ProcessKill(playerKill, killerPedGang);
                 }
             }
         }
