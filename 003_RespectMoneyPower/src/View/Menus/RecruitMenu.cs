@@ -149,11 +149,11 @@ namespace RespectMoneyPower.View.Menus
 
                         if (!Main.Tutorials.IsTutorialCompleted(TutorialType.Recruits))
                         {
-                            var t1 = "You have recruited your first crew member. Each member is rated on hustle and combat for selling drugs and fighting skills, respectively.";
-                            var t2 = "The key indicator to watch is respect, which decreases as they work. Pay them well to maintain or boost their respect.";
+                            var statsTip = "You have recruited your first crew member. Each member is rated on hustle and combat for selling drugs and fighting skills, respectively.";
+                            var respectTip = "The key indicator to watch is respect, which decreases as they work. Pay them well to maintain or boost their respect.";
                             // The tutorial is queued once; marking it completed stops it from
                             // repeating on later hires.
-                            Main.Tutorials.Add(1000, (t1, 8000), (t2, 8000));
+                            Main.Tutorials.Add(1000, (statsTip, 8000), (respectTip, 8000));
                             Main.Tutorials.MarkTutorialCompleted(TutorialType.Recruits);
                         }
                     }
