@@ -77,7 +77,6 @@ namespace RespectMoneyPower.Events
                     this.Vehicle.Doors[VehicleDoorIndex.Trunk].Open();
                     break;
                 case 1:
-                    var spawndistance = World.GetDistance(Player.Position, Vehicle.Position);
                     // The package counts as taken once the pickup object no longer exists.
                     if (!Pickup.ObjectExists())
                     {

@@ -90,8 +90,6 @@ namespace RespectMoneyPower.Models
             Audio.PlaySoundFrontend("CHECKPOINT_NORMAL", "HUD_MINI_GAME_SOUNDSET");
 
             // Enqueue tutorials
-            var killsTutorial = "You're in a ~r~Turf War~w~! Inflict casualties on rival gang members to weaken the enemy's hold on the territory.";
-            var integrityTutorial = "Each enemy you take down reduces the territory's integrity. Drop it to zero to capture the turf for your gang.";
             // Queued only on the first war.
             if (!Main.Tutorials.IsTutorialCompleted(TutorialType.TurfWar))
             {

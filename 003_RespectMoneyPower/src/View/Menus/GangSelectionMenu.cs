@@ -80,7 +80,6 @@ namespace RespectMoneyPower.View.Menus
             World.RenderingCamera = selectionCamera;
 
             // Setup gang members just behind the player
-            float playerHeading = player.Heading;
             // The members stand 0.6 m to each side and 0.25 m behind the player.
             Vector3 leftPosition = player.Position - (player.RightVector * 0.6f) -
                                    (player.ForwardVector * 0.25f);
