@@ -54,7 +54,7 @@ namespace RespectMoneyPower.View.Components
                 Add(MemberItem);
             }
             // Set integrity bar.
-            float integrity = turf.Integrity / 200f;
+            float integrity = turf.Integrity / Turf.MaxIntegrity;
             IntegrityItem.Monochrome = enemy;
             IntegrityItem.Set(integrity);
             Add(IntegrityItem);
