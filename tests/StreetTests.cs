@@ -19,6 +19,23 @@ namespace RespectMoneyPower.Tests
             protected override double Sample() => 0;
         }
 
+        /// <summary>
+        /// Among the civilians far off, the given group is left behind and another one spawns; its
+        /// gang is made hostile and the roll is for a robbery, so it robs the player.
+        /// </summary>
+        private static GangGroup NextGroupRobs(GangGroup previous)
+        {
+            StandIn.MovePlayer(new Vector3(10, 500, 0));
+            Assert.True(Harness.Until(() => GangSpawner.ActiveGangGroups.Count == 1 && GangSpawner.ActiveGangGroups[0] != previous));
+            GangGroup group = GangSpawner.ActiveGangGroups[0];
+            group.Gang.PlayerRelationship.RecordEvent(AttitudeEventType.MemberKilled, 20f);
+            Main.Random = new LowRoll();
+            StandIn.Move(group.Peds[0], new Vector3(10, 505, 0));
+            Assert.True(Harness.Until(() => group.CurrentState is RobberyState));
+            Main.Random = new System.Random(1);
+            return group;
+        }
+
         [Fact]
         public void GangGroupSpawnsTauntsIsDefusedByWalkingAwayAndAHostileGangRobs()
         {
@@ -49,16 +66,7 @@ namespace RespectMoneyPower.Tests
                 StandIn.MovePlayer(new Vector3(0, 60, 0));
                 Assert.True(Harness.Until(() => group.CurrentState is WanderState));
                 Assert.False(GameplayCamera.IsHintActive);
-                // Among the civilians far off, the group is left behind and another one spawns.
-                StandIn.MovePlayer(new Vector3(10, 500, 0));
-                Assert.True(Harness.Until(() => GangSpawner.ActiveGangGroups.Count == 1 && GangSpawner.ActiveGangGroups[0] != group));
-                group = GangSpawner.ActiveGangGroups[0];
-                // Its gang is hostile and the roll is for a robbery.
-                group.Gang.PlayerRelationship.RecordEvent(AttitudeEventType.MemberKilled, 20f);
-                Main.Random = new LowRoll();
-                StandIn.Move(group.Peds[0], new Vector3(10, 505, 0));
-                Assert.True(Harness.Until(() => group.CurrentState is RobberyState));
-                Main.Random = new System.Random(1);
+                group = NextGroupRobs(group);
                 // Robbed: the player complies and loses money; the group flees.
                 Game.Player.Money = 300;
                 Assert.True(Harness.Until(() => StandIn.Lines.Any(l => l.Contains("You are being ~r~robbed"))));
@@ -91,6 +99,14 @@ namespace RespectMoneyPower.Tests
                     return group.Peds.All(p => p.IsInVehicle(car));
                 }));
                 Assert.True(Harness.Until(() => !GangSpawner.ActiveGangGroups.Contains(group), 240));
+                // Robbed by the next group, the player runs 300 m off: the robbery and the group
+                // end in one tick, and the script runs on.
+                group = NextGroupRobs(group);
+                count = StandIn.Lines.Count;
+                Assert.True(Harness.Until(() => Harness.Since(count).Contains("You are being ~r~robbed")));
+                StandIn.MovePlayer(new Vector3(10, 800, 0));
+                Assert.True(Harness.Until(() => !GangSpawner.ActiveGangGroups.Contains(group), 40));
+                Assert.DoesNotContain("error:", Harness.Since(count));
             });
         }
 

@@ -43,7 +43,10 @@ namespace RespectMoneyPower.Behaviours
         {
             base.Process();
 
-            CurrentState?.Update();
+            if(!IsFinished)
+            {
+                CurrentState?.Update();
+            }
 
             Members.RemoveAll(m => m.IsFinished);
             foreach(var member in Members)
